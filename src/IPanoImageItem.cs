@@ -1,0 +1,6 @@
+public interface IPanoImageItem
+{
+    string Title ();
+
+    string LocalPath ();
+}

@@ -1,0 +1,4 @@
+public interface ITouchpadTapHandler
+{
+    void OnTap ();
+}

@@ -1,0 +1,7 @@
+using Evmeria.Lib;
+using UnityEngine;
+
+/// <summary>
+/// Reports a finished local thumbnail load.
+/// </summary>
+public delegate void LocalPanoThumbLoadingTaskDelegate (LocalPanoThumbLoadingTask t, bool success);
