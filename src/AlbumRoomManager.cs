@@ -158,7 +158,7 @@ public class AlbumRoomManager : MonoBehaviour
             // user not watch any album
             ConfirmSocialFeature = null;
             ApiCentral.SendUserStatusUpdateRequest(gala_userid, oculus_id.ToString(),
-                VrAppUserState.Not_Watching_Album, null, null, delegate(HTTPRequest req, HTTPResponse resp, VirtualRoomStatus status)
+                VrAppUserState.Browsing_Feed, null, null, delegate(HTTPRequest req, HTTPResponse resp, VirtualRoomStatus status)
                 {
                  });
         }

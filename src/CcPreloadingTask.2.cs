@@ -1,5 +1,4 @@
 using Evmeria.Tordelin.Models;
-using Evmeria.Lib;
 using UnityEngine;
 
 /// <summary>

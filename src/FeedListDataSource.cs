@@ -142,7 +142,7 @@ public class FeedListDataSource : IListDataSource {
         ApiCentral.SendFeedListConfRequest (clientCategory,
             (HTTPRequest req, HTTPResponse resp, string json)=>{
                 if(json!=null){
-                    DataSaveTask saveTask = new DataSaveTask (json ,JsonCachePath);
+                    DataSaveTask saveTask = new DataSaveTask (json ,JsonCachePath, null);
 					AsyncTaskExecutor.ConcurrentExecutor().EnqueueTask(saveTask);
 
 					BackgroundTask.ExecuteConcurrent((BackgroundTask obj)=>{

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.SceneManagement;
-using UnityEngine.Audio;
 using Evmeria.Tordelin.Models;
 
 /// <summary>

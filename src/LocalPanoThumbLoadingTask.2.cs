@@ -1,4 +1,3 @@
-using Evmeria.Lib;
 using UnityEngine;
 
 /// <summary>

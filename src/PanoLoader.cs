@@ -3,7 +3,6 @@ using System.IO;
 
 using UnityEngine;
 
-using StructNameSpace;
 using Evmeria.Tordelin.Models;
 
 /// <summary>

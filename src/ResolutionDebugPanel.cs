@@ -3,7 +3,6 @@ using Evmeria.Tordelin;
 using Evmeria.Tordelin.Models;
 using UnityEngine;
 #if UNITY_5_3_OR_NEWER
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 #endif
 public class ResolutionDebugPanel : MonoBehaviour

@@ -9,7 +9,7 @@ using BestHTTP.JSON;
 using UnityEngine;
 using Newtonsoft.Json;
 
-using GvrIap;
+using static GvrIap;
 using Evmeria.Tordelin.Models;
 using uAudio;
 using Evmeria.Tordelin;

@@ -1,4 +1,3 @@
-using Evmeria.Tordelin.DataProvider;
 
 namespace Evmeria.Tordelin.Models
 {

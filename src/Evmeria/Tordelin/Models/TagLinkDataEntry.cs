@@ -1,4 +1,3 @@
-using Evmeria.Tordelin.DataProvider;
 
 namespace Evmeria.Tordelin.Models
 {
@@ -6,7 +5,6 @@ namespace Evmeria.Tordelin.Models
 	using Newtonsoft.Json;
 	using System;
 	using System.Collections;
-	using Evmeria.Tordelin.Actions;
 	using UnityEngine;
 
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Evmeria.Lib;
 using Evmeria.Youtube.Utils;
 
 using Evmeria.Youtube.Support;

@@ -1,0 +1,98 @@
+// The start: builds the main scene, runs the player loop and reads typed commands that stand in
+// for the user's hands. Usage: Host [data folder]; commands on standard input (see README).
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class Program
+{
+	public const float FrameTime = 1f / 30f;
+
+	public static int Main(string[] args)
+	{
+		string data = args.Length > 0 ? args[0] : System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tordelin");
+		Scene.Build(data);
+		Frames(10);
+		Console.WriteLine("ready: tap <path> | button <name> | swipe <dir> | type <text> | wait <s> | show [path] | quit");
+		string line;
+		while (!StandIn.QuitRequested && (line = Console.ReadLine()) != null)
+		{
+			try { if (!Command(line.Trim())) break; }
+			catch (Exception e) { Console.WriteLine("! " + e.Message); }
+		}
+		StandIn.Shutdown();
+		return 0;
+	}
+
+	// One engine frame and the pumps that deliver outside callbacks on the main thread.
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n && !StandIn.QuitRequested; i++)
+		{
+			BestHTTP.HTTPManager.OnUpdate();
+			Oculus.Platform.Callback.RunCallbacks();
+			AndroidJavaProxy.RunPending();
+			StandIn.Frame(FrameTime);
+			System.Threading.Thread.Sleep(2);
+		}
+	}
+
+	public static bool Command(string line)
+	{
+		int sp = line.IndexOf(' ');
+		string verb = sp < 0 ? line : line.Substring(0, sp), arg = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+		switch (verb)
+		{
+			case "": return true;
+			case "quit": return false;
+			case "tap":
+				var go = GameObject.Find(arg) ?? throw new ArgumentException("no active object " + arg);
+				if (!ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler))
+					foreach (var h in go.GetComponents<ITouchpadTapHandler>()) h.OnTap();
+				break;
+			case "button":
+				var b = (OVRInput.Button)Enum.Parse(typeof(OVRInput.Button), arg, true);
+				OVRInput.SetDown(b); Frames(1); OVRInput.SetUp(b);
+				break;
+			case "swipe":
+				OVRTouchpad.Raise((OVRTouchpad.TouchEvent)Enum.Parse(typeof(OVRTouchpad.TouchEvent), arg, true));
+				break;
+			case "type":
+				(UnityEngine.Object.FindObjectOfType<KeyboardManager>() ?? throw new InvalidOperationException("no keyboard")).Enter(arg);
+				break;
+			case "wait":
+				Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) / FrameTime));
+				return true;
+			case "show":
+				Show(arg);
+				return true;
+			default:
+				throw new ArgumentException("unknown command " + verb);
+		}
+		Frames(5);
+		return true;
+	}
+
+	// Prints the active objects under path with their Text values and displayed textures' sizes.
+	public static void Show(string path)
+	{
+		var roots = path.Length > 0 ? new[] { GameObject.Find(path) ?? throw new ArgumentException("no active object " + path) }
+			: UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToArray();
+		foreach (var r in roots) Show(r, 0);
+	}
+
+	static void Show(GameObject go, int depth)
+	{
+		if (!go.activeInHierarchy) return;
+		string s = new string(' ', depth * 2) + go.name;
+		var text = go.GetComponent<Text>();
+		if (text != null && !string.IsNullOrEmpty(text.text)) s += "  \"" + text.text + "\"";
+		Texture tex = go.GetComponent<RawImage>()?.texture ?? go.GetComponent<Image>()?.sprite?.texture ?? go.GetComponent<Renderer>()?.material?.mainTexture;
+		if (tex != null) s += "  [" + tex.width + "x" + tex.height + "]";
+		Console.WriteLine(s);
+		for (int i = 0; i < go.transform.childCount; i++) Show(go.transform.GetChild(i).gameObject, depth + 1);
+	}
+}

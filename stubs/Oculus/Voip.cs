@@ -1,0 +1,9 @@
+// Stand-in for Oculus Platform's VoipAudioSourceHiLevel: one peer's voice; holds its AudioSource, plays nothing.
+using UnityEngine;
+
+public class VoipAudioSourceHiLevel : MonoBehaviour
+{
+	public ulong senderID;
+	public AudioSource audioSource;
+	void Awake() { audioSource = GetComponent<AudioSource>(); if (audioSource == null) audioSource = gameObject.AddComponent<AudioSource>(); }
+}

@@ -1,0 +1,20 @@
+// Stand-in for Unity's UnityEngine.EventSystems BaseEventData and PointerEventData: plain data the host fills.
+
+namespace UnityEngine.EventSystems
+{
+	public class BaseEventData
+	{
+		protected readonly EventSystem m_EventSystem;
+		// eventSystem may be null: the host taps without an EventSystem object in the scene.
+		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+		public Vector2 position, delta;
+		public GameObject pointerEnter, pointerPress;
+		public int clickCount;
+		public RaycastResult pointerCurrentRaycast;
+	}
+}

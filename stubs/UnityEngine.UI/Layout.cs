@@ -1,0 +1,27 @@
+// Stand-in for Unity's UnityEngine.UI ScrollRect, layout groups, LayoutRebuilder and GraphicRaycaster: hold settings, lay out and cast nothing.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class ScrollRect : UIBehaviour
+	{
+		public RectTransform content;
+		public Vector2 velocity;
+		public float horizontalNormalizedPosition, verticalNormalizedPosition;
+		public Vector2 normalizedPosition {
+			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+			set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
+		}
+	}
+
+	public abstract class LayoutGroup : UIBehaviour { }
+	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
+	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+	public static class LayoutRebuilder
+	{
+		public static void MarkLayoutForRebuild(RectTransform rect) { }
+	}
+
+	public class GraphicRaycaster : BaseRaycaster { }
+}

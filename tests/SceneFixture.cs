@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test builds the host's scene in a fresh data folder and shuts it down after.
+public abstract class SceneTest : IDisposable
+{
+	protected readonly string Data = Path.Combine(Path.GetTempPath(), "tordelin-test-" + Guid.NewGuid().ToString("N"));
+
+	protected void Start(Action beforeBuild = null)
+	{
+		StandIn.Exceptions.Clear();
+		beforeBuild?.Invoke();
+		Scene.Build(Data);
+		Program.Frames(10);
+	}
+
+	// Runs frames until the condition holds (the executors' worker threads need wall time too).
+	protected static bool RunUntil(Func<bool> done, int frames = 300)
+	{
+		for (int i = 0; i < frames && !done(); i++) Program.Frames(1);
+		return done();
+	}
+
+	public virtual void Dispose()
+	{
+		StandIn.Shutdown();
+		// The executors quit with their component, as at the end of a run; the next scene makes new ones.
+		foreach (var f in typeof(AsyncTaskExecutor).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+			if (f.FieldType == typeof(AysncTaskExecutorBacker)) f.SetValue(null, null);
+		try { Directory.Delete(Data, true); } catch (IOException) { }
+	}
+}

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class StartTests : SceneTest
+{
+	string[] MenuTexts() => GameObject.Find("SceneCanvas/FeedList").GetComponentsInChildren<ListButton>().Select(b => b.text.text).ToArray();
+
+	[Fact]
+	public void FeedMenuHoldsBundledFeedsAndAddedEntries()
+	{
+		Start();
+		Assert.Equal(new[] { "New Stories", "Cities", "Youtube", "My Photos" }, MenuTexts());
+	}
+
+	class ProbeTask : AsyncTask
+	{
+		public int BackgroundThread, PostThread;
+		public override void DoInBackground() { BackgroundThread = Thread.CurrentThread.ManagedThreadId; }
+		public override void OnPostExecute() { PostThread = Thread.CurrentThread.ManagedThreadId; }
+	}
+
+	[Fact]
+	public void ExecutorRunsBackgroundOffMainThreadAndPostOnThePump()
+	{
+		Start();
+		int main = Thread.CurrentThread.ManagedThreadId;
+		foreach (var executor in new[] { AsyncTaskExecutor.SequencialExecutor(), AsyncTaskExecutor.ConcurrentExecutor() })
+		{
+			var task = new ProbeTask();
+			executor.EnqueueTask(task);
+			Assert.True(RunUntil(() => task.PostThread != 0));
+			Assert.NotEqual(main, task.BackgroundThread);
+			Assert.Equal(main, task.PostThread);
+		}
+	}
+
+	[Fact]
+	public void SavedFeedCacheIsEncryptedAndReadBackByFeedSource()
+	{
+		Start();
+		string json = "{\"id\":\"f1\",\"title\":\"Cached\",\"albums\":[{\"id\":\"a1\",\"title\":\"Harbour\",\"totalNum\":1}]}";
+		var save = new DataSaveTask(json, Path.Combine(TordelinPluginBase.AppCachePath, "feed_f1.json"), null);
+		AsyncTaskExecutor.ConcurrentExecutor().EnqueueTask(save);
+		Assert.True(RunUntil(() => File.Exists(save.ThumbPath) && new FileInfo(save.ThumbPath).Length > 0));
+		Assert.DoesNotContain("Harbour", File.ReadAllText(save.ThumbPath));
+
+		var source = new FeedSource("f1");
+		Assert.True(RunUntil(() => source.Count() > 0));
+		Assert.Equal("a1", source.Albums[0].id);
+	}
+}
