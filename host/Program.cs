@@ -14,6 +14,8 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		string data = args.Length > 0 ? args[0] : System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tordelin");
+		if (Environment.GetEnvironmentVariable("TORDELIN_HOSTS") == null)
+			Console.WriteLine("stand-in server: " + ServerProcess.Start());
 		Scene.Build(data);
 		Frames(10);
 		Console.WriteLine("ready: tap <path> | button <name> | swipe <dir> | type <text> | wait <s> | show [path] | quit");

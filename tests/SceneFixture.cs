@@ -14,6 +14,7 @@ public abstract class SceneTest : IDisposable
 	protected void Start(Action beforeBuild = null)
 	{
 		StandIn.Exceptions.Clear();
+		ServerProcess.Start();
 		beforeBuild?.Invoke();
 		Scene.Build(Data);
 		Program.Frames(10);
