@@ -17,13 +17,13 @@ public abstract class SceneTest : IDisposable
 		ServerProcess.Start();
 		beforeBuild?.Invoke();
 		Scene.Build(Data);
-		Program.Frames(10);
+		Host.Frames(10);
 	}
 
 	// Runs frames until the condition holds (the executors' worker threads need wall time too).
 	protected static bool RunUntil(Func<bool> done, int frames = 300)
 	{
-		for (int i = 0; i < frames && !done(); i++) Program.Frames(1);
+		for (int i = 0; i < frames && !done(); i++) Host.Frames(1);
 		return done();
 	}
 

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public static class Program
+public static class Host
 {
 	public const float FrameTime = 1f / 30f;
 
