@@ -16,6 +16,7 @@ public static class Host
 		string data = args.Length > 0 ? args[0] : System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tordelin");
 		if (Environment.GetEnvironmentVariable("TORDELIN_HOSTS") == null)
 			Console.WriteLine("stand-in server: " + ServerProcess.Start());
+		StandIn.VRDeviceName = Environment.GetEnvironmentVariable("TORDELIN_DEVICE") ?? StandIn.VRDeviceName; // "Oculus", "daydream" or "cardboard"
 		Scene.Build(data);
 		Frames(10);
 		Console.WriteLine("ready: tap <path> | button <name> | swipe <dir> | type <text> | wait <s> | show [path] | quit");
@@ -51,22 +52,38 @@ public static class Host
 			case "": return true;
 			case "quit": return false;
 			case "tap":
-				var go = GameObject.Find(arg) ?? throw new ArgumentException("no active object " + arg);
+				var go = GameObject.Find(arg) ?? ByText(arg) ?? throw new ArgumentException("no active object " + arg);
 				if (!ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler))
 					foreach (var h in go.GetComponents<ITouchpadTapHandler>()) h.OnTap();
 				break;
 			case "button":
+				if (Enum.TryParse(arg, true, out KeyCode key)) { Input.SetKey(key, true); Input.SetKey(key, false); break; } // the phone's back key: Escape
 				var b = (OVRInput.Button)Enum.Parse(typeof(OVRInput.Button), arg, true);
 				OVRInput.SetDown(b); Frames(1); OVRInput.SetUp(b);
 				break;
 			case "swipe":
-				OVRTouchpad.Raise((OVRTouchpad.TouchEvent)Enum.Parse(typeof(OVRTouchpad.TouchEvent), arg, true));
+				var ev = (OVRTouchpad.TouchEvent)Enum.Parse(typeof(OVRTouchpad.TouchEvent), arg, true);
+				if (ev == OVRTouchpad.TouchEvent.Up || ev == OVRTouchpad.TouchEvent.Down)
+				{
+					// A vertical swipe is also the finger's stroke on the touchpad: down at the centre, moved, up.
+					OVRInput.SetAxis(OVRInput.Axis2D.PrimaryTouchpad, Vector2.zero); OVRInput.SetDown(OVRInput.Touch.PrimaryTouchpad); Frames(1);
+					OVRInput.SetAxis(OVRInput.Axis2D.PrimaryTouchpad, new Vector2(0, ev == OVRTouchpad.TouchEvent.Up ? 0.6f : -0.6f)); Frames(8);
+					OVRInput.SetUp(OVRInput.Touch.PrimaryTouchpad); OVRInput.SetAxis(OVRInput.Axis2D.PrimaryTouchpad, Vector2.zero);
+				}
+				OVRTouchpad.Raise(ev);
 				break;
 			case "type":
 				(UnityEngine.Object.FindObjectOfType<KeyboardManager>() ?? throw new InvalidOperationException("no keyboard")).Enter(arg);
 				break;
 			case "wait":
-				Frames((int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) / FrameTime));
+				// Frames keep to the wall clock here: some code times itself with DateTime.Now.
+				var clock = System.Diagnostics.Stopwatch.StartNew();
+				for (int i = 1, n = (int)(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) / FrameTime); i <= n; i++)
+				{
+					Frames(1);
+					int ahead = (int)(i * FrameTime * 1000 - clock.ElapsedMilliseconds);
+					if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+				}
 				return true;
 			case "show":
 				Show(arg);
@@ -76,6 +93,19 @@ public static class Host
 		}
 		Frames(5);
 		return true;
+	}
+
+	// "parent/Label": the active child of parent whose Text reads Label (clones share one name).
+	static GameObject ByText(string path)
+	{
+		int cut = path.LastIndexOf('/');
+		var p = cut > 0 ? GameObject.Find(path.Substring(0, cut)) : null;
+		for (int i = 0; p != null && i < p.transform.childCount; i++)
+		{
+			var c = p.transform.GetChild(i).gameObject;
+			if (c.activeInHierarchy && c.GetComponentInChildren<Text>()?.text == path.Substring(cut + 1)) return c;
+		}
+		return null;
 	}
 
 	// Prints the active objects under path with their Text values and displayed textures' sizes.
@@ -92,7 +122,7 @@ public static class Host
 		string s = new string(' ', depth * 2) + go.name;
 		var text = go.GetComponent<Text>();
 		if (text != null && !string.IsNullOrEmpty(text.text)) s += "  \"" + text.text + "\"";
-		Texture tex = go.GetComponent<RawImage>()?.texture ?? go.GetComponent<Image>()?.sprite?.texture ?? go.GetComponent<Renderer>()?.material?.mainTexture;
+		Texture tex = go.GetComponent<RawImage>()?.texture ?? go.GetComponent<Image>()?.overrideSprite?.texture ?? go.GetComponent<Renderer>()?.material?.mainTexture;
 		if (tex != null) s += "  [" + tex.width + "x" + tex.height + "]";
 		Console.WriteLine(s);
 		for (int i = 0; i < go.transform.childCount; i++) Show(go.transform.GetChild(i).gameObject, depth + 1);

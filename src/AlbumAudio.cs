@@ -91,6 +91,7 @@ public class AlbumAudio : BasePlayer
     }
 
     public override void Play(){
+        WaitingStart = false;
         player.Play();
     }
     public override void Pause(){

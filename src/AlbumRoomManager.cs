@@ -174,9 +174,8 @@ public class AlbumRoomManager : MonoBehaviour
 
     void OnMediaChanged(MediaDataEntry media)
     {
-        _media = media;
-
         if (Recording) StopRecordAvatar();
+        _media = media;
     }
 
     Dictionary<ulong, OvrAvatar> avatarDict;

@@ -130,7 +130,7 @@ public class ApiLocalStorage {
 					FavedAlbums = favedAlbums
 				};
 				string json = JsonConvert.SerializeObject(localData, 
-					new JsonSerializerSettings (){ NullValueHandling = NullValueHandling.Ignore });
+					new JsonSerializerSettings (){ NullValueHandling = NullValueHandling.Ignore, ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
 				File.WriteAllText(DataStorageFilePath(), json);
 			}catch (Exception e) {
 				TordelinPlugin.LogDebug ("failed to load api local data store."+e);

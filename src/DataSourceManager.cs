@@ -19,7 +19,7 @@ public class DataSourceManager
 
 		localSource = new FileExplorer();
 		// Each folder is scanned by its own task, and the results are merged.
-		localSource.SearchFolders = new string[]{ TordelinPluginBase.ExtDcimPath, TordelinPluginBase.ExtPicturesPath, "/sdcard/Oculus/360Photos"};
+		localSource.SearchFolders = new string[]{ TordelinPluginBase.ExtDcimPath, TordelinPluginBase.ExtPicturesPath, StandIn.ExternalStoragePath + "/Oculus/360Photos"};
 	}
 
 	public static DataSourceManager Instance {
@@ -325,6 +325,10 @@ public class PanoImageFile:IComparable<PanoImageFile>,IPanoImageItem{
 		// EyeDatas[0] alone; for mono every pointer in EyeDatas is released.
 		if (Stereo) {
 			FilePtrs = new IntPtr[]{ EyeDatas [0] };
+			// A top-right/bottom-left pano has the right eye on top.
+			if (PanoType == TordelinPluginBase.PanoMediaType.Stereo_TopRightBottomLeft) {
+				Array.Reverse (EyeDatas);
+			}
 		} else {
 			FilePtrs = EyeDatas;
 		}

@@ -14,7 +14,7 @@ public class DirectoryScanTask : AsyncTask
 
         private string[] SkipDir = {".thumbnails", ".THUMBNAILS", ".thumbs", ".THUMBS"};
 
-        private string[] JpegExt = { "jpg", "JPG", "jpeg", "JPEG" };
+        private string[] JpegExt = { ".jpg", ".JPG", ".jpeg", ".JPEG" };
 
         public DirectoryScanTask(string path, PanoImageDetect typeDelegate, System.Action<System.Collections.Generic.List<PanoImageFile>> action)
         {

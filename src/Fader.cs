@@ -87,7 +87,7 @@ public class Fader : MonoBehaviour {
 
     private void FadeFinished() {
         if (callback != null) {
-            callback(this, false);
+            callback(this, true);
             // Cleared so that a later fade cannot invoke it again.
             callback = null;
         }

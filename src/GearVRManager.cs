@@ -285,8 +285,13 @@ public class GearVRManager : MonoBehaviour {
 					};
 
 					VerifyPurchase (p, albumId, mediaId, cb);
+				} else {
+					numItems--; // only the verified SKUs report back
 				}
 
+			}
+			if (numItems == 0 && callback != null) {
+				callback ();
 			}
 		});
 	}

@@ -130,8 +130,7 @@ public class ListPanel : MonoBehaviour {
     }
 
     /// <summary>
-    /// Changes only the highlight. SelectedIndex keeps its old value, so navigation continues from
-    /// there.
+    /// Highlights the cell at idx and makes it the selected one.
     /// </summary>
     public void SelectIndex(int idx)
     {
@@ -139,5 +138,6 @@ public class ListPanel : MonoBehaviour {
         {
             Cells[i].IsSelected = (i == idx);
         }
+        SelectedIndex = idx;
     }
 }

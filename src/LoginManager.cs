@@ -127,7 +127,7 @@ public class LoginManager {
         Evmeria.Tordelin.Api.ApiCentral.SendOculusRegisterRequest(oid, args, (req, resp, d) => {
             string err_msg = null;
 
-            if (resp == null || resp.IsSuccess) {
+            if (resp == null || !resp.IsSuccess) {
                 err_msg = Evmeria.Tordelin.Api.ApiCentral.DescriptionForRequest(req, resp);
             }
 
@@ -186,7 +186,7 @@ public class LoginManager {
         Evmeria.Tordelin.Api.ApiCentral.SendGoogleRegisterRequest(googleAccount.userId, args, (req, resp, d) => {
             string err_msg = null;
 
-            if (resp == null || resp.IsSuccess) {
+            if (resp == null || !resp.IsSuccess) {
                 err_msg = Evmeria.Tordelin.Api.ApiCentral.DescriptionForRequest(req, resp);
             }
 
@@ -208,7 +208,7 @@ public class LoginManager {
         Evmeria.Tordelin.Api.ApiCentral.SendAppleIAPRegisterRequest(
 			iap, (req, resp, d) => {
             string err_msg = null;
-            if (resp == null || resp.IsSuccess) {
+            if (resp == null || !resp.IsSuccess) {
                 err_msg = Evmeria.Tordelin.Api.ApiCentral.DescriptionForRequest(req, resp);
             }
 

@@ -303,7 +303,8 @@ public class MoviePlayerSample : BasePlayer
     }
     public override void Play()
     {
-        if (videoPaused == false)
+        // Starts a prepared video whether it is paused, held by the start gate or completed.
+        if (startedVideo)
         {
 			TordelinPlugin.LogDebug("movie player start");
             videoPaused = false;

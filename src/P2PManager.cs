@@ -61,7 +61,7 @@ public class P2PManager
 
     public void ConnectTo(List<UInt64> userIds)
     {
-        remoteIds.AddRange(userIds);
+        remoteIds = new List<UInt64>(userIds);
 
         // remove disconnected
         List<P2PPeer> peersToRemove = new List<P2PPeer>();
@@ -115,6 +115,8 @@ public class P2PManager
             {
                 Voip.Stop(peer.ID);
             }
+            peers.Remove(peer);
+            IdToPeer.Remove(peer.ID);
         }
     }
 
@@ -160,9 +162,9 @@ public class P2PManager
         }
         Debug.LogFormat("Connection state to {0} changed to {1}", msg.Data.ID, msg.Data.State);
         if (peers == null || peers.Count == 0) return;
-        if (remoteIds.Contains(msg.Data.ID))
+        P2PPeer peer;
+        if (IdToPeer.TryGetValue(msg.Data.ID, out peer))
         {
-            var peer = IdToPeer[msg.Data.ID];
             peer.State = msg.Data.State;
 
             if (peer.State == PeerConnectionState.Timeout)

@@ -37,9 +37,8 @@ public class PlaybackManager : PanoComponent
         this.InfoCanvasRef = this.PhotoSphere.InfoCanvasRef;
 		androidMediaPlayer.CanPlayerStart += new BasePlayer.CanPlayerStartCallback(CanPlayerStart);
 		musicPlayer.CanPlayerStart += new BasePlayer.CanPlayerStartCallback(CanPlayerStart);
-		// The completion callback is registered only on the video player, so looping is driven
-		// only by it.
 		androidMediaPlayer.CompletionCallback += new BasePlayer.PlayerCompletionCallback(OnPlaybackCompletion);
+		musicPlayer.CompletionCallback += new BasePlayer.PlayerCompletionCallback(OnPlaybackCompletion);
 	}
 
     private void OnPlaybackCompletion(BasePlayer p)
@@ -55,7 +54,7 @@ public class PlaybackManager : PanoComponent
             CurrentData.ShouldLoop == true)
         {
             TordelinPlugin.LogDebug("restart taglink play");
-            Player.Play(); //loop the audio
+            p.Play(); //loop the audio
         }
     }
     
@@ -138,17 +137,18 @@ public class PlaybackManager : PanoComponent
 
         MediaDataEntry entry = album.PanoImageItemAt(0) as MediaDataEntry;
         var file = entry.MediaFileForShpere();
-        // Pending playback resumes only after the first sphere file is downloaded. It resumes only
-        // when the player is waiting for permission to start.
+        // Pending playback resumes only after the first sphere file is downloaded, on whichever
+        // player is waiting for permission to start.
         if (file.isDownloaded() == false)
         {
             return;
         }
         
-        if ( Player.WaitingStart)
+        foreach (BasePlayer p in new BasePlayer[] { Player, musicPlayer })
+        if (p.WaitingStart)
         {
 			TordelinPlugin.LogDebug("start play pending media");
-            Player.Play();
+            p.Play();
         }
     }
 
@@ -156,13 +156,13 @@ public class PlaybackManager : PanoComponent
     {
 		TordelinPlugin.LogDebug("[PlaybackManager]PlayTagLink");
 		
-		IPanoImageItem item = this.Item;
+		IPanoImageItem item = this.Media; // OnMediaChanged comes before OnItemChanged, so Item is still the previous one
 		data.GetDecodedLink(delegate(string link, string error)
 		{
             TordelinPlugin.LogDebug(string.Format("[PlaybackManager] got link:{0} error:{1}", link, error));
-            // Link decoding is asynchronous. A result that arrives after the item changed, or
+            // Link decoding is asynchronous. A result that arrives after the media changed, or
             // after the album was cleared, is dropped.
-            if (this.Item != item)
+            if (this.Media != item)
             {
                 return;
             }

@@ -41,11 +41,15 @@ public class SceneCanvas : Menu
 		if (inputHandler != null)
 			inputHandler.OnInputEvent += OnInputEvent;
 		OVRTouchpad.TouchHandler += OnTouchHandler;
+		// Debug mode shows the app in its red colours.
+		AppColor.ChangeColor (DebugManager.isDebugMode);
+		DebugManager.OnDebugModeChanged += AppColor.ChangeColor;
 	}
 
 	void OnDestroy()
 	{
 		OVRTouchpad.TouchHandler -= OnTouchHandler;
+		DebugManager.OnDebugModeChanged -= AppColor.ChangeColor;
 	}
 
 	void Start()

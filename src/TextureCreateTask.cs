@@ -101,7 +101,7 @@ public class JpegDecodingTask : AsyncTask  {
             Size[1] = wh;
             Datas[1] = new IntPtr(Datas[0].ToInt64() + wh.Width * wh.Height * 4);
         }
-        Success = true;
+        Success = Array.TrueForAll(Datas, d => d != IntPtr.Zero);
     }
 
     public override void OnPostExecute()
@@ -165,7 +165,7 @@ public class EquiRectangularPanoJpegDecodingAndScalingTask : JpegDecodingTask
             Datas[idx] = TordelinPluginBase.JpegLoadAndScaleToSize(Paths[idx], Size[idx].Width, Size[idx].Height);
             TordelinPlugin.LogDebug("decoding done, native pointer: " + Datas[idx].ToString("x") + ", WxH=" + Size[idx].Width + "x" + Size[idx].Height);
         }
-        Success = true;
+        Success = Array.TrueForAll(Datas, d => d != IntPtr.Zero);
     }
 }
 

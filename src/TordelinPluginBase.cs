@@ -484,7 +484,7 @@ public class TordelinPluginBase
     }
 
     /// <summary>
-    /// Cardboard Camera XMP (GImage) first, then GPano equirectangular metadata, then the shape:
+    /// Cardboard Camera XMP (GImage:Data with a GPano crop) first, then GPano equirectangular metadata, then the shape:
     /// 2:1 is a mono pano, 1:1 a top(left)/bottom(right) stereo pano; anything else Unspecified.
     /// </summary>
     public static PanoMediaType DetectPanoType(string path)
@@ -495,7 +495,8 @@ public class TordelinPluginBase
             using (var s = OpenRead(path))
                 if (!ReadJpegHeader(s, out w, out h, out xmp))
                     return PanoMediaType.Unspecified;
-            if (xmp.Contains("http://ns.google.com/photos/1.0/image/") || xmp.Contains("GImage:Data"))
+            // the right eye image and its crop (GImage:Data alone is e.g. a Lens Blur photo's original)
+            if (XmpValue(xmp, "GImage:Data") != null && XmpInt(xmp, "CroppedAreaImageWidthPixels") > 0)
                 return PanoMediaType.CardboardCameraPano;
             var proj = XmpValue(xmp, "GPano:ProjectionType");
             if ((proj != null && proj.Equals("equirectangular", StringComparison.OrdinalIgnoreCase)) || XmpInt(xmp, "FullPanoWidthPixels") > 0)

@@ -69,7 +69,7 @@ public class VideoPlaybackManager : PanoComponent
 		PhotoSphere.cubemapController.Hide ();
 		YoutubeDecodeTask task = new YoutubeDecodeTask (item.webUrl, (YoutubeDecodeTask obj) => {
 			Loading = false;
-			if (!string.IsNullOrEmpty (obj.error)) {
+			if (!obj.Success) {
 				playerController.ShowLoading (obj.error);
 			} else {
 				playerController.HideLoading ();

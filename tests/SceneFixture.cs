@@ -27,12 +27,24 @@ public abstract class SceneTest : IDisposable
 		return done();
 	}
 
-	public virtual void Dispose()
+	public virtual void Dispose() => Stop(true);
+
+	// The app's next start on the same data folder: this scene shuts down as at the end of a run.
+	protected void Restart(Action beforeBuild = null) { Stop(false); Start(beforeBuild); }
+
+	void Stop(bool delete)
 	{
 		StandIn.Shutdown();
+		// Finalizers of this scene's textures queue on the executors, so they run before those go.
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
 		// The executors quit with their component, as at the end of a run; the next scene makes new ones.
 		foreach (var f in typeof(AsyncTaskExecutor).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
 			if (f.FieldType == typeof(AysncTaskExecutorBacker)) f.SetValue(null, null);
-		try { Directory.Delete(Data, true); } catch (IOException) { }
+		// So do the data sources (their files and requests belong to this scene's data folder).
+		typeof(DataSourceManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		// The scene's FeedList subscribed to this static event; the next scene subscribes its own.
+		typeof(DebugManager).GetField("OnDebugModeChanged", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		if (delete) try { Directory.Delete(Data, true); } catch (IOException) { }
 	}
 }

@@ -11,9 +11,10 @@ public class StartTests : SceneTest
 	string[] MenuTexts() => GameObject.Find("SceneCanvas/FeedList").GetComponentsInChildren<ListButton>().Select(b => b.text.text).ToArray();
 
 	[Fact]
-	public void FeedMenuHoldsBundledFeedsAndAddedEntries()
+	public void SceneStartsCleanWithBundledFeedsAndAddedEntries()
 	{
 		Start();
+		Assert.Empty(StandIn.Exceptions);
 		Assert.Equal(new[] { "New Stories", "Cities", "Youtube", "My Photos" }, MenuTexts());
 	}
 

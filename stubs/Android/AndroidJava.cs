@@ -17,7 +17,8 @@ namespace UnityEngine
 		readonly IntPtr raw = new IntPtr(Interlocked.Increment(ref lastHandle));
 		readonly Dictionary<string, object> state = new Dictionary<string, object>();
 		bool playing, rendered; // android.media.MediaPlayer: a clock only, no media is decoded
-		int posMs;
+		int posMs, durMs; // the length is the source's "duration=<seconds>" query value, else 60 s
+		static readonly List<AndroidJavaObject> players = new List<AndroidJavaObject>();
 		float startedAt;
 
 		public AndroidJavaObject(string className, params object[] args) { cls = className.Replace('/', '.'); }
@@ -61,10 +62,15 @@ namespace UnityEngine
 				{
 					case "setOnPreparedListener": case "setOnInfoListener": case "setOnErrorListener":
 					case "setOnCompletionListener": case "setOnSeekCompleteListener": state[m] = a[0]; return null;
-					case "setDataSource": state[m] = a[0]; return null;
+					case "setDataSource":
+						state[m] = a[0]; posMs = 0;
+						var d = System.Text.RegularExpressions.Regex.Match(a[0] as string ?? "", @"[?&]duration=(\d+)");
+						durMs = d.Success ? int.Parse(d.Groups[1].Value) * 1000 : 60000;
+						if (!players.Contains(this)) players.Add(this);
+						return null;
 					case "prepareAsync": rendered = false; Fire("setOnPreparedListener", "onPrepared", this); return null;
 					case "start":
-						if (!playing) { playing = true; startedAt = Time.time; }
+						if (!playing) { playing = true; startedAt = Time.time; if (posMs >= durMs) posMs = 0; }
 						if (!rendered) { rendered = true; Fire("setOnInfoListener", "onInfo", this, 3, 0); } // MEDIA_INFO_RENDERING_START
 						return null;
 					case "pause": posMs = Position(); playing = false; return null;
@@ -78,6 +84,13 @@ namespace UnityEngine
 		}
 
 		int Position() { return posMs + (playing ? (int)((Time.time - startedAt) * 1000) : 0); }
+
+		// Reaching the end stops the clock there and calls the completion listener.
+		internal static void TickPlayers()
+		{
+			foreach (var p in players)
+				if (p.playing && p.Position() >= p.durMs) { p.posMs = p.durMs; p.playing = false; p.Fire("setOnCompletionListener", "onCompletion", p); }
+		}
 
 		void Fire(string listener, string method, params object[] args)
 		{
@@ -112,6 +125,7 @@ namespace UnityEngine
 		// Host-facing: call once per frame on the main thread; delivers the Java side's callbacks queued before the call.
 		public static void RunPending()
 		{
+			AndroidJavaObject.TickPlayers();
 			int n;
 			lock (pending) n = pending.Count;
 			while (n-- > 0)

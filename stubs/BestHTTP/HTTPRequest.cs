@@ -27,7 +27,7 @@ namespace BestHTTP
 
 	public static class HTTPUpdateDelegator
 	{
-		// true: callbacks run on the worker thread that finished the request; false: HTTPManager.OnUpdate delivers them.
+		// true: callbacks run on worker threads, one at a time as on BestHTTP's own update thread; false: HTTPManager.OnUpdate delivers them.
 		public static volatile bool IsThreaded;
 	}
 
@@ -72,7 +72,7 @@ namespace BestHTTP
 		// Host redirects for tests: host (or "*") -> "127.0.0.1:port"; when non-empty it replaces TORDELIN_HOSTS.
 		public static readonly Dictionary<string, string> HostMap = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		static HttpClient client;
-		static readonly object gate = new object();
+		static readonly object gate = new object(), delivering = new object();
 		static readonly ConcurrentQueue<HTTPRequest> finished = new ConcurrentQueue<HTTPRequest>();
 
 		// Builds the shared client with the current Proxy.
@@ -107,7 +107,8 @@ namespace BestHTTP
 					catch (OperationCanceledException) when (cts.IsCancellationRequested) { r.State = HTTPRequestStates.TimedOut; }
 					catch (Exception e) { r.Exception = e; r.State = HTTPRequestStates.Error; Logger?.Log(r.Uri + ": " + e.Message); }
 				}
-				if (HTTPUpdateDelegator.IsThreaded) Deliver(r); else finished.Enqueue(r);
+				if (!HTTPUpdateDelegator.IsThreaded) finished.Enqueue(r);
+				else lock (delivering) Deliver(r);
 			});
 		}
 

@@ -67,7 +67,8 @@ namespace Oculus.Platform
 		internal readonly ulong owner = Core.CurrentUserID;
 		internal Request(Message m) { message = m; }
 		public ulong RequestID { get { return message.RequestID; } }
-		public Request OnComplete(Message.Callback cb) { Callback.Post(owner, () => cb(message)); return this; }
+		// The answer comes on the frame after the next, as a round trip's would (an object made with the request has run its Start).
+		public Request OnComplete(Message.Callback cb) { Callback.Post(owner, () => Callback.Post(owner, () => cb(message))); return this; }
 		internal static Request<T> Ok<T>(T data) { return new Request<T>(new Message<T>(data)); }
 		internal static Request<T> Fail<T>(int code, string msg) { return new Request<T>(new Message<T>(default(T), new Error(code, msg))); }
 	}
@@ -75,7 +76,7 @@ namespace Oculus.Platform
 	public class Request<T> : Request
 	{
 		internal Request(Message<T> m) : base(m) { }
-		public Request<T> OnComplete(Message<T>.Callback cb) { var m = (Message<T>)message; Callback.Post(owner, () => cb(m)); return this; }
+		public Request<T> OnComplete(Message<T>.Callback cb) { var m = (Message<T>)message; Callback.Post(owner, () => Callback.Post(owner, () => cb(m))); return this; }
 	}
 
 	public static class Entitlements

@@ -28,7 +28,7 @@ namespace UnityEngine
 			PlayerPrefs.Reload();
 		}
 
-		// One player-loop tick: Start, Update, Invoke timers, coroutines, LateUpdate, end of frame, destroys.
+		// One player-loop tick: Start, FixedUpdate, Update, Invoke timers, coroutines, LateUpdate, end of frame, destroys.
 		public static void Frame(float deltaTime) => Loop.Frame(deltaTime);
 
 		// Builds an asset (a prefab): objects made inside build get no lifecycle and are not in the scene; Instantiate it.
@@ -270,6 +270,8 @@ namespace UnityEngine
 				foreach (var mb in Behaviours())
 					if (!mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) { mb.started = true; again = true; Call(mb, "Start"); }
 			}
+			// FixedUpdate once a frame (the physics step is not simulated).
+			foreach (var mb in Behaviours()) if (mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "FixedUpdate");
 			foreach (var mb in Behaviours()) if (mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "Update");
 
 			foreach (var inv in invokes.ToArray())

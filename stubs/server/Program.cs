@@ -64,6 +64,7 @@ object FileJson(string id, int w, int h, string mime) => new { id, addedAt = t0,
 IEnumerable<(string comp, string res)> Comps(MediaD m)
 {
     yield return ("VR_THUMBNAIL", "original");
+    if (m.premium) yield break; // premium media: the preview only, since no caller ever has paid
     foreach (var r in m.res ?? [2048, 4096])
         if (m.type == "stereo") { yield return ("LEFT_EYE", "w_" + r); yield return ("RIGHT_EYE", "w_" + r); }
         else yield return ("VR_JPG", "w_" + r);
@@ -292,7 +293,50 @@ app.MapGet("/box/video/{id}", (string id, HttpRequest r) => vids.videos.FirstOrD
 app.MapGet("/vi/{id}/{name}", (string id, string name) =>
     vids.videos.Any(v => v.id == id) && thumbs.FirstOrDefault(t => t.name + ".jpg" == name) is { name: not null } t
         ? Results.Bytes(Cached(id + name, () => Jpeg(t.w, t.h, "VR_JPG", Seed(id))), "image/jpeg") : Results.NotFound());
-// The video site's search (/results) and watch (/watch) pages that the Lua scripts read go here (later).
+// The video site's search (/results) and watch (/watch) pages that the Lua scripts (src/Resources) read.
+string H(string s) => System.Net.WebUtility.HtmlEncode(s);
+string Lockup(string kind, string href, string title, string extra, string desc, string byHref, string by, params string[] meta) =>
+    $"<li><div class=\"yt-lockup yt-lockup-{kind}\"><a class=\"yt-uix-tile-link\" href=\"{H(href)}\">{H(title)}</a>{extra}" +
+    $"<div class=\"yt-lockup-byline\"><a href=\"{H(byHref)}\">{H(by)}</a></div><ul class=\"yt-lockup-meta-info\">{string.Concat(meta.Select(m => $"<li>{H(m)}</li>"))}</ul>" +
+    $"<div class=\"yt-lockup-description\">{H(desc)}</div></div></li>";
+// Words of search_query all in a video's title, description or channel; filter=video|channel|playlist; upload_date; 20 per page.
+app.MapGet("/results", (HttpRequest r) =>
+{
+    var words = r.Query["search_query"].ToString().ToLowerInvariant().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    int days = r.Query["upload_date"].ToString() switch { "today" => 1, "week" => 7, "month" => 31, "year" => 366, _ => int.MaxValue };
+    var hit = vids.videos.Where(v => words.Length > 0 && words.All((v.title + " " + v.desc + " " + v.channelTitle).ToLowerInvariant().Contains)
+        && (DateTime.UtcNow - DateTime.Parse(v.uploaded)).TotalDays < days).ToList();
+    var items = (r.Query["filter"].ToString() switch
+    {
+        "channel" => hit.DistinctBy(v => v.channel).Select(v => Lockup("channel", "/channel/" + v.channel, v.channelTitle, "", "", "/channel/" + v.channel, v.channelTitle,
+            $"{vids.videos.Count(x => x.channel == v.channel)} videos", $"{Seed(v.channel) % 90000:N0} subscribers")),
+        "playlist" => hit.SelectMany(v => v.playlists).Distinct().Select(p => Lockup("playlist", "/playlist?list=" + p, vids.playlists[p],
+            $"<span class=\"formatted-video-count-label\">{vids.videos.Count(v => v.playlists.Contains(p))} videos</span>", "", "/channel/" + vids.videos.First(v => v.playlists.Contains(p)).channel,
+            vids.videos.First(v => v.playlists.Contains(p)).channelTitle)),
+        _ => hit.Select(v => Lockup("video", "/watch?v=" + v.id, v.title, $"<span class=\"video-time\">{v.secs / 60}:{v.secs % 60:00}</span>", v.desc, "/channel/" + v.channel, v.channelTitle, Ago(v.uploaded), $"{v.views:N0} views"))
+    }).ToList();
+    int page = Math.Max(1, int.TryParse(r.Query["page"], out var pg) ? pg : 1), pages = (items.Count + 19) / 20;
+    var pager = Enumerable.Range(1, pages).Where(p => pages > 1 && p != page).Select(p => $"<a href=\"{H("/results" + QueryString.Create(r.Query.Where(k => k.Key != "page")
+        .Select(k => KeyValuePair.Create(k.Key, (string?)k.Value.ToString())).Append(KeyValuePair.Create("page", (string?)p.ToString()))))}\">{p}</a>");
+    return Results.Content($"<!DOCTYPE html><html><head><title>{H(r.Query["search_query"].ToString())} - YouTube</title></head><body><ol class=\"item-section\">" +
+        string.Concat(items.Skip((page - 1) * 20).Take(20)) + $"</ol><div class=\"search-pager\">{string.Concat(pager)}</div></body></html>", "text/html");
+});
+// The watch page: ytInitialPlayerResponse (as YoutubeLight and the parser read it) lists the muxed formats; stream URLs carry duration=.
+(int tag, string mime, string label)[] formats = [(17, "video/3gpp", "144p"), (36, "video/3gpp", "240p"), (18, "video/mp4", "360p"), (22, "video/mp4", "720p")];
+app.MapGet("/watch", (HttpRequest r) =>
+{
+    var v = vids.videos.FirstOrDefault(x => x.id == r.Query["v"]);
+    object pr = v == null ? new { playabilityStatus = new { status = "ERROR", reason = "Video unavailable" } } : new
+    {
+        playabilityStatus = new { status = "OK" },
+        videoDetails = new { videoId = v.id, v.title, lengthSeconds = v.secs.ToString(), channelId = v.channel, shortDescription = v.desc, viewCount = v.views.ToString(), author = v.channelTitle },
+        streamingData = new { formats = formats.Select(f => new { itag = f.tag, url = $"{Self(r)}/videoplayback?id={v.id}&itag={f.tag}&duration={v.secs}", mimeType = f.mime, qualityLabel = f.label }) }
+    };
+    return Results.Content($"<!DOCTYPE html><html><head><title>{H(v?.title ?? "YouTube")}</title></head><body><div id=\"player\"></div>" +
+        $"<script>var ytInitialPlayerResponse = {JsonSerializer.Serialize(pr, json)};</script></body></html>", "text/html");
+});
+app.MapGet("/videoplayback", (HttpRequest r) => vids.videos.Any(v => v.id == r.Query["id"]) && formats.Any(f => f.tag.ToString() == r.Query["itag"])
+    ? Results.Bytes(new byte[4096], "video/mp4") : Results.NotFound()); // placeholder bytes: the player stand-in decodes nothing
 
 // ---- Audio resolve service (https://api.soundcloud.com/resolve?url=..&client_id=..) ----
 string Key(string? u) => (u ?? "").Split("://")[^1].TrimEnd('/').ToLowerInvariant();

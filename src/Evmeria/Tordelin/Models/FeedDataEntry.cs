@@ -12,7 +12,7 @@ namespace Evmeria.Tordelin.Models
 		public string title;
 		[JsonProperty("privacy")]
 		public PrivacyPolicy Privacy;
-		public string createdBy;
+		public AccountDataEntry createdBy;
 		public long addedAt;
 		public long cacheTs;
 	}

@@ -35,10 +35,10 @@ namespace Evmeria.Youtube.Support
         }
 
         /// <summary>
-        /// Finds the target in knownResolutionTagIds and scans from there: NEXT_HIGHEST_RESOLUTION
-        /// toward the start of the array, NEXT_LOWEST_RESOLUTION toward the end. An unknown target
+        /// Finds the target in knownResolutionTagIds and scans from there: NEXT_LOWEST_RESOLUTION
+        /// toward the start of the array, NEXT_HIGHEST_RESOLUTION toward the end. An unknown target
         /// makes the scan cover the whole array. For example, target 22 with 18 and 36 available
-        /// gives "18" for NEXT_HIGHEST_RESOLUTION. With no hit it returns the first available key,
+        /// gives "18" for NEXT_LOWEST_RESOLUTION. With no hit it returns the first available key,
         /// or null if there is none.
         /// </summary>
         public static string GetSupportedFallbackId(int targetId, FallbackType fallbackType, Dictionary<string, string> availableFmts)
@@ -53,7 +53,7 @@ namespace Evmeria.Youtube.Support
                     break;
                 }
             }
-            if (fallbackType == FallbackType.NEXT_HIGHEST_RESOLUTION)
+            if (fallbackType == FallbackType.NEXT_LOWEST_RESOLUTION)
             {
                 for (int i = (index < 0) ? resCount - 1 : index; i >= 0; i -= 1)
                 {
@@ -64,7 +64,7 @@ namespace Evmeria.Youtube.Support
                     }
                 }
             }
-            else if (fallbackType == FallbackType.NEXT_LOWEST_RESOLUTION)
+            else if (fallbackType == FallbackType.NEXT_HIGHEST_RESOLUTION)
             {
                 for (int i = (index < 0) ? 0 : index; i < resCount; i += 1)
                 {

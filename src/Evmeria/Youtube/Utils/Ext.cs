@@ -178,10 +178,10 @@ namespace Evmeria.Youtube.Utils {
     public static class YtbExt {
 
         /// <summary>
-        /// Returns group 1, the text after "/watch?v=", or null when the link lacks it.
+        /// Returns group 1, the id after "/watch?v=" up to the next '&' or '#', or null when the link lacks it.
         /// </summary>
         public static string extract_video_id(string link) {
-            string pattern = @".*/watch\?v=(.+)";
+            string pattern = @".*/watch\?v=([^&#]+)";
             var m = Regex.Match (link, pattern);
             if (m.Success) {
                 Debug.LogFormat ("match vid: {0} from {1}", m.Value, link);

@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Open a feed (grid, covers, pages) and view an online album (sphere, cubemap, stereo, premium gate).
+public class ViewerTests : SceneTest
+{
+	const int Long = 3000; // downloads and decodes take wall time on a busy machine
+	const string Grid = "SceneCanvas/MainContent/PageView/Cell";
+	static PageView View => GameObject.Find("SceneCanvas/MainContent/PageView").GetComponent<PageView>();
+	static string CellTitle(int i) => GameObject.Find(Grid + i + "/text")?.GetComponent<Text>().text;
+	static Texture CellTex(int i) => GameObject.Find(Grid + i + "/thumbImage")?.GetComponent<Image>().overrideSprite?.texture;
+	static Texture Shown(string path) => GameObject.Find("PhotoSphere/" + path).GetComponent<Renderer>().material.mainTexture;
+	static InfoCanvas Info => UnityEngine.Object.FindObjectOfType<InfoCanvas>();
+	static void Page(string button) => Host.Command("tap SceneCanvas/MainContent/PageControl/" + button + "/Button");
+
+	void OpenAlbum(int cell)
+	{
+		Start();
+		Assert.True(RunUntil(() => CellTex(cell) != null, Long));
+		Host.Command("tap " + Grid + cell);
+		Assert.True(RunUntil(() => Shown("Sphere/Left") != null, Long));
+	}
+
+	[Fact]
+	public void FeedOpensWithCoversAndPagesMove()
+	{
+		Start();
+		Assert.True(RunUntil(() => CellTex(5) != null, Long));
+		Assert.Equal("Harbour at Dusk", CellTitle(0));
+		Assert.Equal((240, 120), (CellTex(0).width, CellTex(0).height)); // the cover fitted into 240x160
+		Page("Next");
+		Assert.Equal("Bridge", CellTitle(0));
+		Page("Prev");
+		Assert.Equal("Harbour at Dusk", CellTitle(0));
+		// The last of the four pages the first server page fills asks the server for the next one.
+		Page("Last");
+		Assert.True(RunUntil(() => View.DataSource.Count() == 25, Long));
+		Page("Last");
+		Assert.Equal("Skyline", CellTitle(0));
+		Assert.Null(GameObject.Find(Grid + 1));
+		Page("First");
+		Assert.Equal("Harbour at Dusk", CellTitle(0));
+	}
+
+	[Fact]
+	public void AlbumShowsOnSphereAndCubemapStepsAndGoesBackToMenu()
+	{
+		OpenAlbum(0);
+		Assert.False(UnityEngine.Object.FindObjectOfType<SceneCanvas>().IsVisible());
+		// Pier: the 6144 equirect (not the 8192 one), served at 1/16.
+		Assert.Equal((384, 192), (Shown("Sphere/Left").width, Shown("Sphere/Left").height));
+		Assert.Equal("Pier", Info.Title.text);
+		Host.Command("button DpadLeft");
+		// Lighthouse: its 6144 cube strip goes to the cubemap controller and the sphere lets go.
+		Assert.True(RunUntil(() => Shown("Cubemap/leftEyeCube") != null, Long));
+		Assert.Equal(96, Shown("Cubemap/leftEyeCube").width);
+		Assert.Null(Shown("Sphere/Left"));
+		Assert.Equal("Lighthouse", Info.Title.text);
+		Host.Command("button DpadRight");
+		Assert.True(RunUntil(() => Shown("Sphere/Left") != null && Info.Title.text == "Pier", Long));
+		Host.Command("button One"); // dismisses the first album's swipe guide, which holds the back key
+		Assert.True(RunUntil(() => !BlackScreenTips.Instance.display, Long));
+		Host.Command("button Escape");
+		Assert.True(UnityEngine.Object.FindObjectOfType<SceneCanvas>().IsVisible());
+	}
+
+	[Fact]
+	public void StereoAlbumGivesEachEyeItsTexture()
+	{
+		OpenAlbum(3);
+		Assert.True(RunUntil(() => Shown("Sphere/Right") != null, Long));
+		Assert.NotSame(Shown("Sphere/Left"), Shown("Sphere/Right"));
+		Assert.Equal((256, 128), (Shown("Sphere/Right").width, Shown("Sphere/Right").height));
+	}
+
+	[Fact]
+	public void PremiumMediaShowsTheBuyPanelAndNextStaysBlocked()
+	{
+		OpenAlbum(0);
+		Host.Command("button DpadLeft");
+		Assert.True(RunUntil(() => Shown("Cubemap/leftEyeCube") != null, Long));
+		Host.Command("button DpadLeft");
+		Assert.True(RunUntil(() => Info.BuyPanel.gameObject.activeSelf && Shown("Sphere/Left") != null, Long));
+		Assert.False(Info.InfoPanel.activeSelf);
+		Assert.Equal(256, Shown("Sphere/Left").width); // the preview only
+		Host.Command("button DpadLeft");
+		Host.Frames(30);
+		Assert.StartsWith("Fish market", Info.Title.text);
+	}
+
+	// Top/bottom stereo: the top half is eye 0 unless the right eye is on top; a file that does not decode fails.
+	[Fact]
+	public void StereoSplitFollowsLayoutAndFailedDecodeFails()
+	{
+		Start();
+		string path = Path.Combine(Data, "tb.jpg");
+		var px = new byte[32 * 32 * 3];
+		for (int i = 0; i < 32 * 16; i++) px[i * 3] = 255; // top red, bottom black
+		using (var f = File.Create(path))
+			new StbImageWriteSharp.ImageWriter().WriteJpg(px, 32, 32, StbImageWriteSharp.ColorComponents.RedGreenBlue, f, 90);
+		foreach (var (type, redEye) in new[] { (TordelinPluginBase.PanoMediaType.Stereo_TopLeftBottomRight, 0), (TordelinPluginBase.PanoMediaType.Stereo_TopRightBottomLeft, 1) })
+		{
+			var pif = new PanoImageFile { Path = path, PanoType = type };
+			bool done = false;
+			pif.Decode(p => done = true);
+			Assert.True(RunUntil(() => done, Long));
+			Assert.Equal(16, pif.EyeSize[redEye].Height);
+			Assert.True(Marshal.ReadByte(pif.EyeDatas[redEye]) > 200);
+			Assert.True(Marshal.ReadByte(pif.EyeDatas[1 - redEye]) < 50);
+		}
+		JpegDecodingTask task = null;
+		AsyncTaskExecutor.SequencialExecutor().EnqueueTask(new JpegDecodingTask(Path.Combine(Data, "none.jpg"), t => task = t));
+		Assert.True(RunUntil(() => task != null, Long));
+		Assert.False(task.Success);
+	}
+}
