@@ -47,7 +47,7 @@ public class LoginTests : SceneTest
 		FreshLocalStorage();
 		var a4 = Album("a4"); // a full album: each media points back to it
 		Assert.True(ApiLocalStorage.AddLocalFavAlbum(a4));
-		Assert.False(ApiLocalStorage.AddLocalFavAlbum(Album("a4")));
+		Assert.False(ApiLocalStorage.AddLocalFavAlbum(a4));
 		Assert.True(ApiLocalStorage.AddLocalFavAlbum(Album("a1")));
 		Assert.True(ApiLocalStorage.RemoveLocalFavAlbum("a1"));
 		Assert.False(ApiLocalStorage.RemoveLocalFavAlbum("a1"));

@@ -45,11 +45,9 @@ public class PhotosTests : SceneTest
 	static PanoCell[] Cells => GameObject.Find("SceneCanvas/MainContent/PageView").GetComponent<PageView>().Cells.Where(c => c.gameObject.activeSelf).ToArray();
 	static string[] Titles => Cells.Select(c => c.text.text).OrderBy(t => t, StringComparer.Ordinal).ToArray();
 
-	void StartPhotos(bool files = true)
+	void StartPhotos()
 	{
-		// The manager keeps its explorer (and its folders) for the process: each scene gets a new one.
-		typeof(DataSourceManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-		Start(files ? WriteFiles : null);
+		Start(WriteFiles);
 		Host.Command("tap SceneCanvas/FeedList/My Photos");
 	}
 
@@ -71,10 +69,8 @@ public class PhotosTests : SceneTest
 		StartPhotos();
 		string db = Path.Combine(TordelinPluginBase.AppCachePath, "file_entires_v2.json_db");
 		Assert.True(RunUntil(() => File.Exists(db) && !Explorer.Loading));
-		StandIn.Shutdown();
-		foreach (var f in typeof(AsyncTaskExecutor).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-			if (f.FieldType == typeof(AysncTaskExecutorBacker)) f.SetValue(null, null);
-		StartPhotos(false);
+		Restart();
+		Host.Command("tap SceneCanvas/FeedList/My Photos");
 		Assert.True(RunUntil(() => Cells.Length > 0));
 		Assert.True(Explorer.Loading);
 		Assert.Equal(new[] { "Trip", "cc", "gpano", "mono", "stereo" }, Titles);

@@ -26,15 +26,6 @@ public class SignInTests : SceneTest
 			if (f.GetValue(null) is Delegate d) f.SetValue(null, Delegate.Combine(d.GetInvocationList().Where(h => h.Target == null).ToArray()));
 	}
 
-	void Restart(Action beforeBuild)
-	{
-		StandIn.Shutdown();
-		foreach (var f in typeof(AsyncTaskExecutor).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-			if (f.FieldType == typeof(AysncTaskExecutorBacker)) f.SetValue(null, null);
-		Reset();
-		Start(beforeBuild);
-	}
-
 	public override void Dispose()
 	{
 		StandIn.VRDeviceName = "Oculus";
@@ -123,7 +114,7 @@ public class SignInTests : SceneTest
 
 		// The next start finds the cached account and a purchase result (the test's own) and has the server check it.
 		PrefsStorage.SetObject("GOOGLE_IAP_RESULT", new GvrIap.IapResult(true, null, "{\"productId\":\"gp_premium_03\",\"orderId\":\"GPA.1\"}"));
-		Restart(() => StandIn.VRDeviceName = "daydream");
+		Restart(() => { Reset(); StandIn.VRDeviceName = "daydream"; });
 		Assert.True(LoginManager.isLogin);
 		Assert.True(RunUntil(() => Records().Length > 0, 20));
 		Assert.Equal("gp_premium_03", Records()[0].itemSku);
