@@ -18,8 +18,9 @@ public static class Host
 			Console.WriteLine("stand-in server: " + ServerProcess.Start());
 		StandIn.VRDeviceName = Environment.GetEnvironmentVariable("TORDELIN_DEVICE") ?? StandIn.VRDeviceName; // "Oculus", "daydream" or "cardboard"
 		Scene.Build(data);
+		if (Environment.GetEnvironmentVariable("TORDELIN_TESTDEMO") is string vid) new GameObject("TestDemo").AddComponent<TestDemo>().VideoId = vid; // the GUI test panel, parsing this video id
 		Frames(10);
-		Console.WriteLine("ready: tap <path> | button <name> | swipe <dir> | type <text> | wait <s> | show [path] | quit");
+		Console.WriteLine("ready: tap <path> | button <name> | swipe <dir> | type <text> | gui <label> | wait <s> | show [path] | quit");
 		string line;
 		while (!StandIn.QuitRequested && (line = Console.ReadLine()) != null)
 		{
@@ -73,7 +74,11 @@ public static class Host
 				OVRTouchpad.Raise(ev);
 				break;
 			case "type":
-				(UnityEngine.Object.FindObjectOfType<KeyboardManager>() ?? throw new InvalidOperationException("no keyboard")).Enter(arg);
+				var kb = UnityEngine.Object.FindObjectOfType<KeyboardManager>();
+				if (kb != null && kb.Keyboard.activeInHierarchy) kb.Enter(arg); else GUI.Typed = arg; // no keyboard up: the GUI text field
+				break;
+			case "gui":
+				GUI.Pressed = arg; // the GUI button with this label (OnGUI, e.g. TestDemo's)
 				break;
 			case "wait":
 				// Frames keep to the wall clock here: some code times itself with DateTime.Now.

@@ -12,12 +12,11 @@ public static class ServerProcess
 	public static string Start()
 	{
 		if (process != null) return Environment.GetEnvironmentVariable("TORDELIN_SERVER");
-		var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory };
+		var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory };
 		psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Server.dll"));
 		psi.ArgumentList.Add("--urls");
 		psi.ArgumentList.Add("http://127.0.0.1:0");
 		process = Process.Start(psi);
-		AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { process.Kill(); } catch (InvalidOperationException) { } };
 		string line, url = null;
 		while (url == null && (line = process.StandardOutput.ReadLine()) != null)
 			if (line.Contains("Now listening on: ")) url = line.Substring(line.IndexOf("http://")).Trim();

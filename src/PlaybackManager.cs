@@ -138,14 +138,14 @@ public class PlaybackManager : PanoComponent
         MediaDataEntry entry = album.PanoImageItemAt(0) as MediaDataEntry;
         var file = entry.MediaFileForShpere();
         // Pending playback resumes only after the first sphere file is downloaded, on whichever
-        // player is waiting for permission to start.
+        // player is waiting for permission to start, once the same gate lets it start.
         if (file.isDownloaded() == false)
         {
             return;
         }
         
         foreach (BasePlayer p in new BasePlayer[] { Player, musicPlayer })
-        if (p.WaitingStart)
+        if (p.WaitingStart && CanPlayerStart(p))
         {
 			TordelinPlugin.LogDebug("start play pending media");
             p.Play();

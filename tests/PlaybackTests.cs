@@ -110,4 +110,20 @@ public class PlaybackTests : SceneTest
 		Host.Command("swipe down");
 		Assert.Equal(1f, screen.localScale.x, 2);
 	}
+
+	[Fact]
+	public void HeldStartStaysHeldWhileTheMenuIsVisibleAndStartsWhenItHides()
+	{
+		Open("Harbour at Dusk", guide: true);
+		var music = pm.musicPlayer;
+		Assert.True(RunUntil(() => music.WaitingStart && pm.Media?.MediaFileForShpere().isDownloaded() == true, 900));
+		sphere.SceneCanvasRef.FadeIn(); // the menu (the back key itself is refused while the guide is up)
+		Host.Command("button One"); // the guide goes: the black-screen change asks for the held start
+		Assert.True(RunUntil(() => !BlackScreenTips.Instance.display));
+		Host.Frames(10);
+		Assert.True(music.WaitingStart);
+		Assert.False(music.isPlaying());
+		Host.Command("tap SceneCanvas/MainContent/PageView/Harbour at Dusk"); // back into the album: the menu hides
+		Assert.True(RunUntil(() => music.isPlaying()));
+	}
 }

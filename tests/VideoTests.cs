@@ -89,4 +89,25 @@ public class VideoTests : SceneTest
 		Assert.Equal("Error\nreason=Video unavailable", label.text);
 		Assert.Null(Object.FindObjectOfType<MediaPlayer>().m_VideoPath);
 	}
+
+	// TestDemo's GUI driven as the host drives it: type a word, press Search Videos, then Parser Test.
+	[Fact]
+	public void TestDemoButtonsSearchAndParse()
+	{
+		var sw = new StringWriter();
+		var log = TextWriter.Synchronized(sw);
+		string Log() { lock (log) return sw.ToString(); } // the synchronized writer locks itself
+		Start();
+		StandIn.Log = log;
+		new GameObject("TestDemo").AddComponent<TestDemo>().VideoId = "tdlnVid0003";
+		Host.Command("type trailer");
+		Host.Command("gui Search Videos");
+		Assert.True(RunUntil(() => Log().Contains("work end"), 900));
+		Assert.Contains("  vid:tdlnVid0005 title:Space film trailer VR", Log());
+		Host.Command("gui Parser Test");
+		Assert.True(RunUntil(() => Log().Split("work end").Length == 3, 900));
+		Assert.Matches(@"22 : http://\S+/videoplayback\?id=tdlnVid0003&itag=22&", Log());
+	}
+
+	public override void Dispose() { StandIn.Log = null; base.Dispose(); }
 }

@@ -117,4 +117,52 @@ public class ViewerTests : SceneTest
 		Assert.True(RunUntil(() => task != null, Long));
 		Assert.False(task.Success);
 	}
+
+	public override void Dispose() { BestHTTP.HTTPManager.HostMap.Clear(); StandIn.Log = null; base.Dispose(); }
+	static string Cached(string name) => Path.Combine(TordelinPluginBase.AppCachePath, name);
+
+	// The next start lists the server's feeds (cached by the last one); one of them has no albums.
+	[Fact]
+	public void EmptyFeedShowsAnEmptyGridAndTheWelcomeText()
+	{
+		Start();
+		Assert.True(RunUntil(() => CellTex(0) != null && File.Exists(Cached("feedlist.json")), Long));
+		Restart();
+		Assert.True(RunUntil(() => CellTitle(0) != null, Long));
+		Host.Command("tap SceneCanvas/FeedList/Coming Soon");
+		Assert.True(RunUntil(() => !((FeedSource)View.DataSource).Loading, Long));
+		Assert.Null(GameObject.Find(Grid + 0));
+		Assert.Equal((false, false), (View.hasPrevPage(), View.hasNextPage()));
+		Assert.Equal("Welcome to Tordelin VR, the stand-in edition.", UnityEngine.Object.FindObjectOfType<MainContent>().BottomText.text);
+		Assert.Empty(StandIn.Exceptions);
+	}
+
+	[Fact]
+	public void CachedFeedIsShownOnTheNextStartWithoutTheServer()
+	{
+		Start();
+		Assert.True(RunUntil(() => CellTex(5) != null && File.Exists(Cached("feed_" + FeedList.RemoteIdNewStories + ".json")), Long));
+		Restart(() => BestHTTP.HTTPManager.HostMap["*"] = "127.0.0.1:1");
+		Assert.True(RunUntil(() => CellTex(5) != null, Long));
+		Assert.Equal("Harbour at Dusk", CellTitle(0));
+	}
+
+	// Canal's second media lost its file on the server: the download error is logged and shown, and the viewer goes on.
+	[Fact]
+	public void MissingMediaFileShowsTheErrorAndTheViewerGoesOn()
+	{
+		var log = new StringWriter();
+		StandIn.Log = log;
+		OpenAlbum(5);
+		Host.Command("button DpadLeft");
+		Assert.True(RunUntil(() => Info.Title.text.StartsWith("404"), Long));
+		Assert.Contains("download failed: 404", log.ToString());
+		Host.Command("button DpadRight");
+		Assert.True(RunUntil(() => Info.Title.text == "Canal", Long));
+		Host.Command("button One");
+		Assert.True(RunUntil(() => !BlackScreenTips.Instance.display, Long));
+		Host.Command("button Escape");
+		Assert.True(UnityEngine.Object.FindObjectOfType<SceneCanvas>().IsVisible());
+		Assert.Empty(StandIn.Exceptions);
+	}
 }

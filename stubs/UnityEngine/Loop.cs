@@ -282,6 +282,9 @@ namespace UnityEngine
 			}
 			RunCoroutines(false);
 			foreach (var mb in Behaviours()) if (mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "LateUpdate");
+			// OnGUI once a frame; a host-pressed GUI button or typed GUI text lasts this frame only.
+			foreach (var mb in Behaviours()) if (mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "OnGUI");
+			GUI.Pressed = GUI.Typed = null;
 
 			inEndOfFrame = true;
 			try { RunCoroutines(true); } finally { inEndOfFrame = false; }

@@ -145,10 +145,18 @@ namespace UnityEngine
 		public static string UnEscapeURL(string s, Encoding e) => System.Web.HttpUtility.UrlDecode(s, e);
 	}
 
-	// Immediate-mode GUI draws nothing: buttons are never pressed, text fields keep their text.
+	// Immediate-mode GUI draws nothing. Set by the host (commands gui, type): the next Button with label Pressed
+	// returns true, the next TextField gets Typed; otherwise buttons are not pressed and text fields keep their text.
 	public static class GUI
 	{
-		public static bool Button(Rect position, string text) => false;
-		public static string TextField(Rect position, string text, int maxLength) => text;
+		public static string Pressed, Typed;
+		public static bool Button(Rect position, string text) { if (text != Pressed) return false; Pressed = null; return true; }
+		public static string TextField(Rect position, string text, int maxLength)
+		{
+			if (Typed == null) return text;
+			text = Typed.Length > maxLength ? Typed.Substring(0, maxLength) : Typed;
+			Typed = null;
+			return text;
+		}
 	}
 }

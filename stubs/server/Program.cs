@@ -255,7 +255,7 @@ app.MapGet("/blob/object/{id}", (string id) =>
 {
     var p = id.Split('.');
     if (p is [var lid, "bin"] && links.Any(l => l.id == lid && l.bin)) return Results.Bytes(Mp3(76), "audio/mpeg");
-    if (p is not [var mid, var comp, var res] || !albumOfMedia.TryGetValue(mid, out var a) || !Comps(a.medias.First(m => m.id == mid)).Contains((comp, res))) return Results.NotFound();
+    if (p is not [var mid, var comp, var res] || !albumOfMedia.TryGetValue(mid, out var a) || a.medias.First(m => m.id == mid) is var m && (m.lost || !Comps(m).Contains((comp, res)))) return Results.NotFound();
     var (w, h) = Dims(comp, res);
     return Results.Bytes(Cached(id, () => Jpeg(w / 16, h / 16, comp, Seed(mid))), "image/jpeg");
 });
@@ -347,6 +347,8 @@ app.MapGet("/resolve", (HttpRequest r) => string.IsNullOrEmpty(r.Query["client_i
     : tracks.FirstOrDefault(t => Key(t.url) == Key(r.Query["url"])) is { } t ? Results.Json(TrackJson(t, r)) : Results.NotFound());
 app.MapGet("/tracks/{id}/stream", (long id) => tracks.Any(t => t.id == id && t.streamable) ? Results.Bytes(Mp3(76), "audio/mpeg") : Results.NotFound());
 
+// Started by the host or the tests with a piped stdin: their exit closes it, and the server goes too.
+if (Console.IsInputRedirected) _ = Task.Run(() => { Console.In.ReadToEnd(); Environment.Exit(0); });
 app.Run();
 
 byte[] Cached(string key, Func<byte[]> make) => blobCache.TryGetValue(key, out var b) ? b : blobCache[key] = make();
@@ -387,7 +389,7 @@ record RoomSettings(string roomManagementStrategy, string[] virtualRoomEnabledOb
 record Creator(string id, string name, string? bio);
 record FeedD(string id, string title, string owner, string[] albums, string[]? categories);
 record AlbumD(string id, string title, string? desc, string owner, string? tags, string? credit, MediaD[] medias);
-record MediaD(string id, string title, string? desc, string? type, int[]? res, int[]? cube, bool premium, int initYaw);
+record MediaD(string id, string title, string? desc, string? type, int[]? res, int[]? cube, bool premium, int initYaw, bool lost);
 record Link(string id, string owner, string type, string? text, string? link, bool bin) { public JsonNode? meta { get; set; } }
 record VideoData(Dictionary<string, string> playlists, Vid[] videos);
 record Vid(string id, string title, string desc, int secs, string uploaded, long views, string channel, string channelTitle, string[] playlists);
