@@ -57,7 +57,6 @@ public static class OVRInput
 	public static float Get(Axis1D a, Controller c = Controller.Active) { float v; axes1.TryGetValue(a, out v); return v; }
 	public static Vector2 Get(Axis2D a, Controller c = Controller.Active) { Vector2 v; axes2.TryGetValue(a, out v); return v; }
 	public static Controller GetActiveController() { return ActiveController; }
-	public static Controller GetConnectedControllers() { return ConnectedControllers; }
 	public static bool IsControllerConnected(Controller c) { return (ConnectedControllers & c) != 0; }
 }
 

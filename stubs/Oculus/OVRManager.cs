@@ -24,7 +24,6 @@ public class OVRCameraRig : MonoBehaviour
 	public Transform leftEyeAnchor { get { Build(); return left; } }
 	public Transform centerEyeAnchor { get { Build(); return center; } }
 	public Transform rightEyeAnchor { get { Build(); return right; } }
-	public Transform leftHandAnchor { get { Build(); return leftHand; } }
 	public Transform rightHandAnchor { get { Build(); return rightHand; } }
 
 	void Awake() { Build(); }

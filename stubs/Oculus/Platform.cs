@@ -15,7 +15,6 @@ namespace Oculus.Platform
 		// Host/test-facing: the user whose calls these are; a test switches it to act as another peer in this process.
 		public static ulong CurrentUserID = 1000000000000001;
 		public static void Initialize(string appId = null) { initialized = true; }
-		public static bool IsInitialized() { return initialized; }
 	}
 
 	public static class Callback

@@ -13,8 +13,6 @@ namespace UnityEngine.EventSystems
 	{
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 		public Vector2 position, delta;
-		public GameObject pointerEnter, pointerPress;
-		public int clickCount;
-		public RaycastResult pointerCurrentRaycast;
+		public GameObject pointerEnter;
 	}
 }

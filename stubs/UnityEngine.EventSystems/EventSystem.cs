@@ -23,12 +23,10 @@ namespace UnityEngine.EventSystems
 		public GameObject gameObject;
 		public BaseRaycaster module;
 		public float distance;
-		public Vector3 worldPosition;
 	}
 
 	public abstract class BaseRaycaster : UIBehaviour
 	{
-		public virtual Camera eventCamera { get { return null; } }
 		public virtual void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
 	}
 }

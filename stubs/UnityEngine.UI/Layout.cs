@@ -6,12 +6,7 @@ namespace UnityEngine.UI
 	public class ScrollRect : UIBehaviour
 	{
 		public RectTransform content;
-		public Vector2 velocity;
 		public float horizontalNormalizedPosition, verticalNormalizedPosition;
-		public Vector2 normalizedPosition {
-			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-			set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
-		}
 	}
 
 	public abstract class LayoutGroup : UIBehaviour { }

@@ -7,7 +7,7 @@ namespace UnityEngine.UI
 {
 	public struct SpriteState
 	{
-		public Sprite highlightedSprite, pressedSprite, disabledSprite;
+		public Sprite highlightedSprite, pressedSprite;
 	}
 
 	public class Selectable : UIBehaviour

@@ -29,7 +29,6 @@ namespace UnityEngine
 			new Texture2D(width, height, format, mipChain) { native = nativeTex };
 
 		Color32[] Pixels => pixels ??= new Color32[width * height];
-		public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
 		public void SetPixels32(Color32[] colors, int miplevel = 0) { Check(colors.Length); Array.Copy(colors, Pixels, Pixels.Length); }
 		public void LoadRawTextureData(IntPtr data, int size)
 		{
@@ -48,7 +47,6 @@ namespace UnityEngine
 		public Cubemap(int width, TextureFormat format, bool mipChain) { this.width = height = width; }
 		public static Cubemap CreateExternalTexture(int width, TextureFormat format, bool mipmap, IntPtr nativeTex) => new Cubemap(width, format, mipmap) { native = nativeTex };
 		public void SetPixels(Color[] colors, CubemapFace face, int miplevel = 0) => faces[(int)face] = (Color[])colors.Clone();
-		public Color[] GetPixels(CubemapFace face, int miplevel = 0) => (Color[])(faces[(int)face] ??= new Color[width * width]).Clone();
 		public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 	}
 
@@ -74,7 +72,6 @@ namespace UnityEngine
 		public void SetTexture(string n, Texture t) => props[n] = t;
 		public Texture GetTexture(string n) => Get<Texture>(n, null);
 		public void SetColor(string n, Color c) => props[n] = c;
-		public Color GetColor(string n) => Get(n, Color.white);
 		public void SetFloat(string n, float f) => props[n] = f;
 		public void EnableKeyword(string k) => keywords.Add(k);
 	}

@@ -60,7 +60,6 @@ namespace UnityEngine
 		public static void SetFloat(string key, float value) => Set(key, (double)value);
 		public static void SetString(string key, string value) => Set(key, value);
 		public static int GetInt(string key, int defaultValue = 0) => Get(key) is long l ? (int)l : defaultValue;
-		public static float GetFloat(string key, float defaultValue = 0f) => Get(key) is double d ? (float)d : defaultValue;
 		public static string GetString(string key, string defaultValue = "") => Get(key) is string s ? s : defaultValue;
 		public static bool HasKey(string key) { lock (FilePathLock) return Prefs.ContainsKey(key); }
 		public static void DeleteKey(string key) { lock (FilePathLock) { if (Prefs.Remove(key)) Save(); } }
