@@ -13,7 +13,7 @@ public static class Host
 
 	public static int Main(string[] args)
 	{
-		string data = args.Length > 0 ? args[0] : System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tordelin");
+		string data = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "tordelin");
 		if (Environment.GetEnvironmentVariable("TORDELIN_HOSTS") == null)
 			Console.WriteLine("stand-in server: " + ServerProcess.Start());
 		StandIn.VRDeviceName = Environment.GetEnvironmentVariable("TORDELIN_DEVICE") ?? StandIn.VRDeviceName; // "Oculus", "daydream" or "cardboard"
@@ -28,6 +28,7 @@ public static class Host
 			catch (Exception e) { Console.WriteLine("! " + e.Message); }
 		}
 		StandIn.Shutdown();
+		Environment.Exit(0); // the engine ends the process, worker threads still waiting on a frame included
 		return 0;
 	}
 

@@ -1,7 +1,6 @@
 // The start's scene builder: creates the main scene's objects with the app's components, as the
 // engine's scene load would, and fills the serialized references the scripts read.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -19,10 +18,10 @@ public static class Scene
 		StandIn.SetDataFolder(dataFolder);
 		StandIn.Load(() =>
 		{
-			Obj("EventSystem", typeof(EventSystem));
-			var rig = Obj("OVRCameraRig", typeof(OVRCameraRig));
-			var vr = Obj("VRSDKManager", typeof(VRSDKManager), typeof(GearVRManager), typeof(AsyncTaskExecutor), typeof(TextureLoader), typeof(PlatformChecker));
-			vr.GetComponent<VRSDKManager>().EventSystemObject = GameObject.Find("EventSystem");
+			var es = Obj("EventSystem", typeof(EventSystem));
+			Obj("OVRCameraRig", typeof(OVRCameraRig));
+			var vr = Obj("VRSDKManager", typeof(VRSDKManager), typeof(GearVRManager), typeof(AsyncTaskExecutor), typeof(TextureLoader), typeof(PlatformChecker)).GetComponent<VRSDKManager>();
+			vr.EventSystemObject = es;
 			var sphere = Obj("PhotoSphere", typeof(PhotoShpereBase), typeof(PhotoSlide), typeof(PanoOrientation), typeof(PanoLog), typeof(PlaybackManager),
 				typeof(VideoPlaybackManager), typeof(WalkAround), typeof(AlbumRoomManager), typeof(TourPlayer), typeof(VOIPController));
 			// A room member's avatar with its name label; a portal: tagged sphere-collider root holding the arrow and its label.
@@ -55,17 +54,13 @@ public static class Scene
 				text.transform.SetParent(go.transform);
 				go.GetComponent<ListButton>().text = text.AddComponent<Text>();
 			});
-			Obj("SceneCanvas/MainContent", typeof(MainContent));
+			var mc = Obj("SceneCanvas/MainContent", typeof(MainContent)).GetComponent<MainContent>();
 			var page = Obj("SceneCanvas/MainContent/PageView", typeof(PageView)).GetComponent<PageView>();
 			page.Cells = Enumerable.Range(0, PageCells).Select(i => Obj("SceneCanvas/MainContent/PageView/Cell" + i, typeof(CanvasGroup), typeof(PanoCell)).GetComponent<PanoCell>()).ToArray();
-			Obj("SceneCanvas/MainContent/PageControl", typeof(PageControl));
-			Obj("SceneCanvas/MainContent/PageControl/Prev", typeof(CanvasGroup), typeof(HoverSelectAbleItem));
-			Obj("SceneCanvas/MainContent/PageControl/Next", typeof(CanvasGroup), typeof(HoverSelectAbleItem));
-			var pc = GameObject.Find("SceneCanvas/MainContent/PageControl").GetComponent<PageControl>();
-			pc.ToPrevItem = GameObject.Find("SceneCanvas/MainContent/PageControl/Prev").GetComponent<HoverSelectAbleItem>();
-			pc.ToNextItem = GameObject.Find("SceneCanvas/MainContent/PageControl/Next").GetComponent<HoverSelectAbleItem>();
+			var pc = Obj("SceneCanvas/MainContent/PageControl", typeof(PageControl)).GetComponent<PageControl>();
+			pc.ToPrevItem = Obj("SceneCanvas/MainContent/PageControl/Prev", typeof(CanvasGroup), typeof(HoverSelectAbleItem)).GetComponent<HoverSelectAbleItem>();
+			pc.ToNextItem = Obj("SceneCanvas/MainContent/PageControl/Next", typeof(CanvasGroup), typeof(HoverSelectAbleItem)).GetComponent<HoverSelectAbleItem>();
 			// The page buttons call MainContent's handlers, as their onClick entries in the scene do.
-			var mc = GameObject.Find("SceneCanvas/MainContent").GetComponent<MainContent>();
 			foreach (var (name, act) in new (string, UnityEngine.Events.UnityAction)[] { ("Prev", mc.ButtonPrevPage), ("Next", mc.ButtonNextPage), ("First", mc.ButtonFirstPage), ("Last", mc.ButtonLastPage), ("Refresh", mc.ButtonRefresh) })
 				Obj("SceneCanvas/MainContent/PageControl/" + name + "/Button", typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(act);
 			Obj("SceneCanvas/Keyboard", typeof(KeyboardManager));
@@ -92,7 +87,7 @@ public static class Scene
 			Obj("Tips/RemoveHeadset", typeof(RemoveHeadsetTipUI)); // each tip shows and hides its own object
 			Obj("Tips/EventTip", typeof(TipUI));
 			Obj("Lua", typeof(Evmeria.Youtube.Support.LuaSearchProvider), typeof(Evmeria.Youtube.Support.LuaVideoParser));
-			Obj("Controllers", typeof(ControllerManager));
+			vr.CameraObjects = Obj("Controllers", typeof(ControllerManager));
 			Obj("DebugUIManager", typeof(Canvas), typeof(DebugInfo));
 			// Debug menus: the DEBUG feed's settings panel (its inspector-wired toggles and reset button), InfoCanvas's
 			// background and resolution buttons, and the disc menu. The disc's sub-panels come before its main list, so
@@ -126,13 +121,13 @@ public static class Scene
 			var res = Obj(d + "Res", typeof(RectTransform), typeof(ResDebugPanel)).GetComponent<ResDebugPanel>();
 			var rc = Cells(d + "Res", "Cubemap", "Cubemap 8K", "Cubemap 6K", "Cubemap 4K", "Sphere", "Sphere 8K", "Sphere 6K", "Sphere 4K");
 			res.CubemapCell = rc[0]; res.CubemapResCells = rc.GetRange(1, 3); res.SphereCell = rc[4]; res.SphereResCells = rc.GetRange(5, 3);
-			Obj(d + "Other", typeof(RectTransform), typeof(OtherDebugPanel)).GetComponent<OtherDebugPanel>().Cells = Cells(d + "Other", "Gear Store", "Rift Store");
+			var other = Obj(d + "Other", typeof(RectTransform), typeof(OtherDebugPanel)).GetComponent<OtherDebugPanel>();
+			other.Cells = Cells(d + "Other", "Gear Store", "Rift Store");
 			var main = Obj(d + "Main", typeof(RectTransform), typeof(DiscMainPanel)).GetComponent<DiscMainPanel>();
 			main.Cells = Cells(d + "Main", "Portal", "Tour", "Res", "Attach", "Other");
-			(main.PortalContent, main.TourContent, main.ResContent, main.OtherContent) = (portal.gameObject, tour.gameObject, res.gameObject, GameObject.Find(d + "Other"));
-			main.DebugRoot = GameObject.Find("DebugRoot").transform;
+			(main.PortalContent, main.TourContent, main.ResContent, main.OtherContent) = (portal.gameObject, tour.gameObject, res.gameObject, other.gameObject);
+			main.DebugRoot = disc.transform.parent;
 			disc.mScroll.content = main.transform as RectTransform;
-			vr.GetComponent<VRSDKManager>().CameraObjects = GameObject.Find("Controllers");
 			WireAll();
 			foreach (var p in new[] { "Portal", "Tour", "Res", "Other" }) GameObject.Find(d + p).SetActive(false);
 		});

@@ -14,7 +14,6 @@ public class ControllerManager : MonoBehaviour
 	public GameObject HandheldController;
 
 	private bool showGazePoint;
-	private bool showHandheldController;
 
 	public bool ShowGazePoint {
 		get { return showGazePoint; }
@@ -26,9 +25,7 @@ public class ControllerManager : MonoBehaviour
 	}
 
 	public bool ShowHandheldController {
-		get { return showHandheldController; }
 		set {
-			showHandheldController = value;
 			if (HandheldController != null)
 				HandheldController.SetActive (value);
 		}

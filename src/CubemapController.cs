@@ -16,14 +16,12 @@ public class CubemapController : MonoBehaviour, IPanoRenderer
 	public CubemapOverlay overlay;
 	public OVRCameraRig cameraRig;
 
-	public bool isStereo { get; set; }
-
 	private PanoTextureData _textureData;
+	private bool isStereo;
 	private bool _FocusMono;
 	private bool _visible;
 
 	public bool FocusMono {
-		get { return _FocusMono; }
 		set {
 			_FocusMono = value;
 			UpdateDisplay ();

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 public class DebugInfo : MonoBehaviour
 {
 	public Text FpsText;
-	public float FPS { get; private set; }
 
 	private int frames;
 	private float elapsed;
@@ -28,12 +27,11 @@ public class DebugInfo : MonoBehaviour
 		frames++;
 		elapsed += Time.unscaledDeltaTime;
 		if (elapsed >= 1f) {
-			FPS = frames / elapsed;
+			if (FpsText != null) {
+				FpsText.text = string.Format ("{0:F1} FPS", frames / elapsed);
+			}
 			frames = 0;
 			elapsed = 0;
-			if (FpsText != null) {
-				FpsText.text = string.Format ("{0:F1} FPS", FPS);
-			}
 		}
 	}
 }

@@ -20,12 +20,9 @@ public class LabeledStateButton : MonoBehaviour
 	private Button button;
 	private Sprite state0Normal;
 	private SpriteState state0Sprites;
-	private int state;
 
 	public int State {
-		get { return state; }
 		set {
-			state = value;
 			if (button == null) {
 				// The state-0 look is whatever the Button shows before the first change.
 				button = GetComponent<Button> ();
@@ -34,8 +31,8 @@ public class LabeledStateButton : MonoBehaviour
 				state0Normal = button.image.sprite;
 				state0Sprites = button.spriteState;
 			}
-			button.image.sprite = (state == ButtonState.Tapped) ? State1Normal : state0Normal;
-			button.spriteState = (state == ButtonState.Tapped) ? State1Sprites : state0Sprites;
+			button.image.sprite = (value == ButtonState.Tapped) ? State1Normal : state0Normal;
+			button.spriteState = (value == ButtonState.Tapped) ? State1Sprites : state0Sprites;
 		}
 	}
 }

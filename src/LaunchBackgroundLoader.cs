@@ -8,13 +8,9 @@ using Newtonsoft.Json;
 /// </summary>
 public class LaunchBackgroundLoader
 {
-	public static string WallpaperCachePath {
-		get { return Path.Combine (TordelinPluginBase.AppCachePath, "wallpaper.json"); }
-	}
-
 	public static void SetWallpaperMedia (WallpaperMedia media)
 	{
 		string json = JsonConvert.SerializeObject (media, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
-		AsyncTaskExecutor.ConcurrentExecutor ().EnqueueTask (new DataSaveTask (json, WallpaperCachePath, null));
+		AsyncTaskExecutor.ConcurrentExecutor ().EnqueueTask (new DataSaveTask (json, Path.Combine (TordelinPluginBase.AppCachePath, "wallpaper.json"), null));
 	}
 }

@@ -20,9 +20,6 @@ public class PageView : MonoBehaviour
 
 	void Awake()
 	{
-		if (Cells == null || Cells.Length == 0) {
-			Cells = GetComponentsInChildren<PanoCell> ();
-		}
 		// Cells stay hidden until a source gives them items.
 		foreach (PanoCell cell in Cells) {
 			cell.OnTapCallback += OnTapCell;

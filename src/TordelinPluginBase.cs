@@ -95,7 +95,6 @@ public class TordelinPluginBase
     // ---- file reading (cached files may be encrypted by encryptionFile)
     static readonly byte[] EncMagic = Encoding.ASCII.GetBytes("TPE1");
 
-    static byte[] FileKey() => SHA256.HashData(DataSaveTask.encryptionKey());
     static bool IsEncrypted(byte[] b) => b.Length >= 32 && b.AsSpan(0, 4).SequenceEqual(EncMagic);
 
     /// <summary>Encrypts a file in place with AES-GCM: "TPE1", 12-byte nonce, 16-byte tag, cipher text.</summary>
@@ -108,7 +107,7 @@ public class TordelinPluginBase
             var o = new byte[32 + plain.Length];
             EncMagic.CopyTo(o, 0);
             RandomNumberGenerator.Fill(o.AsSpan(4, 12));
-            using (var g = new AesGcm(FileKey(), 16))
+            using (var g = new AesGcm(DataSaveTask.encryptionKey(), 16))
                 g.Encrypt(o.AsSpan(4, 12), plain, o.AsSpan(32), o.AsSpan(16, 16));
             var tmp = path + ".enc";
             File.WriteAllBytes(tmp, o);
@@ -126,7 +125,7 @@ public class TordelinPluginBase
         if (!IsEncrypted(b))
             return b;
         var plain = new byte[b.Length - 32];
-        using (var g = new AesGcm(FileKey(), 16))
+        using (var g = new AesGcm(DataSaveTask.encryptionKey(), 16))
             g.Decrypt(b.AsSpan(4, 12), b.AsSpan(32), b.AsSpan(16, 16), plain);
         return plain;
     }
@@ -321,7 +320,8 @@ public class TordelinPluginBase
     /// <summary>Creates a w x h RGBA texture, filled from data unless it is IntPtr.Zero.</summary>
     public static IntPtr NewTextureFromJpegData(IntPtr data, int width, int height) => NewTex(width, height, false, 1, data);
 
-    static int NewTextureFromFile(string path, float scale, int mips, out int width, out int height)
+    /// <summary>Decodes, scales by scale and creates a texture; returns its id (0 on failure).</summary>
+    public static unsafe int NewMipmapTextureFromJpegImageAtPath(string path, float scale, int mips, out int width, out int height)
     {
         var d = LoadScaled(path, scale, out width, out height);
         if (d == null)
@@ -334,19 +334,12 @@ public class TordelinPluginBase
             width = w;
             height = h;
         }
-        var h2 = GCHandle.Alloc(d, GCHandleType.Pinned);
-        try {
-            return (int)NewTex(width, height, false, mips, h2.AddrOfPinnedObject());
-        } finally {
-            h2.Free();
-        }
+        fixed (byte* p = d)
+            return (int)NewTex(width, height, false, mips, (IntPtr)p);
     }
 
-    /// <summary>Decodes, scales by scale and creates a texture; returns its id (0 on failure).</summary>
     public static int NewTextureFromJpegImageAtPath(string path, float scale, out int width, out int height) =>
-        NewTextureFromFile(path, scale, 1, out width, out height);
-    public static int NewMipmapTextureFromJpegImageAtPath(string path, float scale, int mipmapLevel, out int width, out int height) =>
-        NewTextureFromFile(path, scale, mipmapLevel, out width, out height);
+        NewMipmapTextureFromJpegImageAtPath(path, scale, 1, out width, out height);
 
     /// <summary>
     /// Copies a w x h image into the texture. With resize the texture takes that size; without,

@@ -29,7 +29,7 @@ public class ViewerTests : SceneTest
 	public void FeedOpensWithCoversAndPagesMove()
 	{
 		Start();
-		Assert.True(RunUntil(() => CellTex(5) != null, Long));
+		Assert.True(RunUntil(() => CellTex(0) != null && CellTex(5) != null, Long));
 		Assert.Equal("Harbour at Dusk", CellTitle(0));
 		Assert.Equal((240, 120), (CellTex(0).width, CellTex(0).height)); // the cover fitted into 240x160
 		Page("Next");
@@ -143,7 +143,7 @@ public class ViewerTests : SceneTest
 		Start();
 		Assert.True(RunUntil(() => CellTex(5) != null && File.Exists(Cached("feed_" + FeedList.RemoteIdNewStories + ".json")), Long));
 		Restart(() => BestHTTP.HTTPManager.HostMap["*"] = "127.0.0.1:1");
-		Assert.True(RunUntil(() => CellTex(5) != null, Long));
+		Assert.True(RunUntil(() => CellTex(0) != null && CellTex(5) != null, Long));
 		Assert.Equal("Harbour at Dusk", CellTitle(0));
 	}
 

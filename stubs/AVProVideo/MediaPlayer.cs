@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace RenderHeads.Media.AVProVideo
 {
-	public enum ErrorCode { None, LoadFailed, DecodeFailed }
+	public enum ErrorCode { None, LoadFailed }
 
 	public class MediaPlayerEvent
 	{
@@ -24,10 +24,8 @@ namespace RenderHeads.Media.AVProVideo
 		public enum FileLocation { AbsolutePathOrURL }
 		public const double DefaultDurationSeconds = 60;
 
-		public FileLocation m_VideoLocation;
 		public string m_VideoPath;
 		public bool m_AutoStart;
-		public bool m_Loop;
 		public MediaPlayerEvent Events { get; } = new MediaPlayerEvent();
 		public MediaControl Control => new MediaControl(this);
 
@@ -35,10 +33,9 @@ namespace RenderHeads.Media.AVProVideo
 		internal bool opening, ready, playing, startSent, seeking;
 		internal double time, duration;
 
-		public bool OpenVideoFromFile(FileLocation location, string path, bool autoPlay = true)
+		public bool OpenVideoFromFile(FileLocation location, string path, bool autoPlay)
 		{
 			if (ready) Events.Invoke(this, MediaPlayerEvent.EventType.Closing, ErrorCode.None);
-			m_VideoLocation = location;
 			m_VideoPath = path;
 			m_AutoStart = autoPlay;
 			ready = playing = startSent = false;
@@ -54,7 +51,6 @@ namespace RenderHeads.Media.AVProVideo
 
 		void Begin()
 		{
-			if (!ready) return;
 			if (time >= duration) time = 0;
 			playing = true;
 			if (startSent) return;
@@ -87,7 +83,6 @@ namespace RenderHeads.Media.AVProVideo
 			if (!playing) return;
 			time += Time.deltaTime;
 			if (time < duration) return;
-			if (m_Loop) { time %= duration; return; }
 			time = duration;
 			playing = false;
 			Events.Invoke(this, MediaPlayerEvent.EventType.FinishedPlaying, ErrorCode.None);

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Threading;
 
 namespace UnityEngine
 {
@@ -11,10 +10,8 @@ namespace UnityEngine
 	public class AndroidJavaObject : IDisposable
 	{
 		const string Fragment = "team.evmeria.tordelinunity.gvr.iapsupport.GvrIapFragment";
-		static long lastHandle;
 		static readonly AndroidJavaObject activity = new AndroidJavaObject("android.app.Activity");
 		readonly string cls;
-		readonly IntPtr raw = new IntPtr(Interlocked.Increment(ref lastHandle));
 		readonly Dictionary<string, object> state = new Dictionary<string, object>();
 		bool playing, rendered; // android.media.MediaPlayer: a clock only, no media is decoded
 		int posMs, durMs; // the length is the source's "duration=<seconds>" query value, else 60 s
@@ -22,15 +19,13 @@ namespace UnityEngine
 		float startedAt;
 
 		public AndroidJavaObject(string className, params object[] args) { cls = className.Replace('/', '.'); }
-		public IntPtr GetRawObject() { return raw; }
-		public IntPtr GetRawClass() { return raw; }
+		public IntPtr GetRawObject() { return new IntPtr(1); }
+		public IntPtr GetRawClass() { return new IntPtr(1); }
 		public void Dispose() { }
 		public override string ToString() { return cls; }
 		public void Call(string methodName, params object[] args) { Answer(methodName, args); }
 		public T Call<T>(string methodName, params object[] args) { return As<T>(Answer(methodName, args)); }
-		public void CallStatic(string methodName, params object[] args) { Answer(methodName, args); }
 		public T CallStatic<T>(string methodName, params object[] args) { return As<T>(Answer(methodName, args)); }
-		public T Get<T>(string fieldName) { return As<T>(Answer(fieldName, null)); }
 		public T GetStatic<T>(string fieldName) { return As<T>(Answer(fieldName, null)); }
 		static T As<T>(object o) { return o is T t ? t : default(T); }
 
@@ -43,7 +38,7 @@ namespace UnityEngine
 				case "android.content.Intent.setFlags":
 				case "android.content.Intent.setComponent":
 				case "android.content.Intent.setData":
-				case "android.content.Intent.putExtra": state[m + (a.Length > 1 ? ":" + a[0] : "")] = a[a.Length - 1]; return this;
+				case "android.content.Intent.putExtra": return this;
 				case "android.net.Uri.parse": return new AndroidJavaObject("android.net.Uri", a);
 				case "java.lang.System.getProperty": return null; // no proxy (nor other property) is set on this device
 				case Fragment + ".getInstance": return new AndroidJavaObject(Fragment, a);
@@ -63,7 +58,7 @@ namespace UnityEngine
 					case "setOnPreparedListener": case "setOnInfoListener": case "setOnErrorListener":
 					case "setOnCompletionListener": case "setOnSeekCompleteListener": state[m] = a[0]; return null;
 					case "setDataSource":
-						state[m] = a[0]; posMs = 0;
+						posMs = 0;
 						var d = System.Text.RegularExpressions.Regex.Match(a[0] as string ?? "", @"[?&]duration=(\d+)");
 						durMs = d.Success ? int.Parse(d.Groups[1].Value) * 1000 : 60000;
 						if (!players.Contains(this)) players.Add(this);

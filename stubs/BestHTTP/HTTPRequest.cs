@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace BestHTTP
 {
-	public enum HTTPMethods { Get, Head, Post, Put, Delete, Patch }
+	public enum HTTPMethods { Get, Post, Delete, Patch }
 	public enum HTTPRequestStates { Initial, Processing, Finished, Error, Aborted, ConnectionTimedOut, TimedOut }
 	public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
 
@@ -114,8 +114,7 @@ namespace BestHTTP
 
 		static async Task<HTTPResponse> Run(HTTPRequest r, CancellationToken ct)
 		{
-			var m = new HttpRequestMessage(new HttpMethod(r.MethodType.ToString().ToUpperInvariant()), HostRedirect.Apply(r.Uri, out var origHost));
-			if (origHost != null) m.Headers.TryAddWithoutValidation("X-Original-Host", origHost);
+			var m = new HttpRequestMessage(new HttpMethod(r.MethodType.ToString().ToUpperInvariant()), HostRedirect.Apply(r.Uri));
 			if (r.Fields != null) m.Content = new FormUrlEncodedContent(r.Fields);
 			else if (r.RawData != null) m.Content = new ByteArrayContent(r.RawData);
 			foreach (var h in r.Headers)
@@ -130,34 +129,25 @@ namespace BestHTTP
 		}
 	}
 
-	// Points fixed hosts at the stand-in server: TORDELIN_HOSTS="host=127.0.0.1:port;*=127.0.0.1:port" (';' or ',' between pairs),
+	// Points fixed hosts at the stand-in server: TORDELIN_HOSTS="host=127.0.0.1:port;*=127.0.0.1:port",
 	// or HTTPManager.HostMap. A mapped request goes to http://<target> with the same path and query.
 	static class HostRedirect
 	{
-		static string envText;
-		static Dictionary<string, string> envMap;
-
-		internal static Uri Apply(Uri u, out string origHost)
+		internal static Uri Apply(Uri u)
 		{
-			origHost = null;
 			var map = HTTPManager.HostMap.Count > 0 ? HTTPManager.HostMap : EnvMap();
-			if (map == null || !(map.TryGetValue(u.Host, out var target) || map.TryGetValue("*", out target))) return u;
-			origHost = u.Authority;
+			if (!(map.TryGetValue(u.Host, out var target) || map.TryGetValue("*", out target))) return u;
 			return new Uri("http://" + target + u.PathAndQuery);
 		}
 
 		static Dictionary<string, string> EnvMap()
 		{
-			var s = Environment.GetEnvironmentVariable("TORDELIN_HOSTS");
-			if (s == envText) return envMap;
 			var d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			foreach (var p in (s ?? "").Split(';', ','))
+			foreach (var p in (Environment.GetEnvironmentVariable("TORDELIN_HOSTS") ?? "").Split(';'))
 			{
 				int i = p.IndexOf('=');
 				if (i > 0) d[p.Substring(0, i).Trim()] = p.Substring(i + 1).Trim();
 			}
-			envMap = d;
-			envText = s;
 			return d;
 		}
 	}

@@ -12,22 +12,8 @@ public static class GvrSettings
 	}
 }
 
-public class GvrController : MonoBehaviour
-{
-	static readonly bool[] pending = new bool[2], now = new bool[2];
-	static int frame = -1;
-	static bool Flag(int i)
-	{
-		if (Time.frameCount != frame) { frame = Time.frameCount; pending.CopyTo(now, 0); pending[0] = pending[1] = false; }
-		return now[i];
-	}
-	// Each true for one frame after the host's Recenter() / AppButton().
-	public static bool Recentered { get { return Flag(0); } }
-	public static bool AppButtonUp { get { return Flag(1); } }
-	// Host-facing: the user recentres the view / presses and releases the app button.
-	public static void Recenter() { pending[0] = true; }
-	public static void AppButton() { pending[1] = true; }
-}
+// No Daydream controller here: it never recentres nor presses the app button.
+public class GvrController : MonoBehaviour { public static bool Recentered => false; public static bool AppButtonUp => false; }
 
 public class GvrArmModel : MonoBehaviour { }
 
@@ -41,10 +27,9 @@ public class GvrBasePointer : MonoBehaviour
 public static class GvrPointerManager
 {
 	static GvrBasePointer pointer;
-	// The gaze pointer: when none was set, one is put on the main camera.
+	// The gaze pointer, put on the main camera.
 	public static GvrBasePointer Pointer
 	{
 		get { if (pointer == null && Camera.main != null) pointer = Camera.main.gameObject.AddComponent<GvrBasePointer>(); return pointer; }
-		set { pointer = value; }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Oculus Avatar SDK (OvrAvatar, its drivers, Oculus.Avatar.CAPI packets): avatars draw nothing; a packet is real bytes (duration, head pose) that round-trip through Write/Read.
+// Stand-in for the Oculus Avatar SDK (OvrAvatar, its remote driver, Oculus.Avatar.CAPI packets): avatars draw nothing; a packet is real bytes (duration, head position) that round-trip through Write/Read.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,7 +7,7 @@ using Oculus.Avatar;
 
 namespace Oculus.Avatar
 {
-	[Flags] public enum ovrAvatarCapabilities { Base = 1, Body = 2, Hands = 4, All = 7 }
+	[Flags] public enum ovrAvatarCapabilities { Base = 1, All = 7 }
 
 	public static class CAPI
 	{
@@ -40,12 +40,12 @@ public class OvrAvatar : MonoBehaviour
 	}
 	public event EventHandler<PacketEventArgs> PacketRecorded;
 	// The avatar's driver component; a remote driver is added when it has none.
-	public OvrAvatarDriver Driver { get { var d = GetComponent<OvrAvatarDriver>(); return d != null ? d : gameObject.AddComponent<OvrAvatarRemoteDriver>(); } }
+	public OvrAvatarRemoteDriver Driver { get { var d = GetComponent<OvrAvatarRemoteDriver>(); return d != null ? d : gameObject.AddComponent<OvrAvatarRemoteDriver>(); } }
 	float since;
 
 	void Start() { AssetsDoneLoading.Invoke(); }
 
-	// While recording, every 1/30 s: one packet of duration and the head (main camera) pose.
+	// While recording, every 1/30 s: one packet of duration and the head (main camera) position.
 	void Update()
 	{
 		if (!RecordPackets) { since = 0; return; }
@@ -53,8 +53,7 @@ public class OvrAvatar : MonoBehaviour
 		var cam = Camera.main;
 		var head = cam != null ? cam.transform : transform;
 		Vector3 p = head.position;
-		Quaternion r = head.rotation;
-		var f = new float[] { since, p.x, p.y, p.z, r.x, r.y, r.z, r.w };
+		var f = new float[] { since, p.x, p.y, p.z };
 		var b = new byte[f.Length * 4];
 		Buffer.BlockCopy(f, 0, b, 0, b.Length);
 		since = 0;
@@ -64,14 +63,11 @@ public class OvrAvatar : MonoBehaviour
 	}
 }
 
-public class OvrAvatarDriver : MonoBehaviour { }
-
-// Plays queued packets in sequence, each for its duration, keeping the last head pose.
-public class OvrAvatarRemoteDriver : OvrAvatarDriver
+// Plays queued packets in sequence, each for its duration, keeping the last head position.
+public class OvrAvatarRemoteDriver : MonoBehaviour
 {
 	public int CurrentSequence = -1;
 	public Vector3 HeadPosition { get; private set; }
-	public Quaternion HeadRotation { get; private set; }
 	readonly Queue<IntPtr> queue = new Queue<IntPtr>();
 	float wait;
 
@@ -89,12 +85,11 @@ public class OvrAvatarRemoteDriver : OvrAvatarDriver
 		{
 			var p = queue.Dequeue();
 			var b = CAPI.Bytes(p);
-			if (b.Length >= 32)
+			if (b.Length >= 16)
 			{
-				var f = new float[8];
-				Buffer.BlockCopy(b, 0, f, 0, 32);
+				var f = new float[4];
+				Buffer.BlockCopy(b, 0, f, 0, 16);
 				HeadPosition = new Vector3(f[1], f[2], f[3]);
-				HeadRotation = new Quaternion(f[4], f[5], f[6], f[7]);
 			}
 			float d = CAPI.Duration(p);
 			wait += d > 0 ? Math.Min(d, 1f) : 0;

@@ -6,23 +6,21 @@ namespace Oculus.Platform.Models
 {
 	public class Error
 	{
-		public readonly int Code;
 		public readonly string Message;
-		public Error(int code, string message) { Code = code; Message = message; }
-		public override string ToString() { return Code + ": " + Message; }
+		public Error(string message) { Message = message; }
 	}
 
 	public class User
 	{
 		public ulong ID;
-		public string OculusID, ImageURL = string.Empty, SmallImageUrl = string.Empty, InviteToken = string.Empty, Presence = string.Empty, PresenceStatus = "Unknown";
+		public string OculusID, ImageURL = string.Empty, SmallImageUrl = string.Empty, InviteToken, Presence, PresenceStatus;
 		internal static User For(ulong id) { return new User { ID = id, OculusID = "user" + id }; }
 	}
 
 	public class UserProof { public string Value; }
 	public class Purchase { public ulong ID; public string Sku; public DateTime GrantTime; }
 	public class PurchaseList : List<Purchase> { }
-	public class Product { public string Sku, Name, Description, FormattedPrice; }
+	public class Product { public string Sku; }
 	public class ProductList : List<Product> { }
 
 	public class NetworkingPeer

@@ -10,7 +10,6 @@ public class OVRManager : MonoBehaviour
 	public static readonly OVRDisplay display = new OVRDisplay();
 	public static event Action VrFocusAcquired, VrFocusLost;
 	public bool chromatic = true, useRecommendedMSAALevel;
-	void Awake() { if (inst == null) inst = this; }
 }
 
 public class OVRDisplay { public int recommendedMSAALevel = 4; }
@@ -20,7 +19,7 @@ public static class OVRPlugin { public static int cpuLevel = 2, gpuLevel = 2; }
 public class OVRCameraRig : MonoBehaviour
 {
 	public bool usePerEyeCameras;
-	Transform left, center, right, leftHand, rightHand;
+	Transform left, center, right, rightHand;
 	public Transform leftEyeAnchor { get { Build(); return left; } }
 	public Transform centerEyeAnchor { get { Build(); return center; } }
 	public Transform rightEyeAnchor { get { Build(); return right; } }
@@ -28,7 +27,7 @@ public class OVRCameraRig : MonoBehaviour
 
 	void Awake() { Build(); }
 
-	// TrackingSpace with eye anchors (each with a Camera; the centre one tagged MainCamera) and hand anchors; existing children are kept.
+	// TrackingSpace with eye anchors (each with a Camera; the centre one tagged MainCamera) and the right hand anchor.
 	void Build()
 	{
 		if (center != null) return;
@@ -36,16 +35,15 @@ public class OVRCameraRig : MonoBehaviour
 		left = Anchor(space, "LeftEyeAnchor", true);
 		center = Anchor(space, "CenterEyeAnchor", true);
 		right = Anchor(space, "RightEyeAnchor", true);
-		leftHand = Anchor(space, "LeftHandAnchor");
 		rightHand = Anchor(space, "RightHandAnchor");
 		center.gameObject.tag = "MainCamera";
 	}
 
 	static Transform Anchor(Transform parent, string name, bool eye = false)
 	{
-		var t = parent.Find(name);
-		if (t == null) { t = new GameObject(name).transform; t.SetParent(parent, false); }
-		if (eye && t.GetComponent<Camera>() == null) t.gameObject.AddComponent<Camera>();
+		var t = new GameObject(name).transform;
+		t.SetParent(parent, false);
+		if (eye) t.gameObject.AddComponent<Camera>();
 		return t;
 	}
 }

@@ -11,10 +11,9 @@ namespace Oculus.Platform
 
 	public static class Core
 	{
-		static bool initialized;
 		// Host/test-facing: the user whose calls these are; a test switches it to act as another peer in this process.
 		public static ulong CurrentUserID = 1000000000000001;
-		public static void Initialize(string appId = null) { initialized = true; }
+		public static void Initialize(string appId) { }
 	}
 
 	public static class Callback
@@ -65,23 +64,22 @@ namespace Oculus.Platform
 		internal readonly Message message;
 		internal readonly ulong owner = Core.CurrentUserID;
 		internal Request(Message m) { message = m; }
-		public ulong RequestID { get { return message.RequestID; } }
 		// The answer comes on the frame after the next, as a round trip's would (an object made with the request has run its Start).
 		public Request OnComplete(Message.Callback cb) { Callback.Post(owner, () => Callback.Post(owner, () => cb(message))); return this; }
 		internal static Request<T> Ok<T>(T data) { return new Request<T>(new Message<T>(data)); }
-		internal static Request<T> Fail<T>(int code, string msg) { return new Request<T>(new Message<T>(default(T), new Error(code, msg))); }
+		internal static Request<T> Fail<T>(string msg) { return new Request<T>(new Message<T>(default(T), new Error(msg))); }
 	}
 
 	public class Request<T> : Request
 	{
 		internal Request(Message<T> m) : base(m) { }
-		public Request<T> OnComplete(Message<T>.Callback cb) { var m = (Message<T>)message; Callback.Post(owner, () => Callback.Post(owner, () => cb(m))); return this; }
+		public Request<T> OnComplete(Message<T>.Callback cb) { base.OnComplete(m => cb((Message<T>)m)); return this; }
 	}
 
 	public static class Entitlements
 	{
 		// The licence check: this stand-in never finds an entitlement.
-		public static Request IsUserEntitledToApplication() { return Request.Fail<object>(1, "User is not entitled to this application."); }
+		public static Request IsUserEntitledToApplication() { return Request.Fail<object>("User is not entitled to this application."); }
 	}
 
 	public static class Users
@@ -102,14 +100,14 @@ namespace Oculus.Platform
 		public static Request<ProductList> GetProductsBySKU(string[] skus)
 		{
 			var l = new ProductList();
-			foreach (var s in skus) l.Add(new Product { Sku = s, Name = s, Description = string.Empty, FormattedPrice = "$3.99" });
+			foreach (var s in skus) l.Add(new Product { Sku = s });
 			return Request.Ok(l);
 		}
-		public static Request<Purchase> LaunchCheckoutFlow(string sku) { return Request.Fail<Purchase>(2, "Checkout cancelled: no purchase."); }
+		public static Request<Purchase> LaunchCheckoutFlow(string sku) { return Request.Fail<Purchase>("Checkout cancelled: no purchase."); }
 		public static Request ConsumePurchase(string sku)
 		{
 			int n = purchases.RemoveAll(p => p.Sku == sku);
-			return n > 0 ? (Request)Request.Ok(true) : Request.Fail<bool>(3, "No purchase of " + sku + " to consume.");
+			return n > 0 ? (Request)Request.Ok(true) : Request.Fail<bool>("No purchase of " + sku + " to consume.");
 		}
 	}
 }

@@ -5,5 +5,5 @@ public class VoipAudioSourceHiLevel : MonoBehaviour
 {
 	public ulong senderID;
 	public AudioSource audioSource;
-	void Awake() { audioSource = GetComponent<AudioSource>(); if (audioSource == null) audioSource = gameObject.AddComponent<AudioSource>(); }
+	void Awake() { audioSource = gameObject.AddComponent<AudioSource>(); }
 }

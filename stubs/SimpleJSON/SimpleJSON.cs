@@ -1,5 +1,4 @@
 // Small working replacement for the SimpleJSON parser (JSON.Parse, JSONNode, JSONArray), over Newtonsoft.Json's JToken.
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Newtonsoft.Json;
@@ -25,7 +24,6 @@ namespace SimpleJSON
 		public double AsDouble => double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0;
 		public int AsInt => (int)AsDouble;
 		public bool AsBool => bool.TryParse(Value, out var b) ? b : AsDouble != 0;
-		public override string ToString() { return Missing ? "" : t.ToString(Formatting.None); }
 
 		public static implicit operator string(JSONNode d) { return d == null ? null : d.Value; }
 		public static bool operator ==(JSONNode a, object b) { return b == null ? ReferenceEquals(a, null) || a.Missing : ReferenceEquals(a, b); }
@@ -34,9 +32,8 @@ namespace SimpleJSON
 		public override int GetHashCode() { return base.GetHashCode(); }
 	}
 
-	public class JSONArray : JSONNode, IEnumerable<JSONNode>
+	public class JSONArray : JSONNode
 	{
 		public IEnumerator<JSONNode> GetEnumerator() { foreach (var c in t.Children()) yield return Wrap(c); }
-		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 	}
 }

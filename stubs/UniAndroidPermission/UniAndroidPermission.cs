@@ -6,5 +6,5 @@ public enum AndroidPermission { READ_EXTERNAL_STORAGE }
 public static class UniAndroidPermission
 {
 	public static bool IsPermitted(AndroidPermission permission) { return true; }
-	public static void RequestPremission(AndroidPermission permission, Action onAllow = null, Action onDeny = null) { if (onAllow != null) onAllow(); }
+	public static void RequestPremission(AndroidPermission permission, Action onAllow, Action onDeny) { onAllow(); }
 }

@@ -27,7 +27,6 @@ namespace XLua.LuaDLL
 		[DllImport(D)] public static extern double lua_tonumberx(IntPtr L, int idx, IntPtr isnum);
 		[DllImport(D)] static extern IntPtr lua_tolstring(IntPtr L, int idx, out UIntPtr len);
 		[DllImport(D)] public static extern IntPtr lua_touserdata(IntPtr L, int idx);
-		[DllImport(D)] public static extern IntPtr lua_tothread(IntPtr L, int idx);
 		[DllImport(D)] public static extern void lua_pushnil(IntPtr L);
 		[DllImport(D)] public static extern void lua_pushboolean(IntPtr L, int b);
 		[DllImport(D)] public static extern void lua_pushinteger(IntPtr L, long n);

@@ -93,7 +93,7 @@ namespace XLua
 
 		internal LuaTable(LuaEnv env, int r) { this.env = env; this.r = r; }
 
-		// Walks a dotted path with raw gets and converts the value to T (a delegate type binds the Lua function).
+		// The table's field of that name (callers pass no dotted paths) as T (a delegate type binds the Lua function).
 		public T GetInPath<T>(string path)
 		{
 			lock (env) {
@@ -101,11 +101,8 @@ namespace XLua
 				var L = env.L;
 				int top = lua_gettop(L);
 				lua_rawgeti(L, LUA_REGISTRYINDEX, r);
-				foreach (var k in path.Split('.')) {
-					if (lua_type(L, -1) != 5) { lua_settop(L, top); return default; }
-					lua_pushstring(L, k);
-					lua_rawget(L, -2);
-				}
+				lua_pushstring(L, path);
+				lua_rawget(L, -2);
 				var o = env.translator.GetObject(L, -1, typeof(T));
 				lua_settop(L, top);
 				return (T)o;

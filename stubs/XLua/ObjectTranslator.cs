@@ -3,7 +3,6 @@
 // the generated wrappers in XLua.CSObjectWrap do not register.
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -22,20 +21,18 @@ namespace XLua
 		internal readonly LuaEnv env;
 		readonly List<object> objs = new List<object>();
 		readonly Stack<int> free = new Stack<int>();
-		readonly List<Delegate> keep = new List<Delegate>(); // C# functions handed to Lua stay alive
 		readonly Dictionary<Type, int> metaRefs = new Dictionary<Type, int>(), clsRefs = new Dictionary<Type, int>();
 		internal int wrapRef, mkRef, tbRef, objMeta, clsMeta;
 
 		internal ObjectTranslator(LuaEnv env) { this.env = env; }
 
 		// Every C# function is wrapped in a Lua closure that turns the luaL_error marker into a Lua error.
-		const string Boot = @"local find, out, searcher, E = ...
+		const string Boot = @"local find, searcher, E = ...
 local function chk(...) if ... == E then error((select(2, ...)), 0) end return ... end
 local function wrap(f) return function(...) return chk(f(...)) end end
-find, out = wrap(find), wrap(out)
+find = wrap(find)
 local function ns(p) return setmetatable({}, {__index = function(t, k) local n = p and p .. '.' .. k or k local v = find(n) or ns(n) rawset(t, k, v) return v end}) end
 CS = ns()
-function print(...) local t = table.pack(...) for i = 1, t.n do t[i] = tostring(t[i]) end out(table.concat(t, '\t')) end
 table.insert(package.searchers, 2, wrap(searcher))
 return wrap, function(m, fs, gs, ss)
 	m.__index = function(o, k) local f = fs[k] if f ~= nil then return f end f = gs[k] if f then return f(o) end end
@@ -46,33 +43,31 @@ end, debug.traceback";
 		{
 			if (luaL_loadbuffer(L, System.Text.Encoding.UTF8.GetBytes(Boot), "=xlua") != 0) throw new Exception(lua_tostring(L, -1));
 			lua_pushcclosure(L, findType, 0);
-			lua_pushcclosure(L, print, 0);
 			lua_pushcclosure(L, searcher, 0);
 			lua_pushlightuserdata(L, ErrMark);
-			if (lua_pcallk(L, 4, 3, 0, IntPtr.Zero, IntPtr.Zero) != 0) throw new Exception(lua_tostring(L, -1));
+			if (lua_pcallk(L, 3, 3, 0, IntPtr.Zero, IntPtr.Zero) != 0) throw new Exception(lua_tostring(L, -1));
 			tbRef = luaL_ref(L, REG); mkRef = luaL_ref(L, REG); wrapRef = luaL_ref(L, REG);
-			Meta(L, objIndex, objNewIndex, objCall); objMeta = luaL_ref(L, REG);
-			Meta(L, clsIndex, clsNewIndex, clsCall); clsMeta = luaL_ref(L, REG);
+			Meta(L, objIndex, objCall); objMeta = luaL_ref(L, REG);
+			Meta(L, clsIndex, null); clsMeta = luaL_ref(L, REG);
 		}
 
 		internal void PushFn(IntPtr L, lua_CSFunction f)
 		{
-			keep.Add(f);
 			lua_rawgeti(L, REG, wrapRef);
 			lua_pushcclosure(L, f, 0);
 			lua_callk(L, 1, 1, IntPtr.Zero, IntPtr.Zero);
 		}
 
-		internal void Meta(IntPtr L, lua_CSFunction index, lua_CSFunction newIndex, lua_CSFunction call)
+		// A metatable; a wrapper-registered object type gets its __index/__newindex from mkRef instead.
+		internal void Meta(IntPtr L, lua_CSFunction index, lua_CSFunction call)
 		{
-			lua_createtable(L, 0, 5);
+			lua_createtable(L, 0, 3);
 			lua_pushcclosure(L, gc, 0); lua_setfield(L, -2, "__gc");
-			PushFn(L, toStr); lua_setfield(L, -2, "__tostring");
-			if (index != null) { PushFn(L, index); lua_setfield(L, -2, "__index"); PushFn(L, newIndex); lua_setfield(L, -2, "__newindex"); }
+			if (index != null) { PushFn(L, index); lua_setfield(L, -2, "__index"); }
 			if (call != null) { PushFn(L, call); lua_setfield(L, -2, "__call"); }
 		}
 
-		internal void ClassMeta(IntPtr L, lua_CSFunction call) => Meta(L, clsIndex, clsNewIndex, call);
+		internal void ClassMeta(IntPtr L, lua_CSFunction call) => Meta(L, clsIndex, call);
 
 		internal void NewUd(IntPtr L, object o, int meta)
 		{
@@ -86,7 +81,7 @@ end, debug.traceback";
 		internal void SetObjMeta(Type t, int r) => metaRefs[t] = r;
 		internal void SetClass(Type t, int r) => clsRefs[t] = r;
 
-		internal void PushClass(IntPtr L, Type t)
+		void PushClass(IntPtr L, Type t)
 		{
 			if (!clsRefs.TryGetValue(t, out int r)) { NewUd(L, t, clsMeta); clsRefs[t] = r = luaL_ref(L, REG); }
 			lua_rawgeti(L, REG, r);
@@ -98,10 +93,10 @@ end, debug.traceback";
 			case null: lua_pushnil(L); return;
 			case string s: lua_pushstring(L, s); return;
 			case bool b: lua_pushboolean(L, b ? 1 : 0); return;
-			case double or float or decimal: lua_pushnumber(L, Convert.ToDouble(o)); return;
+			case double or float: lua_pushnumber(L, Convert.ToDouble(o)); return;
 			case LuaTable t: lua_rawgeti(L, REG, t.r); return;
 			}
-			if (o is Enum || o.GetType().IsPrimitive && !(o is IntPtr || o is UIntPtr)) lua_pushinteger(L, Convert.ToInt64(o));
+			if (o.GetType().IsPrimitive) lua_pushinteger(L, Convert.ToInt64(o));
 			else NewUd(L, o, metaRefs.TryGetValue(o.GetType(), out int m) ? m : objMeta);
 		}
 
@@ -109,13 +104,11 @@ end, debug.traceback";
 
 		public object GetObject(IntPtr L, int i, Type t)
 		{
-			var u = Nullable.GetUnderlyingType(t) ?? t;
 			switch (lua_type(L, i)) {
 			case 1: return lua_toboolean(L, i) != 0;
 			case 3:
 				object n = lua_isinteger(L, i) != 0 ? lua_tointegerx(L, i, IntPtr.Zero) : (object)lua_tonumberx(L, i, IntPtr.Zero);
-				if (u == typeof(object)) return n;
-				return u.IsEnum ? Enum.ToObject(u, n) : Convert.ChangeType(n, u, CultureInfo.InvariantCulture);
+				return t == typeof(object) ? n : Convert.ChangeType(n, t, CultureInfo.InvariantCulture);
 			case 4: return lua_tostring(L, i);
 			case 5: return TableTo(L, i < 0 ? lua_gettop(L) + i + 1 : i, t);
 			case 6:
@@ -124,25 +117,20 @@ end, debug.traceback";
 				return MakeDelegate(t, luaL_ref(L, REG));
 			case 7: return FastGetCSObj(L, i);
 			}
-			return t.IsValueType && u == t ? Activator.CreateInstance(t) : null;
+			return t.IsValueType ? Activator.CreateInstance(t) : null;
 		}
 
-		// A Lua table becomes an array, a List/Dictionary (or an interface they implement), a LuaTable, or an
-		// object whose fields and properties are filled from the table's string keys.
+		// A Lua table becomes a LuaTable (for object), a List<T>, a Dictionary<K,V>, or an object whose fields and
+		// properties are filled from the table's string keys.
 		object TableTo(IntPtr L, int i, Type t)
 		{
 			if (t == typeof(object) || t == typeof(LuaTable)) { lua_pushvalue(L, i); return new LuaTable(env, luaL_ref(L, REG)); }
-			var g = t.IsGenericType ? t.GetGenericArguments() : null;
-			Type lt = t.IsArray ? typeof(List<>).MakeGenericType(t.GetElementType()) : g?.Length == 1 ? typeof(List<>).MakeGenericType(g) : null;
-			if (lt != null && t.IsAssignableFrom(lt) || t.IsArray) {
-				var l = (IList)Activator.CreateInstance(lt);
-				var et = lt.GetGenericArguments()[0];
-				for (int k = 1, n = (int)lua_rawlen(L, i); k <= n; k++) { lua_rawgeti(L, i, k); l.Add(GetObject(L, -1, et)); lua_settop(L, -2); }
-				if (!t.IsArray) return l;
-				var a = Array.CreateInstance(et, l.Count); l.CopyTo(a, 0); return a;
+			var o = Activator.CreateInstance(t);
+			var g = t.GetGenericArguments();
+			if (o is IList l) {
+				for (int k = 1, n = (int)lua_rawlen(L, i); k <= n; k++) { lua_rawgeti(L, i, k); l.Add(GetObject(L, -1, g[0])); lua_settop(L, -2); }
+				return l;
 			}
-			var dt = g?.Length == 2 ? typeof(Dictionary<,>).MakeGenericType(g) : null;
-			var o = dt != null && t.IsAssignableFrom(dt) ? Activator.CreateInstance(dt) : Activator.CreateInstance(t);
 			lua_pushnil(L);
 			while (lua_next(L, i) != 0) {
 				if (o is IDictionary d) d[GetObject(L, -2, g[0])] = GetObject(L, -1, g[1]);
@@ -152,57 +140,28 @@ end, debug.traceback";
 			return o;
 		}
 
-		bool Fits(IntPtr L, int i, Type t)
-		{
-			var u = Nullable.GetUnderlyingType(t) ?? t;
-			switch (lua_type(L, i)) {
-			case 0: return !t.IsValueType || u != t;
-			case 1: return u == typeof(bool) || t == typeof(object);
-			case 3: return u.IsPrimitive && u != typeof(bool) || u.IsEnum || u == typeof(decimal) || t == typeof(object);
-			case 4: return t == typeof(string) || t == typeof(object);
-			case 5: return !u.IsPrimitive && t != typeof(string) && !typeof(Delegate).IsAssignableFrom(t);
-			case 6: return typeof(Delegate).IsAssignableFrom(t);
-			case 7: var o = FastGetCSObj(L, i); return o == null || t.IsInstanceOfType(o);
-			}
-			return false;
-		}
-
-		// Calls the first overload the Lua arguments first..top fit; out parameters are not passed but
-		// returned after the result, like ref parameters. Returns -1 when no overload fits.
-		int Invoke(IntPtr L, MethodBase[] ms, object target, int first)
+		// Calls the first static overload taking as many arguments as Lua passed (first..top); -1 when none does.
+		int Invoke(IntPtr L, MethodInfo[] ms, int first)
 		{
 			int top = lua_gettop(L);
-			foreach (var m in ms) {
-				var ps = m.GetParameters();
-				var a = new object[ps.Length];
-				int k = first; bool ok = true;
-				for (int j = 0; j < ps.Length && ok; j++) {
-					var pt = ps[j].ParameterType.IsByRef ? ps[j].ParameterType.GetElementType() : ps[j].ParameterType;
-					if (ps[j].IsOut && ps[j].ParameterType.IsByRef) continue;
-					if (k <= top) { if (ok = Fits(L, k, pt)) a[j] = GetObject(L, k++, pt); }
-					else if (ps[j].HasDefaultValue) a[j] = ps[j].DefaultValue;
-					else ok = false;
-				}
-				if (!ok || k != top + 1) continue;
-				object r = m is ConstructorInfo c ? c.Invoke(a) : m.Invoke(target, a);
-				int n = 0;
-				if (!(m is MethodInfo mi) || mi.ReturnType != typeof(void)) { Push(L, r); n++; }
-				for (int j = 0; j < ps.Length; j++) if (ps[j].ParameterType.IsByRef) { Push(L, a[j]); n++; }
-				return n;
-			}
-			return -1;
+			var m = ms.FirstOrDefault(x => x.GetParameters().Length == top - first + 1);
+			if (m == null) return -1;
+			var r = m.Invoke(null, m.GetParameters().Select((p, j) => GetObject(L, first + j, p.ParameterType)).ToArray());
+			if (m.ReturnType == typeof(void)) return 0;
+			Push(L, r);
+			return 1;
 		}
 
-		sealed class MethodGroup { public MethodBase[] Ms; public bool Static; public override string ToString() => Ms[0].DeclaringType + "." + Ms[0].Name; }
+		// Static methods of one name, callable from Lua with '.'.
+		sealed class MethodGroup { public MethodInfo[] Ms; public override string ToString() => Ms[0].DeclaringType + "." + Ms[0].Name; }
 
-		static readonly ConcurrentDictionary<(Type, string, bool), object> members = new ConcurrentDictionary<(Type, string, bool), object>();
-		static object Member(Type t, string name, bool st) => members.GetOrAdd((t, name, st), k => {
-			var ms = k.Item1.GetMember(k.Item2, BindingFlags.Public | (k.Item3 ? BindingFlags.Static | BindingFlags.FlattenHierarchy : BindingFlags.Instance));
+		static object Member(Type t, string name, bool st)
+		{
+			var ms = t.GetMember(name, BindingFlags.Public | (st ? BindingFlags.Static | BindingFlags.FlattenHierarchy : BindingFlags.Instance));
 			if (ms.Length == 0) return null;
 			if (ms[0] is FieldInfo || ms[0] is Type || ms[0] is PropertyInfo p && p.GetIndexParameters().Length == 0) return ms[0];
-			var mb = ms.OfType<MethodBase>().Where(m => !m.ContainsGenericParameters).ToArray();
-			return mb.Length > 0 ? new MethodGroup { Ms = mb, Static = k.Item3 } : null;
-		});
+			return st ? new MethodGroup { Ms = ms.OfType<MethodInfo>().ToArray() } : null;
+		}
 
 		int PushMember(IntPtr L, object m, object o)
 		{
@@ -215,12 +174,10 @@ end, debug.traceback";
 			return 1;
 		}
 
-		bool SetMember(IntPtr L, object m, object o, int i)
+		void SetMember(IntPtr L, object m, object o, int i)
 		{
 			if (m is FieldInfo f) f.SetValue(o, GetObject(L, i, f.FieldType));
 			else if (m is PropertyInfo p) p.SetValue(o, GetObject(L, i, p.PropertyType));
-			else return false;
-			return true;
 		}
 
 		static lua_CSFunction F(Func<ObjectTranslator, IntPtr, int> body) => L => {
@@ -228,49 +185,25 @@ end, debug.traceback";
 			catch (Exception e) { return luaL_error(L, "c# exception:" + (e is TargetInvocationException ti && ti.InnerException != null ? ti.InnerException : e)); }
 		};
 
-		static int Fail(IntPtr L, int n, string what) => n >= 0 ? n : luaL_error(L, "invalid arguments to " + what);
-
-		// Objects: fields, properties, method groups (call with ':'), 0-based list/array items, then indexers.
+		// Objects: fields, properties, then 0-based list/array items.
 		static readonly lua_CSFunction objIndex = F((tr, L) => {
 			var o = tr.FastGetCSObj(L, 1);
 			if (lua_type(L, 2) == 4) { var m = Member(o.GetType(), lua_tostring(L, 2), false); if (m != null) return tr.PushMember(L, m, o); }
 			if (o is IList l && lua_type(L, 2) == 3) { long i = lua_tointegerx(L, 2, IntPtr.Zero); tr.Push(L, i >= 0 && i < l.Count ? l[(int)i] : null); return 1; }
-			int n = Member(o.GetType(), "get_Item", false) is MethodGroup g ? tr.Invoke(L, g.Ms, o, 2) : -1;
-			if (n < 0) { lua_pushnil(L); n = 1; }
-			return n;
-		});
-		static readonly lua_CSFunction objNewIndex = F((tr, L) => {
-			var o = tr.FastGetCSObj(L, 1);
-			if (lua_type(L, 2) == 4 && tr.SetMember(L, Member(o.GetType(), lua_tostring(L, 2), false), o, 3)) return 0;
-			if (o is Array a && lua_type(L, 2) == 3) { a.SetValue(tr.GetObject(L, 3, a.GetType().GetElementType()), lua_tointegerx(L, 2, IntPtr.Zero)); return 0; }
-			return Fail(L, Member(o.GetType(), "set_Item", false) is MethodGroup g ? tr.Invoke(L, g.Ms, o, 2) : -1, "set " + lua_tostring(L, 2) + " on " + o.GetType());
+			lua_pushnil(L);
+			return 1;
 		});
 		static readonly lua_CSFunction objCall = F((tr, L) => {
-			var o = tr.FastGetCSObj(L, 1);
-			if (o is Delegate d) return Fail(L, tr.Invoke(L, new[] { d.GetType().GetMethod("Invoke") }, d, 2), d.GetType().ToString());
-			var g = (MethodGroup)o;
-			return Fail(L, g.Static ? tr.Invoke(L, g.Ms, null, 2) : tr.Invoke(L, g.Ms, tr.FastGetCSObj(L, 2), 3), g.ToString());
+			var g = (MethodGroup)tr.FastGetCSObj(L, 1);
+			int n = tr.Invoke(L, g.Ms, 2);
+			return n >= 0 ? n : luaL_error(L, "invalid arguments to " + g);
 		});
-		// Classes (CS.a.b.C): static members, nested types; calling constructs, or closes a generic type: CS.System.Collections.Generic.List(CS.X)
+		// Classes (CS.a.b.C): static members and nested types.
 		static readonly lua_CSFunction clsIndex = F((tr, L) => {
 			var m = lua_type(L, 2) == 4 ? Member((Type)tr.FastGetCSObj(L, 1), lua_tostring(L, 2), true) : null;
 			if (m == null) { lua_pushnil(L); return 1; }
 			return tr.PushMember(L, m, null);
 		});
-		static readonly lua_CSFunction clsNewIndex = F((tr, L) => {
-			var t = (Type)tr.FastGetCSObj(L, 1);
-			return tr.SetMember(L, Member(t, lua_tostring(L, 2), true), null, 3) ? 0 : luaL_error(L, "no static " + lua_tostring(L, 2) + " in " + t);
-		});
-		static readonly lua_CSFunction clsCall = F((tr, L) => {
-			var t = (Type)tr.FastGetCSObj(L, 1);
-			if (t.IsGenericTypeDefinition) {
-				tr.PushClass(L, t.MakeGenericType(Enumerable.Range(2, lua_gettop(L) - 1).Select(i => (Type)tr.FastGetCSObj(L, i)).ToArray()));
-				return 1;
-			}
-			if (t.IsValueType && lua_gettop(L) == 1) { tr.Push(L, Activator.CreateInstance(t)); return 1; }
-			return Fail(L, tr.Invoke(L, t.GetConstructors(), null, 2), t + " constructor");
-		});
-		static readonly lua_CSFunction toStr = F((tr, L) => { lua_pushstring(L, tr.FastGetCSObj(L, 1)?.ToString() ?? ""); return 1; });
 		static readonly lua_CSFunction gc = F((tr, L) => {
 			int i = Marshal.ReadInt32(lua_touserdata(L, 1));
 			tr.objs[i] = null; tr.free.Push(i);
@@ -278,20 +211,18 @@ end, debug.traceback";
 		});
 		static readonly lua_CSFunction findType = F((tr, L) => {
 			string n = lua_tostring(L, 1);
-			var t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(n) ?? a.GetType(n + "`1") ?? a.GetType(n + "`2")).FirstOrDefault(x => x != null);
+			var t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(n)).FirstOrDefault(x => x != null);
 			if (t == null) lua_pushnil(L); else tr.PushClass(L, t);
 			return 1;
 		});
-		static readonly lua_CSFunction print = F((tr, L) => { Console.WriteLine("LUA: " + lua_tostring(L, 1)); return 0; });
-		// require: the custom loaders first, then Resources/<name>[.lua|.lua.txt|.txt] beside the program.
+		// require: the custom loaders first, then Resources/<name>.lua beside the program.
 		static readonly lua_CSFunction searcher = F((tr, L) => {
 			string name = lua_tostring(L, 1), path = null;
 			byte[] b = null;
 			foreach (var ld in tr.env.loaders) { path = name; if ((b = ld(ref path)) != null) break; }
 			if (b == null) {
-				var dir = Path.Combine(AppContext.BaseDirectory, "Resources");
-				path = new[] { "", ".lua", ".lua.txt", ".txt" }.Select(e => Path.Combine(dir, name + e)).FirstOrDefault(File.Exists);
-				if (path == null) { lua_pushstring(L, "\n\tno file '" + name + "' in custom loaders or " + dir); return 1; }
+				path = Path.Combine(AppContext.BaseDirectory, "Resources", name + ".lua");
+				if (!File.Exists(path)) { lua_pushstring(L, "\n\tno file '" + path + "'"); return 1; }
 				b = File.ReadAllBytes(path);
 			}
 			if (luaL_loadbuffer(L, b, "@" + path) != 0) return luaL_error(L, "error loading module '" + name + "': " + lua_tostring(L, -1));
@@ -329,15 +260,7 @@ end, debug.traceback";
 		internal void Add(IntPtr L, ObjectTranslator t) { lock (map) map[L] = t; }
 		internal void Remove(IntPtr L) { lock (map) map.Remove(L); }
 
-		public ObjectTranslator Find(IntPtr L)
-		{
-			ObjectTranslator t;
-			lock (map) if (map.TryGetValue(L, out t)) return t;
-			lua_rawgeti(L, LUA_REGISTRYINDEX, 1); // a coroutine: look up its main state
-			var m = lua_tothread(L, -1);
-			lua_settop(L, -2);
-			lock (map) return map.TryGetValue(m, out t) ? t : null;
-		}
+		public ObjectTranslator Find(IntPtr L) { lock (map) return map.TryGetValue(L, out var t) ? t : null; }
 	}
 
 	// Registration calls of the generated wrappers. While an object type registers, the stack holds its
@@ -348,7 +271,7 @@ end, debug.traceback";
 
 		public static void BeginObjectRegister(Type type, IntPtr L, ObjectTranslator translator, int meta_count, int method_count, int getter_count, int setter_count)
 		{
-			translator.Meta(L, null, null, null);
+			translator.Meta(L, null, null);
 			lua_createtable(L, 0, method_count);
 			lua_createtable(L, 0, getter_count);
 			lua_createtable(L, 0, setter_count);
@@ -375,8 +298,7 @@ end, debug.traceback";
 		{
 			var tr = ObjectTranslatorPool.Instance.Find(L);
 			tr.ClassMeta(L, creator);
-			int meta = luaL_ref(L, LUA_REGISTRYINDEX);
-			tr.NewUd(L, type, meta);
+			tr.NewUd(L, type, luaL_ref(L, LUA_REGISTRYINDEX));
 		}
 
 		public static void EndClassRegister(Type type, IntPtr L, ObjectTranslator translator) => translator.SetClass(type, luaL_ref(L, LUA_REGISTRYINDEX));

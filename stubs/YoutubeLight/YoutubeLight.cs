@@ -11,7 +11,7 @@ using UnityEngine;
 
 namespace YoutubeLight
 {
-	public enum VideoType { Mobile, Flash, Mp4, WebM, Unknown }
+	public enum VideoType { Mp4, Unknown }
 
 	public class VideoInfo
 	{
@@ -92,6 +92,7 @@ namespace YoutubeLight
 		}
 
 		// Fetches the watch page and fills videoInfos (muxed formats) or requestError, then calls callback.
+		// Callers pass decryptionNeeded false and decrypt the chosen format with DecryptDownloadUrl.
 		public IEnumerator GetDownloadUrls(Action callback, string url, bool decryptionNeeded)
 		{
 			videoInfos = null;
@@ -105,9 +106,6 @@ namespace YoutubeLight
 				try { videoInfos = Parse(f.Body); }
 				catch (Exception e) { requestError = "Bad watch page: " + e.Message; }
 			}
-			if (decryptionNeeded && videoInfos != null)
-				foreach (var info in videoInfos)
-					if (info.RequiresDecryption) { var d = DecryptDownloadUrl(_ => { }, info); while (d.MoveNext()) yield return d.Current; }
 			callback();
 		}
 
@@ -124,7 +122,7 @@ namespace YoutubeLight
 				var label = Regex.Match((string)fm["qualityLabel"] ?? "", @"\d+");
 				var info = new VideoInfo
 				{
-					VideoType = mime.StartsWith("video/mp4") ? VideoType.Mp4 : mime.StartsWith("video/webm") ? VideoType.WebM : mime.StartsWith("video/3gpp") ? VideoType.Mobile : VideoType.Unknown,
+					VideoType = mime.StartsWith("video/mp4") ? VideoType.Mp4 : VideoType.Unknown,
 					Resolution = label.Success ? int.Parse(label.Value) : (int?)fm["height"] ?? 0,
 					DownloadUrl = (string)fm["url"],
 				};

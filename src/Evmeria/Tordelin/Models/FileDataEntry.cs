@@ -21,7 +21,7 @@ namespace Evmeria.Tordelin.Models
 		[JsonIgnore]
 		public bool isDownloading { get; private set; }
 
-		static readonly int DownloadTimeoutSeconds = 120;
+		const int DownloadTimeoutSeconds = 120;
 		string cachedFilePath;
 		Action<FileDataEntry, string> downloadCallbacks;
 

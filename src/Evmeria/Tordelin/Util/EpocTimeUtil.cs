@@ -9,11 +9,9 @@ namespace Evmeria.Tordelin.Util
 	/// </summary>
 	public static class EpocTimeUtil
 	{
-		static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
 		public static DateTime FromUnixTime(this long seconds)
 		{
-			return Epoch.AddSeconds(seconds);
+			return DateTime.UnixEpoch.AddSeconds(seconds);
 		}
 
 		/// <summary>
@@ -23,7 +21,7 @@ namespace Evmeria.Tordelin.Util
 		{
 			if (date.Kind == DateTimeKind.Local)
 				date = date.ToUniversalTime();
-			return (long)(date - Epoch).TotalSeconds;
+			return (long)(date - DateTime.UnixEpoch).TotalSeconds;
 		}
 	}
 }
