@@ -12,21 +12,7 @@ public class BackendTests : SceneTest
 {
 	public BackendTests() { Start(); ApiCentral.ServiceUser = null; }
 
-	public override void Dispose()
-	{
-		ApiCentral.ServiceUser = null;
-		HTTPManager.HostMap.Clear();
-		base.Dispose();
-	}
-
-	static (HTTPRequest req, HTTPResponse resp, T result) Call<T>(Action<ApiCentral.OnEndpointResult<T>> send)
-	{
-		bool done = false;
-		(HTTPRequest, HTTPResponse, T) r = default;
-		send((q, p, x) => { r = (q, p, x); done = true; });
-		Assert.True(RunUntil(() => done, 3000));
-		return r;
-	}
+	public override void Dispose() { ApiCentral.ServiceUser = null; base.Dispose(); }
 
 	// Registers a fresh Oculus user and signs ApiCentral's later calls with its id and hash.
 	static RegistrationResult SignUp(string name = "ann")
@@ -38,8 +24,6 @@ public class BackendTests : SceneTest
 		ApiCentral.ServiceUser = new ServiceUserAuth(reg.result.user.id, reg.result.securityHash);
 		return reg.result;
 	}
-
-	static AlbumDataEntry Album(string id) => Call<AlbumDataEntry>(cb => ApiCentral.SendGetAlbumRequest(id, cb, true)).result;
 
 	[Fact]
 	public void RegistrationIssuesIdAndHashThatAuthenticateLaterCalls()

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using Evmeria.Tordelin;
 using Evmeria.Tordelin.Api;
 using Evmeria.Tordelin.Models;
 using UnityEngine;
@@ -10,7 +9,6 @@ using Xunit;
 public class DebugTests : SceneTest
 {
 	const string Disc = "DebugRoot/DebugDisc/Scroll/";
-	PhotoShpereBase Sphere => GameObject.Find("PhotoSphere").GetComponent<PhotoShpereBase>();
 	static void Do(params string[] commands) { foreach (var c in commands) Host.Command(c); }
 
 	[Fact]
@@ -19,7 +17,7 @@ public class DebugTests : SceneTest
 		Start();
 		for (int i = 0; i < 10; i++) Do("tap SceneCanvas");
 		Assert.True(DebugManager.isDebugMode);
-		Assert.Equal("DEBUG", GameObject.Find("SceneCanvas/FeedList").GetComponentsInChildren<ListButton>().Last().text.text);
+		Assert.Equal("DEBUG", Menu().Last().text.text);
 		Assert.Equal(new Color(0.87058824f, 0.2f, 0.4117647f, 1), AppColor.MainColor);
 	}
 

@@ -33,14 +33,6 @@ public class LoginTests : SceneTest
 	// Until the load or save ends (the store drops saves asked for meanwhile).
 	static void WaitStorage() => Assert.True(RunUntil(() => !(bool)typeof(ApiLocalStorage).GetField("syncing", S).GetValue(null)));
 
-	static AlbumDataEntry Album(string id)
-	{
-		AlbumDataEntry a = null;
-		ApiCentral.SendGetAlbumRequest(id, (q, p, x) => a = x, true);
-		Assert.True(RunUntil(() => a != null, 3000));
-		return a;
-	}
-
 	[Fact]
 	public void LocalFavouriteAlbumsSurviveARestart()
 	{
@@ -88,9 +80,7 @@ public class LoginTests : SceneTest
 	[Fact]
 	public void LoginWithIdAndHashRefreshesUserAndUnpaidStatusUntilLogout()
 	{
-		RegistrationResult reg = null;
-		ApiCentral.SendOculusRegisterRequest(Random.Shared.NextInt64(1, long.MaxValue).ToString(), new Dictionary<string, string> { { "oculus_id", "cat" } }, (q, p, r) => reg = r);
-		Assert.True(RunUntil(() => reg != null, 3000));
+		var reg = Call<RegistrationResult>(cb => ApiCentral.SendOculusRegisterRequest(Random.Shared.NextInt64(1, long.MaxValue).ToString(), new Dictionary<string, string> { { "oculus_id", "cat" } }, cb)).result;
 
 		LoginManager.LoginWithSharedData("{\"id\":\"" + reg.user.id + "\",\"hash\":\"" + reg.securityHash + "\"}");
 		Assert.True(LoginManager.isLogin);

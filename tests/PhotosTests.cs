@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using StbImageWriteSharp;
 using UnityEngine;
 using Xunit;
-using PT = TordelinPluginBase.PanoMediaType;
 
 public class PhotosTests : SceneTest
 {
@@ -42,7 +40,7 @@ public class PhotosTests : SceneTest
 	}
 
 	FileExplorer Explorer => DataSourceManager.Instance.LocalFilesSource();
-	static PanoCell[] Cells => GameObject.Find("SceneCanvas/MainContent/PageView").GetComponent<PageView>().Cells.Where(c => c.gameObject.activeSelf).ToArray();
+	static PanoCell[] Cells => View.Cells.Where(c => c.gameObject.activeSelf).ToArray();
 	static string[] Titles => Cells.Select(c => c.text.text).OrderBy(t => t, StringComparer.Ordinal).ToArray();
 
 	void StartPhotos()
@@ -67,7 +65,7 @@ public class PhotosTests : SceneTest
 	public void SecondStartShowsTheCachedListBeforeTheRescan()
 	{
 		StartPhotos();
-		string db = Path.Combine(TordelinPluginBase.AppCachePath, "file_entires_v2.json_db");
+		string db = Cached("file_entires_v2.json_db");
 		Assert.True(RunUntil(() => File.Exists(db) && !Explorer.Loading));
 		Restart();
 		Host.Command("tap SceneCanvas/FeedList/My Photos");

@@ -9,7 +9,6 @@ using uAudio;
 // Album media playback: a media's tag link (or the nearest earlier one's) decoded and played on AlbumAudio or MoviePlayerSample.
 public class PlaybackTests : SceneTest
 {
-	PhotoShpereBase sphere;
 	PlaybackManager pm;
 
 	// Taps the album's cell in the feed grid; the first album's swipe guide shows only when asked.
@@ -17,8 +16,7 @@ public class PlaybackTests : SceneTest
 	{
 		Start();
 		if (!guide) PlayerPrefs.SetInt(GuideController.PREFS_SWIPE_GUIDE_SHOWN_KEY, 1);
-		sphere = UnityEngine.Object.FindObjectOfType<PhotoShpereBase>();
-		pm = sphere.playback;
+		pm = Sphere.playback;
 		Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == album), 900));
 		Host.Command("tap SceneCanvas/MainContent/PageView/" + album);
 	}
@@ -35,7 +33,7 @@ public class PlaybackTests : SceneTest
 		Assert.False(pm.androidMediaPlayer.isPlaying());
 
 		var link = pm.CurrentData;
-		sphere.LoadNextPano(); // m12 has no tag link of its own
+		Sphere.LoadNextPano(); // m12 has no tag link of its own
 		Assert.True(RunUntil(() => pm.Media != null && pm.Media.id == "m12"));
 		Assert.Same(link, pm.CurrentData);
 		Assert.True(pm.musicPlayer.isPlaying());
@@ -70,8 +68,8 @@ public class PlaybackTests : SceneTest
 	{
 		Open("Mountain Pass");
 		Assert.True(RunUntil(() => pm.androidMediaPlayer.isPlaying(), 900));
-		sphere.LoadNextPano(); // m22's own link is unknown to the resolve service
-		Assert.True(RunUntil(() => sphere.InfoCanvasRef.BodyText.text.StartsWith("Failed Decode URL:\nhttps://soundcloud.com/tordelin/no-such-track"), 900));
+		Sphere.LoadNextPano(); // m22's own link is unknown to the resolve service
+		Assert.True(RunUntil(() => Sphere.InfoCanvasRef.BodyText.text.StartsWith("Failed Decode URL:\nhttps://soundcloud.com/tordelin/no-such-track"), 900));
 		Host.Frames(30);
 		Assert.False(pm.musicPlayer.isPlaying());
 	}
@@ -117,7 +115,7 @@ public class PlaybackTests : SceneTest
 		Open("Harbour at Dusk", guide: true);
 		var music = pm.musicPlayer;
 		Assert.True(RunUntil(() => music.WaitingStart && pm.Media?.MediaFileForShpere().isDownloaded() == true, 900));
-		sphere.SceneCanvasRef.FadeIn(); // the menu (the back key itself is refused while the guide is up)
+		Sphere.SceneCanvasRef.FadeIn(); // the menu (the back key itself is refused while the guide is up)
 		Host.Command("button One"); // the guide goes: the black-screen change asks for the held start
 		Assert.True(RunUntil(() => !BlackScreenTips.Instance.display));
 		Host.Frames(10);

@@ -12,7 +12,6 @@ public class RoomsTests : SceneTest
 {
 	static readonly ulong Me = Core.CurrentUserID;
 	readonly StringWriter log = new StringWriter();
-	PhotoShpereBase Sphere => GameObject.Find("PhotoSphere").GetComponent<PhotoShpereBase>();
 	AlbumRoomManager Room => Sphere.GetComponent<AlbumRoomManager>();
 	static OvrAvatar[] Avatars(string label) => UnityEngine.Object.FindObjectsOfType<OvrAvatar>().Where(a => a.GetComponent<TextMesh>()?.text == label).ToArray();
 	string Current => (Sphere.Explorer.CurrentItem() as MediaDataEntry)?.id;
@@ -29,8 +28,8 @@ public class RoomsTests : SceneTest
 			Id = id;
 			As(() => P2P = new P2PManager { EnableVoip = true }); // as the app: data callbacks first, then voice
 			P2P.OnReceiveAvatarData += (s, seq, d) => Got.Add(d);
-			ApiCentral.SendOculusRegisterRequest(id.ToString(), new Dictionary<string, string> { { "oculus_id", "user" + id } }, (q, r, reg) => auth = new ServiceUserAuth(reg.user.id, reg.securityHash));
-			Assert.True(Until(() => auth != null));
+			var reg = Call<RegistrationResult>(cb => ApiCentral.SendOculusRegisterRequest(id.ToString(), new Dictionary<string, string> { { "oculus_id", "user" + id } }, cb)).result;
+			auth = new ServiceUserAuth(reg.user.id, reg.securityHash);
 		}
 		public void As(Action a) { var me = Core.CurrentUserID; Core.CurrentUserID = Id; try { a(); } finally { Core.CurrentUserID = me; } }
 		public void Post(VrAppUserState state, string album)
@@ -63,12 +62,7 @@ public class RoomsTests : SceneTest
 		Assert.True(Until(() => LoginManager.OculusID() == Me));
 	}
 
-	public override void Dispose()
-	{
-		StandIn.Log = null;
-		LoginManager.Logout();
-		base.Dispose();
-	}
+	public override void Dispose() { LoginManager.Logout(); base.Dispose(); }
 
 	[Fact]
 	public void WatchedRoomAlbumSeatsOtherUserWithNamedAvatarAndPacketsAndVoiceFlow()
@@ -134,8 +128,8 @@ public class RoomsTests : SceneTest
 		Sphere.JumpToMediaId("m32", 0);
 		Assert.True(Until(() => Current == "m32"));
 		Assert.False(Room.Recording);
-		Assert.True(new FileInfo(Path.Combine(TordelinPluginBase.AppCachePath, "avatar_recorded_m31.bin")).Length > 100);
-		Assert.False(File.Exists(Path.Combine(TordelinPluginBase.AppCachePath, "avatar_recorded_m32.bin")));
+		Assert.True(new FileInfo(Cached("avatar_recorded_m31.bin")).Length > 100);
+		Assert.False(File.Exists(Cached("avatar_recorded_m32.bin")));
 
 		Sphere.JumpToMediaId("m31", 0);
 		Assert.True(Until(() => Current == "m31"));

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using BestHTTP;
+using Evmeria.Tordelin.Api;
+using Evmeria.Tordelin.Models;
 using UnityEngine;
 using Xunit;
 
@@ -27,7 +30,29 @@ public abstract class SceneTest : IDisposable
 		return done();
 	}
 
-	public virtual void Dispose() => Stop(true);
+	// Sends one of ApiCentral's requests and waits for its answer.
+	protected static (HTTPRequest req, HTTPResponse resp, T result) Call<T>(Action<ApiCentral.OnEndpointResult<T>> send)
+	{
+		bool done = false;
+		(HTTPRequest, HTTPResponse, T) r = default;
+		send((q, p, x) => { r = (q, p, x); done = true; });
+		Assert.True(RunUntil(() => done, 3000));
+		return r;
+	}
+
+	protected static AlbumDataEntry Album(string id) => Call<AlbumDataEntry>(cb => ApiCentral.SendGetAlbumRequest(id, cb, true)).result;
+
+	protected static ListButton[] Menu() => GameObject.Find("SceneCanvas/FeedList").GetComponentsInChildren<ListButton>();
+	protected static PageView View => GameObject.Find("SceneCanvas/MainContent/PageView").GetComponent<PageView>();
+	protected static PhotoShpereBase Sphere => GameObject.Find("PhotoSphere").GetComponent<PhotoShpereBase>();
+	protected static string Cached(string name) => Path.Combine(TordelinPluginBase.AppCachePath, name);
+
+	public virtual void Dispose()
+	{
+		StandIn.Log = null;
+		HTTPManager.HostMap.Clear();
+		Stop(true);
+	}
 
 	// The app's next start on the same data folder: this scene shuts down as at the end of a run.
 	protected void Restart(Action beforeBuild = null) { Stop(false); Start(beforeBuild); }

@@ -36,13 +36,7 @@ public class SignInTests : SceneTest
 	}
 
 	// The server's purchase records for the signed-in user, through the app's own request.
-	static PurchaseResult[] Records()
-	{
-		PurchaseStatus status = null;
-		ApiCentral.SendPurchaseStatusRequest((q, r, s) => status = s);
-		Assert.True(RunUntil(() => status != null));
-		return status.purchaseRecords.ToArray();
-	}
+	static PurchaseResult[] Records() => Call<PurchaseStatus>(cb => ApiCentral.SendPurchaseStatusRequest(cb)).result.purchaseRecords.ToArray();
 
 	[Fact]
 	public void OculusStartStopsAtRefusedEntitlementAndTapCheckoutEndsUnpaid()

@@ -1,21 +1,17 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class StartTests : SceneTest
 {
-	string[] MenuTexts() => GameObject.Find("SceneCanvas/FeedList").GetComponentsInChildren<ListButton>().Select(b => b.text.text).ToArray();
-
 	[Fact]
 	public void SceneStartsCleanWithBundledFeedsAndAddedEntries()
 	{
 		Start();
 		Assert.Empty(StandIn.Exceptions);
-		Assert.Equal(new[] { "New Stories", "Cities", "Youtube", "My Photos" }, MenuTexts());
+		Assert.Equal(new[] { "New Stories", "Cities", "Youtube", "My Photos" }, Menu().Select(b => b.text.text));
 	}
 
 	class ProbeTask : AsyncTask
@@ -45,7 +41,7 @@ public class StartTests : SceneTest
 	{
 		Start();
 		string json = "{\"id\":\"f1\",\"title\":\"Cached\",\"albums\":[{\"id\":\"a1\",\"title\":\"Harbour\",\"totalNum\":1}]}";
-		var save = new DataSaveTask(json, Path.Combine(TordelinPluginBase.AppCachePath, "feed_f1.json"), null);
+		var save = new DataSaveTask(json, Cached("feed_f1.json"), null);
 		AsyncTaskExecutor.ConcurrentExecutor().EnqueueTask(save);
 		Assert.True(RunUntil(() => File.Exists(save.ThumbPath) && new FileInfo(save.ThumbPath).Length > 0));
 		Assert.DoesNotContain("Harbour", File.ReadAllText(save.ThumbPath));

@@ -11,11 +11,9 @@ using Xunit;
 
 public class VideoTests : SceneTest
 {
-	static ListButton[] Menu() => GameObject.Find("SceneCanvas/FeedList").GetComponentsInChildren<ListButton>();
 	static void Tap(Component c) => ExecuteEvents.Execute(c.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 	static void TapMenu(string text) { Tap(Menu().First(b => b.text.text == text)); Host.Frames(5); }
-	static PanoCell[] Cells() => GameObject.Find("SceneCanvas/MainContent/PageView").GetComponent<PageView>().Cells;
-	static List<YoutubeItem> Shown() => Cells().Where(c => c.gameObject.activeSelf).Select(c => c.item).OfType<YoutubeItem>().ToList();
+	static List<YoutubeItem> Shown() => View.Cells.Where(c => c.gameObject.activeSelf).Select(c => c.item).OfType<YoutubeItem>().ToList();
 
 	// Start, tap Youtube: the categories; Trending (selected on entry) lists the service's videos, and their thumbnails show.
 	[Fact]
@@ -24,7 +22,7 @@ public class VideoTests : SceneTest
 		Start();
 		TapMenu("Youtube");
 		Assert.Equal(new[] { "Back", "Search", "Trending", "New Music", "Pop Music" }, Menu().Take(5).Select(b => b.text.text));
-		Assert.True(RunUntil(() => Shown().Count == 6 && Cells().All(c => c.thumbImage.overrideSprite != null), 900));
+		Assert.True(RunUntil(() => Shown().Count == 6 && View.Cells.All(c => c.thumbImage.overrideSprite != null), 900));
 		Assert.Equal("Stage view: summer concert", Shown()[1].title); // by views
 		var item = Shown()[0];
 		Assert.True(File.Exists(item.CachedFilePath));
@@ -52,7 +50,7 @@ public class VideoTests : SceneTest
 		TapMenu("Youtube");
 		Assert.True(RunUntil(() => Shown().Count > 0, 900));
 		var item = Shown()[0];
-		Tap(Cells()[0]);
+		Tap(View.Cells[0]);
 		var mp = Object.FindObjectOfType<MediaPlayer>();
 		Assert.True(RunUntil(() => mp.Control.IsPlaying(), 900));
 		Assert.Contains("/videoplayback?id=" + item.id + "&itag=22&duration=", mp.m_VideoPath);
@@ -83,7 +81,7 @@ public class VideoTests : SceneTest
 	{
 		Start();
 		var item = new YoutubeItem(new YtbVideo { vid = "noSuchVideo", title = "Gone" });
-		Object.FindObjectOfType<PhotoShpereBase>().LoadPanoForSourceAtIdx(item, 0);
+		Sphere.LoadPanoForSourceAtIdx(item, 0);
 		var label = Object.FindObjectOfType<PlayerController>().LoadingText;
 		Assert.True(RunUntil(() => label.text.StartsWith("Error"), 900));
 		Assert.Equal("Error\nreason=Video unavailable", label.text);
@@ -108,6 +106,4 @@ public class VideoTests : SceneTest
 		Assert.True(RunUntil(() => Log().Split("work end").Length == 3, 900));
 		Assert.Matches(@"22 : http://\S+/videoplayback\?id=tdlnVid0003&itag=22&", Log());
 	}
-
-	public override void Dispose() { StandIn.Log = null; base.Dispose(); }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using UnityEngine;
@@ -10,7 +9,6 @@ public class ViewerTests : SceneTest
 {
 	const int Long = 3000; // downloads and decodes take wall time on a busy machine
 	const string Grid = "SceneCanvas/MainContent/PageView/Cell";
-	static PageView View => GameObject.Find("SceneCanvas/MainContent/PageView").GetComponent<PageView>();
 	static string CellTitle(int i) => GameObject.Find(Grid + i + "/text")?.GetComponent<Text>().text;
 	static Texture CellTex(int i) => GameObject.Find(Grid + i + "/thumbImage")?.GetComponent<Image>().overrideSprite?.texture;
 	static Texture Shown(string path) => GameObject.Find("PhotoSphere/" + path).GetComponent<Renderer>().material.mainTexture;
@@ -23,6 +21,15 @@ public class ViewerTests : SceneTest
 		Assert.True(RunUntil(() => CellTex(cell) != null, Long));
 		Host.Command("tap " + Grid + cell);
 		Assert.True(RunUntil(() => Shown("Sphere/Left") != null, Long));
+	}
+
+	// Dismisses the first album's swipe guide, which holds the back key, then goes back to the menu.
+	static void BackToMenu()
+	{
+		Host.Command("button One");
+		Assert.True(RunUntil(() => !BlackScreenTips.Instance.display, Long));
+		Host.Command("button Escape");
+		Assert.True(UnityEngine.Object.FindObjectOfType<SceneCanvas>().IsVisible());
 	}
 
 	[Fact]
@@ -62,10 +69,7 @@ public class ViewerTests : SceneTest
 		Assert.Equal("Lighthouse", Info.Title.text);
 		Host.Command("button DpadRight");
 		Assert.True(RunUntil(() => Shown("Sphere/Left") != null && Info.Title.text == "Pier", Long));
-		Host.Command("button One"); // dismisses the first album's swipe guide, which holds the back key
-		Assert.True(RunUntil(() => !BlackScreenTips.Instance.display, Long));
-		Host.Command("button Escape");
-		Assert.True(UnityEngine.Object.FindObjectOfType<SceneCanvas>().IsVisible());
+		BackToMenu();
 	}
 
 	[Fact]
@@ -118,9 +122,6 @@ public class ViewerTests : SceneTest
 		Assert.False(task.Success);
 	}
 
-	public override void Dispose() { BestHTTP.HTTPManager.HostMap.Clear(); StandIn.Log = null; base.Dispose(); }
-	static string Cached(string name) => Path.Combine(TordelinPluginBase.AppCachePath, name);
-
 	// The next start lists the server's feeds (cached by the last one); one of them has no albums.
 	[Fact]
 	public void EmptyFeedShowsAnEmptyGridAndTheWelcomeText()
@@ -159,10 +160,7 @@ public class ViewerTests : SceneTest
 		Assert.Contains("download failed: 404", log.ToString());
 		Host.Command("button DpadRight");
 		Assert.True(RunUntil(() => Info.Title.text == "Canal", Long));
-		Host.Command("button One");
-		Assert.True(RunUntil(() => !BlackScreenTips.Instance.display, Long));
-		Host.Command("button Escape");
-		Assert.True(UnityEngine.Object.FindObjectOfType<SceneCanvas>().IsVisible());
+		BackToMenu();
 		Assert.Empty(StandIn.Exceptions);
 	}
 }

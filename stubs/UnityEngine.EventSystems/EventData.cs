@@ -4,15 +4,12 @@ namespace UnityEngine.EventSystems
 {
 	public class BaseEventData
 	{
-		protected readonly EventSystem m_EventSystem;
 		// eventSystem may be null: the host taps without an EventSystem object in the scene.
-		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+		public BaseEventData(EventSystem eventSystem) { }
 	}
 
 	public class PointerEventData : BaseEventData
 	{
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-		public Vector2 position, delta;
-		public GameObject pointerEnter;
 	}
 }

@@ -14,13 +14,7 @@ namespace UnityEngine.EventSystems
 	{
 		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
-		public static T ValidateEventData<T>(BaseEventData data) where T : class
-		{
-			if (data is T t) return t;
-			throw new ArgumentException("Invalid type: " + data?.GetType() + " passed to event expecting " + typeof(T));
-		}
-
-		public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
+		public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, d) => h.OnPointerClick((PointerEventData)d);
 
 		// Runs functor on every component of target that implements T and is enabled (inactive objects get nothing).
 		// Returns whether any handler was found; a handler's exception is logged, as the engine does.

@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.UI Graphic, MaskableGraphic, Text, Image and RawImage: hold what they would show, draw nothing.
-using System;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI

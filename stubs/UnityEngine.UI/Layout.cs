@@ -6,12 +6,9 @@ namespace UnityEngine.UI
 	public class ScrollRect : UIBehaviour
 	{
 		public RectTransform content;
-		public float horizontalNormalizedPosition, verticalNormalizedPosition;
 	}
 
-	public abstract class LayoutGroup : UIBehaviour { }
-	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+	public class HorizontalLayoutGroup : UIBehaviour { public float spacing; }
 
 	public static class LayoutRebuilder
 	{

@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.UI Selectable, Button, Toggle and Slider: hold state and fire their events, draw nothing.
-using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -7,7 +6,7 @@ namespace UnityEngine.UI
 {
 	public struct SpriteState
 	{
-		public Sprite highlightedSprite, pressedSprite;
+		public Sprite highlightedSprite;
 	}
 
 	public class Selectable : UIBehaviour
@@ -19,7 +18,6 @@ namespace UnityEngine.UI
 		// Falls back to the Graphic on the same object, as the engine does when none is set.
 		public Image image {
 			get { if (targetGraphic == null) targetGraphic = GetComponent<Graphic>(); return targetGraphic as Image; }
-			set { targetGraphic = value; }
 		}
 
 		// False when this or an enclosing enabled CanvasGroup is not interactable.
@@ -32,12 +30,6 @@ namespace UnityEngine.UI
 			}
 			return true;
 		}
-
-		public virtual void Select()
-		{
-			EventSystem es = EventSystem.current;
-			if (es != null) es.SetSelectedGameObject(gameObject);
-		}
 	}
 
 	public class Button : Selectable, IPointerClickHandler
@@ -47,7 +39,7 @@ namespace UnityEngine.UI
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
-			if (IsActive() && IsInteractable()) onClick.Invoke();
+			if (isActiveAndEnabled && IsInteractable()) onClick.Invoke();
 		}
 	}
 
@@ -61,25 +53,12 @@ namespace UnityEngine.UI
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
-			if (IsActive() && IsInteractable()) isOn = !isOn;
+			if (isActiveAndEnabled && IsInteractable()) isOn = !isOn;
 		}
 	}
 
 	public class Slider : Selectable
 	{
-		public class SliderEvent : UnityEvent<float> { }
-		public SliderEvent onValueChanged = new SliderEvent();
-		public float minValue = 0f, maxValue = 1f;
-		float m_Value;
-		// Clamped to [minValue, maxValue]; a change fires onValueChanged.
-		public float value {
-			get { return m_Value; }
-			set {
-				float v = Math.Max(Math.Min(minValue, maxValue), Math.Min(Math.Max(minValue, maxValue), value));
-				if (v == m_Value) return;
-				m_Value = v;
-				onValueChanged.Invoke(v);
-			}
-		}
+		public float value;
 	}
 }

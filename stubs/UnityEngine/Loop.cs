@@ -12,8 +12,6 @@ namespace UnityEngine
 	public static class StandIn
 	{
 		public static string ExternalStoragePath { get; private set; }
-		public static string DeviceModel { get; set; } = "Pixel stand-in";   // SystemInfo.deviceModel
-		public static string DeviceName { get; set; } = "stand-in";         // SystemInfo.deviceName
 		public static string VRDeviceName { get; set; } = "Oculus";         // VRSettings.loadedDeviceName: "Oculus", "daydream" or "cardboard"
 		public static bool QuitRequested { get; set; }                       // set by Application.Quit
 		public static TextWriter Log { get; set; }                           // Debug.Log* output; null means Console.Out
@@ -28,7 +26,7 @@ namespace UnityEngine
 			PlayerPrefs.Reload();
 		}
 
-		// One player-loop tick: Start, FixedUpdate, Update, Invoke timers, coroutines, LateUpdate, end of frame, destroys.
+		// One player-loop tick: Start, FixedUpdate, Update, Invoke timers, coroutines, OnGUI, end of frame, destroys.
 		public static void Frame(float deltaTime) => Loop.Frame(deltaTime);
 
 		// Builds an asset (a prefab): objects made inside build get no lifecycle and are not in the scene; Instantiate it.
@@ -46,16 +44,10 @@ namespace UnityEngine
 			if (Loop.loading == 0) foreach (var go in Loop.objects.Where(g => g.transform.parent is null).ToArray()) Loop.Activate(go);
 		}
 
-		// Sends a message (e.g. "OnApplicationPause", true) to every active MonoBehaviour.
-		public static void Broadcast(string message, object arg = null)
-		{
-			foreach (var mb in Loop.Behaviours().Where(b => b.enableCalled)) Loop.Call(mb, message, arg == null ? null : new[] { arg });
-		}
-
 		// OnApplicationQuit to all, every object destroyed, PlayerPrefs saved; then time and queues restart so a new scene can be built.
 		public static void Shutdown()
 		{
-			Broadcast("OnApplicationQuit");
+			foreach (var mb in Loop.Behaviours().Where(b => b.enableCalled)) Loop.Call(mb, "OnApplicationQuit");
 			foreach (var go in Loop.objects.Where(g => g.transform.parent is null).ToArray()) Loop.DestroyNow(go);
 			PlayerPrefs.Save();
 			Loop.objects.Clear(); Loop.coroutines.Clear(); Loop.invokes.Clear(); Loop.destroyQueue.Clear();
@@ -94,7 +86,7 @@ namespace UnityEngine
 	static class Loop
 	{
 		internal static readonly List<GameObject> objects = new List<GameObject>();
-		internal static readonly List<(Object obj, float time)> destroyQueue = new List<(Object, float)>();
+		internal static readonly List<Object> destroyQueue = new List<Object>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal static readonly List<Invocation> invokes = new List<Invocation>();
 		internal static int assetDepth, loading;
@@ -113,31 +105,27 @@ namespace UnityEngine
 		internal static IEnumerable<MonoBehaviour> Behaviours() =>
 			objects.ToArray().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>().ToArray());
 
-		// Messages: most-derived method of that name (any visibility) with argc parameters.
-		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
-		internal static MethodInfo FindMethod(Type type, string name, int argc)
+		// Messages: most-derived method of that name (any visibility) without parameters.
+		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+		internal static MethodInfo FindMethod(Type type, string name)
 		{
 			lock (methods)
 			{
-				if (methods.TryGetValue((type, name, argc), out var m)) return m;
+				if (methods.TryGetValue((type, name), out var m)) return m;
 				for (var t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 					m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-						.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == argc);
-				return methods[(type, name, argc)] = m;
+						.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == 0);
+				return methods[(type, name)] = m;
 			}
 		}
-		internal static bool Call(MonoBehaviour mb, string name, object[] args = null)
+		internal static void Call(MonoBehaviour mb, string name)
 		{
-			var m = FindMethod(mb.GetType(), name, args?.Length ?? 0);
-			if (m == null) return false;
-			try
-			{
-				var r = m.Invoke(mb, args);
-				if (r is IEnumerator e && name == "Start") mb.StartCoroutine(e);
-			}
+			try { FindMethod(mb.GetType(), name)?.Invoke(mb, null); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
-			catch (ArgumentException e) { Debug.LogException(e); }
-			return true;
+		}
+		static void Send(string message)
+		{
+			foreach (var mb in Behaviours()) if (mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, message);
 		}
 
 		// Lifecycle
@@ -244,7 +232,6 @@ namespace UnityEngine
 			if (co.wait is WaitForEndOfFrame) return endOfFrame && !(co.waitInEndOfFrame && co.waitFrame == Time.frameCount);
 			if (endOfFrame || co.waitFrame >= Time.frameCount) return false;
 			if (co.wait is WaitForSeconds) return Time.time >= co.waitUntil;
-			if (co.wait is Coroutine c) return c.done;
 			return true;
 		}
 		static void RunCoroutines(bool endOfFrame)
@@ -271,8 +258,8 @@ namespace UnityEngine
 					if (!mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) { mb.started = true; again = true; Call(mb, "Start"); }
 			}
 			// FixedUpdate once a frame (the physics step is not simulated).
-			foreach (var mb in Behaviours()) if (mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "FixedUpdate");
-			foreach (var mb in Behaviours()) if (mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "Update");
+			Send("FixedUpdate");
+			Send("Update");
 
 			foreach (var inv in invokes.ToArray())
 			{
@@ -281,15 +268,13 @@ namespace UnityEngine
 				Call(inv.owner, inv.method);
 			}
 			RunCoroutines(false);
-			foreach (var mb in Behaviours()) if (mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "LateUpdate");
 			// OnGUI once a frame; a host-pressed GUI button or typed GUI text lasts this frame only.
-			foreach (var mb in Behaviours()) if (mb.started && mb.enableCalled && !mb.destroyed && mb.gameObject.activeInHierarchy) Call(mb, "OnGUI");
+			Send("OnGUI");
 			GUI.Pressed = GUI.Typed = null;
 
 			inEndOfFrame = true;
 			try { RunCoroutines(true); } finally { inEndOfFrame = false; }
-			foreach (var d in destroyQueue.ToArray())
-				if (d.time <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.obj); }
+			foreach (var d in destroyQueue.ToArray()) { destroyQueue.Remove(d); DestroyNow(d); }
 			Input.EndFrame();
 		}
 	}

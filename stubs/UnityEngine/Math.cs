@@ -32,19 +32,9 @@ namespace UnityEngine
 		public float x, y;
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 		public static Vector2 zero => new Vector2(0, 0);
-		public static Vector2 one => new Vector2(1, 1);
-		public float sqrMagnitude => x * x + y * y;
-		public float magnitude => Mathf.Sqrt(sqrMagnitude);
-		public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1E-10f;
-		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
-		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
 		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
 		public bool Equals(Vector2 o) => x.Equals(o.x) && y.Equals(o.y);
 		public override bool Equals(object o) => o is Vector2 v && Equals(v);
@@ -57,7 +47,6 @@ namespace UnityEngine
 	{
 		public float x, y, z;
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
 		public static Vector3 zero => new Vector3(0, 0, 0);
 		public static Vector3 one => new Vector3(1, 1, 1);
 		public static Vector3 up => new Vector3(0, 1, 0);
@@ -73,9 +62,7 @@ namespace UnityEngine
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-		public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 		public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1E-10f;
 		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
@@ -105,8 +92,6 @@ namespace UnityEngine
 			var t = Vector3.Cross(u, v) * 2f;
 			return v + t * q.w + Vector3.Cross(u, t);
 		}
-		public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-		public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 		public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		public static Quaternion AngleAxis(float angle, Vector3 axis)
 		{
@@ -148,12 +133,11 @@ namespace UnityEngine
 			}
 		}
 		public static Quaternion Inverse(Quaternion q) { float d = Dot(q, q); return new Quaternion(-q.x / d, -q.y / d, -q.z / d, q.w / d); }
-		public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-		public static Quaternion LookRotation(Vector3 forward, Vector3 up)
+		public static Quaternion LookRotation(Vector3 forward)
 		{
 			var f = forward.normalized;
 			if (f.sqrMagnitude < 1E-10f) return identity;
-			var r = Vector3.Cross(up, f);
+			var r = Vector3.Cross(Vector3.up, f);
 			if (r.sqrMagnitude < 1E-10f) r = Vector3.Cross(Math.Abs(f.y) < 0.9f ? Vector3.up : Vector3.forward, f);
 			r = r.normalized;
 			var u = Vector3.Cross(f, r);
@@ -179,15 +163,12 @@ namespace UnityEngine
 	{
 		public float r, g, b, a;
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 		public static Color white => new Color(1, 1, 1, 1);
 		public static Color black => new Color(0, 0, 0, 1);
 		public static Color clear => new Color(0, 0, 0, 0);
 		public static Color red => new Color(1, 0, 0, 1);
 		public static Color green => new Color(0, 1, 0, 1);
-		public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
-		public static bool operator ==(Color a, Color b) => a.Equals(b);
-		public static bool operator !=(Color a, Color b) => !a.Equals(b);
+		public static Color Lerp(Color a, Color b, float t) => new Color(Mathf.Lerp(a.r, b.r, t), Mathf.Lerp(a.g, b.g, t), Mathf.Lerp(a.b, b.b, t), Mathf.Lerp(a.a, b.a, t));
 		public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
 		public override bool Equals(object o) => o is Color c && Equals(c);
 		public override int GetHashCode() => HashCode.Combine(r, g, b, a);
@@ -198,9 +179,6 @@ namespace UnityEngine
 	public struct Color32 : IEquatable<Color32>
 	{
 		public byte r, g, b, a;
-		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-		static byte B(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-		public static implicit operator Color32(Color c) => new Color32(B(c.r), B(c.g), B(c.b), B(c.a));
 		public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 		public bool Equals(Color32 o) => r == o.r && g == o.g && b == o.b && a == o.a;
 		public override bool Equals(object o) => o is Color32 c && Equals(c);
@@ -213,10 +191,6 @@ namespace UnityEngine
 	{
 		public float x, y, width, height;
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-		public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
-		public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-		public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 		public bool Equals(Rect o) => x.Equals(o.x) && y.Equals(o.y) && width.Equals(o.width) && height.Equals(o.height);
 		public override bool Equals(object o) => o is Rect r && Equals(r);
 		public override int GetHashCode() => HashCode.Combine(x, y, width, height);
@@ -227,8 +201,8 @@ namespace UnityEngine
 	{
 		Vector3 o, d;
 		public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
-		public Vector3 origin { get => o; set => o = value; }
-		public Vector3 direction { get => d; set => d = value.normalized; }
+		public Vector3 origin => o;
+		public Vector3 direction => d;
 		public Vector3 GetPoint(float distance) => o + d * distance;
 		public override string ToString() => $"Origin: {o}, Dir: {d}";
 	}

@@ -23,15 +23,11 @@ namespace UnityEngine.VR
 		public static int eyeTextureHeight => (int)(1024 * renderScale);
 	}
 
-	// Tracked poses: the host sets them (SetLocalRotation/SetLocalPosition); a node never set follows CenterEye.
+	// Tracked poses: the head stays still at the origin.
 	public static class InputTracking
 	{
-		static readonly Dictionary<VRNode, Quaternion> rot = new Dictionary<VRNode, Quaternion>();
-		static readonly Dictionary<VRNode, Vector3> pos = new Dictionary<VRNode, Vector3>();
-		public static Quaternion GetLocalRotation(VRNode node) => rot.TryGetValue(node, out var q) || rot.TryGetValue(VRNode.CenterEye, out q) ? q : Quaternion.identity;
-		public static Vector3 GetLocalPosition(VRNode node) => pos.TryGetValue(node, out var p) || pos.TryGetValue(VRNode.CenterEye, out p) ? p : Vector3.zero;
-		public static void SetLocalRotation(VRNode node, Quaternion value) => rot[node] = value;
-		public static void SetLocalPosition(VRNode node, Vector3 value) => pos[node] = value;
+		public static Quaternion GetLocalRotation(VRNode node) => Quaternion.identity;
+		public static Vector3 GetLocalPosition(VRNode node) => Vector3.zero;
 	}
 }
 

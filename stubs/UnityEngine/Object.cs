@@ -11,7 +11,6 @@ namespace UnityEngine
 	{
 		static int nextId;
 		int instanceId = System.Threading.Interlocked.Increment(ref nextId);
-		internal virtual Object Copy() { var o = (Object)MemberwiseClone(); o.instanceId = System.Threading.Interlocked.Increment(ref nextId); return o; }
 		internal bool destroyed;
 		string _name = "";
 		public virtual string name { get => _name; set => _name = value; }
@@ -24,30 +23,25 @@ namespace UnityEngine
 		public override int GetHashCode() => instanceId;
 		public override string ToString() => Dead(this) ? "null" : name + " (" + GetType().FullName + ")";
 
-		// Destroy happens at the end of the frame (or after t seconds); the object reads as null after that.
-		public static void Destroy(Object obj, float t = 0f) { if (!Dead(obj)) Loop.destroyQueue.Add((obj, Time.time + t)); }
+		// Destroy happens at the end of the frame; the object reads as null after that.
+		public static void Destroy(Object obj) { if (!Dead(obj)) Loop.destroyQueue.Add(obj); }
 		public static void DestroyImmediate(Object obj) => Loop.DestroyNow(obj);
 
 		// only objects active in the hierarchy, as in Unity
 		public static T FindObjectOfType<T>() where T : Object => (T)Loop.SceneComponents(typeof(T)).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => Loop.SceneComponents(typeof(T)).Cast<T>().ToArray();
 
-		public static T Instantiate<T>(T original) where T : Object => Clone(original, null, null);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, (position, rotation));
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Clone(original, parent, (position, rotation));
-
-		static T Clone<T>(T original, Transform parent, (Vector3, Quaternion)? pose) where T : Object
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
 		{
 			if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			var srcGo = original as GameObject ?? (original as Component)?.gameObject;
-			if (srcGo == null) return (T)original.Copy();
 			var map = new Dictionary<Object, Object>();
 			var root = Cloner.CopyTree(srcGo, map);
 			root.name = srcGo.name + "(Clone)";
 			var t = root.transform;
 			if (parent != null) t.SetParentQuiet(parent, false);
-			if (pose != null) { t.position = pose.Value.Item1; t.rotation = pose.Value.Item2; }
+			t.position = position; t.rotation = rotation;
 			Cloner.CopyFields(map);
 			root.isAsset = false;
 			foreach (var go in map.Keys.OfType<GameObject>()) { var c = (GameObject)map[go]; c.isAsset = false; Loop.objects.Add(c); }
@@ -200,15 +194,15 @@ namespace UnityEngine
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
 
-		IEnumerable<GameObject> Tree(bool inactive)
+		IEnumerable<GameObject> Tree()
 		{
-			if (!inactive && !activeInHierarchy) yield break;
+			if (!activeInHierarchy) yield break;
 			yield return this;
 			foreach (var ch in transform.children.ToArray())
-				foreach (var g in ch.gameObject.Tree(inactive)) yield return g;
+				foreach (var g in ch.gameObject.Tree()) yield return g;
 		}
-		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+		public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
+		public T[] GetComponentsInChildren<T>() => Tree().SelectMany(g => g.GetComponents<T>()).ToArray();
 
 		// Find looks only at active objects; a name with '/' is a path from a root object.
 		public static GameObject Find(string name)
@@ -237,11 +231,10 @@ namespace UnityEngine
 		public Transform transform => _go?.transform;
 		public override string name { get => _go?.name; set { if (_go != null) _go.name = value; } }
 		public string tag { get => _go.tag; set => _go.tag = value; }
-		public bool CompareTag(string t) => _go.tag == t;
 		public T GetComponent<T>() => _go.GetComponent<T>();
 		public T[] GetComponents<T>() => _go.GetComponents<T>();
-		public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
+		public T GetComponentInChildren<T>() => _go.GetComponentInChildren<T>();
+		public T[] GetComponentsInChildren<T>() => _go.GetComponentsInChildren<T>();
 
 		// lifecycle state kept by the loop
 		internal bool awoken, enableCalled, started;
@@ -280,10 +273,9 @@ namespace UnityEngine
 		public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, 0f);
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
-			if (Loop.FindMethod(GetType(), methodName, 0) == null) { Debug.LogError("Trying to Invoke method: " + GetType().Name + "." + methodName + " couldn't be called."); return; }
+			if (Loop.FindMethod(GetType(), methodName) == null) { Debug.LogError("Trying to Invoke method: " + GetType().Name + "." + methodName + " couldn't be called."); return; }
 			Loop.invokes.Add(new Loop.Invocation { owner = this, method = methodName, due = Time.time + Math.Max(0f, time), rate = repeatRate });
 		}
-		public void CancelInvoke() => Loop.invokes.RemoveAll(i => i.owner == this);
 		public void CancelInvoke(string methodName) => Loop.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
 	}
 }

@@ -1,8 +1,7 @@
-// Stand-in for the Unity engine's rendering parts (textures, materials, shaders, meshes, renderers, cameras, GL, sprites, text meshes, animators, audio components, physics casts): keeps their data, draws nothing.
+// Stand-in for the Unity engine's rendering parts (textures, materials, shaders, meshes, renderers, cameras, GL, sprites, text meshes, animators, audio components, physics casts): keeps the state the code reads back, draws nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
@@ -14,39 +13,29 @@ namespace UnityEngine
 	{
 		static long nextNative = 0x40000000;
 		internal IntPtr native;
-		public virtual int width { get; protected set; }
-		public virtual int height { get; protected set; }
+		public int width { get; protected set; }
+		public int height { get; protected set; }
 		// textures made here get their own handle; external ones keep the handle they were given
 		public IntPtr GetNativeTexturePtr() { if (native == IntPtr.Zero) native = new IntPtr(System.Threading.Interlocked.Increment(ref nextNative)); return native; }
 	}
 
-	// Pixels are kept (RGBA32) only once code writes or reads them.
 	public sealed class Texture2D : Texture
 	{
-		Color32[] pixels;
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; }
 		public static Texture2D CreateExternalTexture(int width, int height, TextureFormat format, bool mipChain, bool linear, IntPtr nativeTex) =>
 			new Texture2D(width, height, format, mipChain) { native = nativeTex };
 
-		Color32[] Pixels => pixels ??= new Color32[width * height];
-		public void SetPixels32(Color32[] colors, int miplevel = 0) { Check(colors.Length); Array.Copy(colors, Pixels, Pixels.Length); }
-		public void LoadRawTextureData(IntPtr data, int size)
-		{
-			Check(size / 4);
-			var p = Pixels;
-			var h = GCHandle.Alloc(p, GCHandleType.Pinned);
-			try { unsafe { Buffer.MemoryCopy((void*)data, (void*)h.AddrOfPinnedObject(), p.Length * 4L, p.Length * 4L); } } finally { h.Free(); }
-		}
+		public void SetPixels32(Color32[] colors, int miplevel = 0) => Check(colors.Length);
+		public void LoadRawTextureData(IntPtr data, int size) => Check(size / 4);
 		void Check(int count) { if (count < width * height) throw new UnityException("Texture data is too small for " + width + "x" + height); }
 		public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 	}
 
 	public sealed class Cubemap : Texture
 	{
-		readonly Color[][] faces = new Color[6][];
 		public Cubemap(int width, TextureFormat format, bool mipChain) { this.width = height = width; }
 		public static Cubemap CreateExternalTexture(int width, TextureFormat format, bool mipmap, IntPtr nativeTex) => new Cubemap(width, format, mipmap) { native = nativeTex };
-		public void SetPixels(Color[] colors, CubemapFace face, int miplevel = 0) => faces[(int)face] = (Color[])colors.Clone();
+		public void SetPixels(Color[] colors, CubemapFace face, int miplevel = 0) { }
 		public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 	}
 
@@ -62,18 +51,14 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		Dictionary<string, object> props = new Dictionary<string, object>();
-		HashSet<string> keywords = new HashSet<string>();
 		public Shader shader { get; set; }
 		public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
-		public Material(Material source) { shader = source.shader; name = source.name; props = new Dictionary<string, object>(source.props); keywords = new HashSet<string>(source.keywords); }
-		internal override Object Copy() => new Material(this);
-		T Get<T>(string n, T d) => props.TryGetValue(n, out var v) && v is T t ? t : d;
-		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+		public Material(Material source) { shader = source.shader; name = source.name; props = new Dictionary<string, object>(source.props); }
+		public Texture mainTexture { get => props.TryGetValue("_MainTex", out var v) ? v as Texture : null; set => SetTexture("_MainTex", value); }
 		public void SetTexture(string n, Texture t) => props[n] = t;
-		public Texture GetTexture(string n) => Get<Texture>(n, null);
 		public void SetColor(string n, Color c) => props[n] = c;
 		public void SetFloat(string n, float f) => props[n] = f;
-		public void EnableKeyword(string k) => keywords.Add(k);
+		public void EnableKeyword(string k) { }
 	}
 
 	public sealed class Mesh : Object
@@ -113,9 +98,7 @@ namespace UnityEngine
 		public int cullingMask = -1;
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public StereoTargetEyeMask stereoTargetEye = StereoTargetEyeMask.Both;
-		public static Camera main => Loop.SceneComponents(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-		public int pixelWidth => Screen.width;
-		public int pixelHeight => Screen.height;
+		public static Camera main => Loop.SceneComponents(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera");
 		public float aspect => (float)Screen.width / Screen.height;
 
 		// perspective projection from the camera's pose; z is the depth along its forward axis
@@ -125,14 +108,14 @@ namespace UnityEngine
 			float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			return new Vector3(0.5f + 0.5f * l.x / (l.z * t * aspect), 0.5f + 0.5f * l.y / (l.z * t), l.z);
 		}
-		public Vector3 ViewportToWorldPoint(Vector3 v)
+		public Vector3 WorldToScreenPoint(Vector3 p) { var v = WorldToViewportPoint(p); return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z); }
+		public Vector3 ScreenToWorldPoint(Vector3 s)
 		{
+			var v = new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
 			float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			var l = new Vector3((v.x - 0.5f) * 2f * v.z * t * aspect, (v.y - 0.5f) * 2f * v.z * t, v.z);
 			return transform.position + transform.rotation * l;
 		}
-		public Vector3 WorldToScreenPoint(Vector3 p) { var v = WorldToViewportPoint(p); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
-		public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z));
 	}
 
 	public static class GL
@@ -147,8 +130,7 @@ namespace UnityEngine
 	public sealed class Sprite : Object
 	{
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, name = texture?.name ?? "" };
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = texture?.name ?? "" };
 	}
 
 	public sealed class TextMesh : Component
@@ -158,10 +140,8 @@ namespace UnityEngine
 
 	public sealed class Animator : Behaviour
 	{
-		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-		string state;
-		public void Play(string stateName) => state = stateName;
-		public void SetFloat(string n, float v) => floats[n] = v;
+		public void Play(string stateName) { }
+		public void SetFloat(string n, float v) { }
 	}
 
 	public sealed class AudioListener : Behaviour { }
@@ -184,16 +164,13 @@ namespace UnityEngine
 		public static int NameToLayer(string layerName) => Array.IndexOf(builtIn, layerName);
 	}
 
-	// Colliders are spheres around the object's position: center and radius scaled by the largest axis.
-	public class Collider : Component { public bool enabled { get; set; } = true; internal virtual float WorldRadius => 0.5f * MaxScale; internal float MaxScale { get { var s = transform.lossyScale; return Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } } }
-	public sealed class SphereCollider : Collider { public float radius = 0.5f; internal override float WorldRadius => radius * MaxScale; }
+	// Colliders are spheres around the object's position: center and radius 0.5 scaled by the largest axis.
+	public class Collider : Component { internal float WorldRadius { get { var s = transform.lossyScale; return 0.5f * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } } }
+	public sealed class SphereCollider : Collider { }
 
 	public struct RaycastHit
 	{
 		public Collider collider { get; internal set; }
-		public Vector3 point { get; internal set; }
-		public float distance { get; internal set; }
-		public Transform transform => collider?.transform;
 	}
 
 	public static class Physics
@@ -203,11 +180,10 @@ namespace UnityEngine
 			var hits = new List<RaycastHit>();
 			foreach (Collider c in Loop.SceneComponents(typeof(Collider)))
 			{
-				if (!c.enabled) continue;
 				var p = c.transform.position;
 				float t = Math.Clamp(Vector3.Dot(p - ray.origin, ray.direction), 0f, maxDistance);
 				var q = ray.GetPoint(t);
-				if ((p - q).magnitude <= radius + c.WorldRadius) hits.Add(new RaycastHit { collider = c, point = q, distance = t });
+				if ((p - q).magnitude <= radius + c.WorldRadius) hits.Add(new RaycastHit { collider = c });
 			}
 			return hits.ToArray();
 		}

@@ -23,12 +23,10 @@ namespace UnityEngine
 			}
 		}
 		public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
-		public static void Log(object message, Object context) => Log(message);
 		public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
 		public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
 		public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
 		public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
-		public static void LogError(object message, Object context) => LogError(message);
 		public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
 		public static void LogException(Exception e)
 		{
@@ -57,7 +55,6 @@ namespace UnityEngine
 		static void Set(string key, object v) { lock (FilePathLock) { Prefs[key] = v; Save(); } }
 		static object Get(string key) { lock (FilePathLock) return Prefs.TryGetValue(key, out var v) ? v : null; }
 		public static void SetInt(string key, int value) => Set(key, (long)value);
-		public static void SetFloat(string key, float value) => Set(key, (double)value);
 		public static void SetString(string key, string value) => Set(key, value);
 		public static int GetInt(string key, int defaultValue = 0) => Get(key) is long l ? (int)l : defaultValue;
 		public static string GetString(string key, string defaultValue = "") => Get(key) is string s ? s : defaultValue;
@@ -74,7 +71,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { Android = 11 }
 
 	public static class Application
 	{
@@ -117,8 +114,8 @@ namespace UnityEngine
 
 	public static class SystemInfo
 	{
-		public static string deviceModel => StandIn.DeviceModel;
-		public static string deviceName => StandIn.DeviceName;
+		public static string deviceModel => "Pixel stand-in";
+		public static string deviceName => "stand-in";
 	}
 
 	public static class QualitySettings { public static int antiAliasing { get; set; } = 2; }

@@ -94,16 +94,16 @@ namespace UnityEngine
 		internal void Detach() { _parent?.children.Remove(this); _parent = null; }
 	}
 
-	// Layout kept as data: anchoredPosition is the local x/y; offsetMax follows from it, sizeDelta and pivot.
+	// Layout kept as data: anchoredPosition is the local x/y; offsetMax follows from it, sizeDelta and the centred pivot.
 	public class RectTransform : Transform
 	{
-		public Vector2 pivot = new Vector2(0.5f, 0.5f), sizeDelta = new Vector2(100f, 100f);
+		public Vector2 sizeDelta = new Vector2(100f, 100f);
 		public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
 		// upper-right corner relative to the upper-right anchor
 		public Vector2 offsetMax
 		{
-			get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
-			set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
+			get => anchoredPosition + sizeDelta * 0.5f;
+			set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += d * 0.5f; }
 		}
 	}
 }

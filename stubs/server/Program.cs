@@ -27,7 +27,7 @@ long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 long t0 = Now(), seq = 0;
 
 // Issued ids and hashes: HMAC of a secret, so a user id issued by an earlier run still authenticates.
-var secret = Encoding.UTF8.GetBytes(Environment.GetEnvironmentVariable("TORDELIN_SERVER_SECRET") ?? "tordelin-stand-in");
+var secret = "tordelin-stand-in"u8.ToArray();
 string Mac(string s) => Convert.ToHexStringLower(HMACSHA256.HashData(secret, Encoding.UTF8.GetBytes(s)));
 string HashOf(string uid) => Mac("hash:" + uid)[..32];
 string UidOf(string platform, string pid) => "usr" + Mac(platform + ":" + pid)[..13]; // 16 chars, as the room code expects
@@ -52,14 +52,8 @@ int Add(string p, string id, int d) => counters[p + ":" + id] = Math.Max(0, Coun
 int Seed(string s) => s.Aggregate(7, (h, c) => h * 31 + c) & 0x7fffffff;
 
 // ---- JSON shapes of src/Evmeria/Tordelin/Models ----
-object? Account(string id)
-{
-    var c = conf.creators.FirstOrDefault(x => x.id == id);
-    if (c == null && !users.ContainsKey(id)) return null;
-    return new { id, addedAt = t0, userName = c?.name ?? users[id], userBio = c?.bio, followingNum = 0, followedNum = 0,
-        albumCount = albums.Values.Count(a => a.owner == id), favAlbumCount = favs.Values.Count(l => l.Any(f => f.favedAccId == id)) };
-}
-object FileJson(string id, int w, int h, string mime) => new { id, addedAt = t0, fileName = id + (mime == "audio/mpeg" ? ".mp3" : ".jpg"), mimeType = mime, imageWidth = w, imageHeight = h };
+object? Account(string id) => (conf.creators.FirstOrDefault(x => x.id == id)?.name ?? users.GetValueOrDefault(id)) is { } userName ? new { id, userName } : null;
+object FileJson(string id, int w, int h) => new { id, imageWidth = w, imageHeight = h };
 // Media files derived from the media's kind: nominal sizes per resource sub-type; the served JPEG is 1/16 of that.
 IEnumerable<(string comp, string res)> Comps(MediaD m)
 {
@@ -69,27 +63,26 @@ IEnumerable<(string comp, string res)> Comps(MediaD m)
         if (m.type == "stereo") { yield return ("LEFT_EYE", "w_" + r); yield return ("RIGHT_EYE", "w_" + r); }
         else yield return ("VR_JPG", "w_" + r);
     foreach (var r in m.cube ?? []) yield return ("CUBE_VSTRIP", "w_" + r);
-    if (m.type == "stereo") yield return ("VR_STACKED", "original"); // top/bottom stereo, 1:1
 }
 (int w, int h) Dims(string comp, string res)
 {
     int r = res == "original" ? 4096 : int.Parse(res[2..]);
-    return comp switch { "VR_STACKED" => (r, r), "CUBE_VSTRIP" => (r / 4, r * 3 / 2), _ => (r, r / 2) };
+    return comp == "CUBE_VSTRIP" ? (r / 4, r * 3 / 2) : (r, r / 2);
 }
 object MediaFile(MediaD m, string comp, string res)
 {
     var (w, h) = Dims(comp, res);
-    return new { id = $"{m.id}.{comp}.{res}.mf", componentType = comp, resourceSubType = res, file = FileJson($"{m.id}.{comp}.{res}", w, h, "image/jpeg") };
+    return new { componentType = comp, resourceSubType = res, file = FileJson($"{m.id}.{comp}.{res}", w, h) };
 }
-object Media(MediaD m, int order)
+MediaD MediaOf(string id) => albumOfMedia[id].medias.First(m => m.id == id);
+object Media(MediaD m)
 {
     var a = albumOfMedia[m.id];
-    return new { id = m.id, addedAt = t0, title = m.title, mediaDesc = m.desc ?? "-", mediaStatus = "Published",
-        mediaType = m.type == "stereo" ? "Stereo_TLBR_EquiRectangularPano" : "EquiRectangularPano", defaultPolicy = "Public",
-        extraMetaJson = JsonSerializer.Serialize(new { m.initYaw, isPremium = m.premium }), tags = a.tags, createdBy = Account(a.owner),
-        creditAuthors = a.credit, mediaOrder = order, mediaFiles = Comps(m).Select(c => MediaFile(m, c.comp, c.res)) };
+    return new { id = m.id, title = m.title, mediaDesc = m.desc, mediaType = m.type == "stereo" ? "Stereo_TLBR_EquiRectangularPano" : "EquiRectangularPano",
+        extraMetaJson = JsonSerializer.Serialize(new { m.initYaw, isPremium = m.premium }), createdBy = Account(a.owner),
+        creditAuthors = a.credit, mediaFiles = Comps(m).Select(c => MediaFile(m, c.comp, c.res)) };
 }
-object Cover(AlbumD a) => FileJson($"{a.medias[0].id}.VR_THUMBNAIL.original", 4096, 2048, "image/jpeg"); // the first media's thumbnail
+object Cover(AlbumD a) => FileJson($"{a.medias[0].id}.VR_THUMBNAIL.original", 4096, 2048); // the first media's thumbnail
 string TagType(Link l) => l.type != "Binary_Audio" ? l.type
     : l.meta?["audio_type"]?.ToString() == "BackgroundMusic" ? "Binary_Audio_Hint_BGM" : "Binary_Audio_Hint_Narration";
 object Album(AlbumD a, string uid, bool full)
@@ -97,46 +90,42 @@ object Album(AlbumD a, string uid, bool full)
     var fl = favs.GetValueOrDefault(a.id) ?? [];
     var mine = fl.FirstOrDefault(f => f.favedAccId == uid);
     var own = links.Where(l => l.owner == a.id || a.medias.Any(m => m.id == l.owner)).ToList();
-    return new { id = a.id, addedAt = t0, title = a.title, moreDesc = a.desc, tags = a.tags, createdBy = Account(a.owner), createdById = a.owner,
-        creditAuthors = a.credit, privacy = "Public", coverFile = Cover(a),
-        medias = full ? a.medias.Select((m, i) => Media(m, i)) : null, mediaIdsOnly = a.medias.Select(m => m.id),
+    return new { id = a.id, title = a.title, createdBy = Account(a.owner), createdById = a.owner, creditAuthors = a.credit, coverFile = Cover(a),
+        medias = full ? a.medias.Select(Media) : null, mediaIdsOnly = a.medias.Select(m => m.id),
         recomms = full ? albums.Values.Where(o => o != a).OrderByDescending(o => Count("AVC", o.id)).Take(3)
             .Select(o => new { id = o.id, title = o.title, coverFile = Cover(o) }) : null,
         favId = mine?.id, viewCount = Count("AVC", a.id), favCount = fl.Count, favEmojiChars = mine?.emojiChars,
-        favCounters = new { id = a.id + ".favs", albumId = a.id, total = fl.Count,
-            recentFavs = fl.GroupBy(f => f.emojiChars).ToDictionary(g => g.Key, g => g.TakeLast(3)),
-            favCounters = fl.GroupBy(f => f.emojiChars).ToDictionary(g => g.Key, g => g.Count()) },
         stereoContent = a.medias.Any(m => m.type == "stereo"), availableTagTypes = own.Select(TagType).Distinct(),
         mediaHasAudio = own.Where(l => l.owner != a.id && l.type is "Binary_Audio" or "Link_Soundcloud_Audio").Select(l => l.owner).Distinct(),
         totalNum = a.medias.Length, premiumNum = a.medias.Count(m => m.premium) };
 }
-object LinkJson(Link l) => new { id = l.id, addedAt = t0, text = l.text, link = l.link, metaJson = l.meta?.ToJsonString(),
-    addedBy = Account((albums.GetValueOrDefault(l.owner) ?? albumOfMedia[l.owner]).owner), privacy = "Public", ownerId = l.owner,
-    binContent = l.bin ? FileJson(l.id + ".bin", 0, 0, "audio/mpeg") : null, objectType = l.type };
+object LinkJson(Link l) => new { id = l.id, text = l.text, link = l.link, metaJson = l.meta?.ToJsonString(), ownerId = l.owner,
+    binContent = l.bin ? new { id = l.id + ".bin" } : null, objectType = l.type };
 IResult Links(IEnumerable<string> owners) { var s = owners.ToHashSet(); return Results.Json(links.Where(l => s.Contains(l.owner)).Select(LinkJson)); }
 // One page of albums; page is 0-based, next is the absolute URL of the following page or null on the last.
-(object[] albums, string? next) Paged(HttpRequest r, IEnumerable<AlbumD> src, string uid, bool full)
+(object[] albums, string? next) Paged(HttpRequest r, IEnumerable<AlbumD> src, bool full)
 {
     int page = int.TryParse(r.Query["page"], out var p) ? Math.Max(p, 0) : 0, size = int.TryParse(r.Query["size"], out var s) && s > 0 ? s : 24;
     var all = src.ToList();
     var q = r.Query.ToDictionary(k => k.Key, k => (string?)k.Value.ToString());
     q["page"] = (page + 1).ToString(); q["size"] = size.ToString();
-    return (all.Skip(page * size).Take(size).Select(a => Album(a, uid, full)).ToArray(),
+    return (all.Skip(page * size).Take(size).Select(a => Album(a, Caller(r)!, full)).ToArray(),
         (page + 1) * size < all.Count ? Self(r) + r.Path + QueryString.Create(q) : null);
 }
+IResult Page(HttpRequest r, IEnumerable<AlbumD> src) { var (l, n) = Paged(r, src, true); return Results.Json(new { albums = l, next = n }); }
 IResult Register(string platform, string pid, string? name, bool bind = false)
 {
     var id = UidOf(platform, pid);
     bool isNew = users.TryAdd(id, string.IsNullOrEmpty(name) ? "user-" + id[^4..] : name);
-    object[] sns = platform == "Apple" ? [] : [new { id = "sns" + id[3..], addedAt = t0, snsUserId = pid, snsUserName = users[id], snsPlatform = platform }];
+    object[] sns = platform == "Apple" ? [] : [new { snsUserId = pid, snsPlatform = platform }];
     return Results.Json(new { user = Account(id), securityHash = HashOf(id), activeSnsAccounts = sns,
-        bindingKey = bind ? Mac("bind:" + id)[..6].ToUpperInvariant() : null, generatedAt = Now(), localSnsId = pid }, statusCode: isNew ? 201 : 200);
+        bindingKey = bind ? Mac("bind:" + id)[..6].ToUpperInvariant() : null, localSnsId = pid }, statusCode: isNew ? 201 : 200);
 }
-object Unpaid(string uid, string store, string? sku, string? receipt)
+IResult Unpaid(HttpRequest r, string? sku, string? receipt)
 {
-    var p = new Receipt($"pr{++seq}", Now(), "NotPurchased", store, sku, receipt, uid);
-    (receipts.TryGetValue(uid, out var l) ? l : receipts[uid] = []).Add(p);
-    return p;
+    var p = new Receipt($"pr{++seq}", sku, receipt, Caller(r)!);
+    (receipts.TryGetValue(p.buyerId, out var l) ? l : receipts[p.buyerId] = []).Add(p);
+    return Results.Json(p);
 }
 
 var builder = WebApplication.CreateBuilder(args);
@@ -147,50 +136,45 @@ app.Use(async (c, next) => { await gate.WaitAsync(); try { await next(); } final
 
 // ---- The app's backend: ApiCentral's API_BASE (https://<host>/api_v1) ----
 var api = app.MapGroup("/api_v1").AddEndpointFilter(async (c, next) => Caller(c.HttpContext.Request) == null ? Results.Unauthorized() : await next(c));
-api.MapPost("/register/oculus/{oid}", async (string oid, HttpRequest r) => Register("Oculus", oid, (await Body(r)).GetValueOrDefault("oculus_id")));
-api.MapPost("/bind/oculus/{oid}", async (string oid, HttpRequest r) => Register("Oculus", oid, (await Body(r)).GetValueOrDefault("oculus_id"), true));
+// Routes for a signed-in caller only.
+var signed = api.MapGroup("").AddEndpointFilter(async (c, next) => Caller(c.HttpContext.Request) == "" ? Results.Unauthorized() : await next(c));
+api.MapPost("/{op:regex(^(register|bind)$)}/oculus/{oid}", async (string op, string oid, HttpRequest r) => Register("Oculus", oid, (await Body(r)).GetValueOrDefault("oculus_id"), op == "bind"));
 api.MapPost("/register/google/{gid}", async (string gid, HttpRequest r) => Register("Google", gid, (await Body(r)).GetValueOrDefault("user_nick")));
-api.MapPost("/register/iOS_IAP/{uid}", async (string uid, HttpRequest r) => (await Body(r)).ContainsKey("transaction_id") ? Register("Apple", uid, null) : Results.BadRequest());
+api.MapPost("/register/iOS_IAP/{uid}", (string uid) => Register("Apple", uid, null));
 api.MapGet("/user/{id}", (string id) => Account(id) is { } a ? Results.Json(a) : Results.NotFound());
 api.MapGet("/conf/unity/{cat}", (string cat) =>
 {
-    if (!Enum.TryParse<Cat>(cat, out _) || int.TryParse(cat, out _)) return Results.NotFound();
-    var wall = JsonSerializer.SerializeToNode(Media(albumOfMedia[conf.wallpaper].medias.First(m => m.id == conf.wallpaper), 0), json)!;
-    wall["originAlbumId"] = albumOfMedia[conf.wallpaper].id; wall["originAlbumTitle"] = albumOfMedia[conf.wallpaper].title;
-    return Results.Json(new { version = t0.ToString(), systemFeeds = conf.feeds.Where(f => f.categories?.Contains(cat) != false).Select(f => new { f.id, f.title, addedAt = t0 }),
-        wallpaperMedia = wall, wallpaperMediaId = conf.wallpaper, virtualRoomSettings = cat.StartsWith("Oculus") ? conf.room : null,
-        strings = new { en = new { welcome_msg_1 = conf.welcome } } });
+    var wall = JsonSerializer.SerializeToNode(Media(MediaOf(conf.wallpaper)), json)!;
+    wall["originAlbumId"] = albumOfMedia[conf.wallpaper].id;
+    return Results.Json(new { systemFeeds = conf.feeds.Where(f => f.categories?.Contains(cat) != false).Select(f => new { f.id, f.title }),
+        wallpaperMedia = wall, virtualRoomSettings = cat.StartsWith("Oculus") ? conf.room : null, strings = new { en = new { welcome_msg_1 = conf.welcome } } });
 });
 api.MapGet("/feed/{id}/{mode?}", (string id, string? mode, HttpRequest r) =>
 {
     var f = conf.feeds.FirstOrDefault(x => x.id == id);
     if (f == null || mode is not (null or "lite")) return Results.NotFound();
-    var (list, next) = Paged(r, f.albums.Select(a => albums[a]), Caller(r)!, mode == null); // lite: albums without their media
+    var (list, next) = Paged(r, f.albums.Select(a => albums[a]), mode == null); // lite: albums without their media
     return Results.Json(new { f.id, f.title, privacy = "Public", addedAt = t0, createdBy = Account(f.owner), cacheTs = t0, albums = list, next });
 });
-api.MapGet("/album/owner/{uid}", (string uid, HttpRequest r) => { var (l, n) = Paged(r, albums.Values.Where(a => a.owner == uid), Caller(r)!, true); return Results.Json(new { albums = l, next = n }); });
+api.MapGet("/album/owner/{uid}", (string uid, HttpRequest r) => Page(r, albums.Values.Where(a => a.owner == uid)));
 api.MapGet("/album/fav/{uid}", (string uid, HttpRequest r) =>
-{
-    var faved = favs.SelectMany(kv => kv.Value).Where(f => f.favedAccId == uid).OrderByDescending(f => f.addedAt).Select(f => albums[f.targetAlbumId]);
-    var (l, n) = Paged(r, faved, Caller(r)!, true);
-    return Results.Json(new { albums = l, next = n });
-});
+    Page(r, favs.SelectMany(kv => kv.Value).Where(f => f.favedAccId == uid).OrderByDescending(f => f.addedAt).Select(f => albums[f.targetAlbumId])));
 api.MapGet("/album/{id}", (string id, HttpRequest r) => albums.TryGetValue(id, out var a) ? Results.Json(Album(a, Caller(r)!, true)) : Results.NotFound());
 // Favourite: a non-empty emoji sets (or changes) the caller's favourite, an empty one clears it.
-api.MapPost("/album/{id}/fav", async (string id, HttpRequest r) =>
+signed.MapPost("/album/{id}/fav", async (string id, HttpRequest r) =>
 {
-    if (Caller(r) is not { Length: > 0 } uid) return Results.Unauthorized();
     if (!albums.ContainsKey(id)) return Results.NotFound();
+    var uid = Caller(r)!;
     string emoji = (await Form(r))["emoji"].ToString();
     var l = favs.TryGetValue(id, out var x) ? x : favs[id] = [];
     int i = l.FindIndex(f => f.favedAccId == uid);
     if (emoji == "") { if (i < 0) return Results.NotFound(); var old = l[i]; l.RemoveAt(i); return Results.Json(old with { emojiChars = "" }); }
-    var fav = i >= 0 ? l[i] with { emojiChars = emoji } : new Fav($"fav{++seq}", Now(), uid, id, l.Count == 0 ? 1 : l.Max(f => f.favOrder) + 1, emoji);
+    var fav = i >= 0 ? l[i] with { emojiChars = emoji } : new Fav($"fav{++seq}", Now(), uid, id, l.Select(f => f.favOrder).DefaultIfEmpty().Max() + 1, emoji);
     if (i >= 0) l[i] = fav; else l.Add(fav);
     return Results.Json(fav);
 });
-api.MapGet("/media/{id}", (string id) => albumOfMedia.TryGetValue(id, out var a) ? Results.Json(Media(a.medias.First(m => m.id == id), Array.FindIndex(a.medias, m => m.id == id))) : Results.NotFound());
-api.MapGet("/counter/{p}/{op:regex(^(inc|dec)$)}/{id}", (string p, string op, string id) => Results.Json(new { prefix = p, id, count = Add(p, id, op == "inc" ? 1 : -1) }));
+api.MapGet("/media/{id}", (string id) => albumOfMedia.ContainsKey(id) ? Results.Json(Media(MediaOf(id))) : Results.NotFound());
+api.MapGet("/counter/{p}/{op:regex(^(inc|dec)$)}/{id}", (string p, string op, string id) => Results.Json(Add(p, id, op == "inc" ? 1 : -1)));
 // Batch body: object id -> counter prefix ("AVC" album views, "MVC" media views); answers the new counts.
 api.MapPost("/counter/batch/{op:regex(^(increase|decrease)$)}", async (string op, HttpRequest r) =>
     Results.Json((await Body(r)).ToDictionary(kv => kv.Key, kv => Add(kv.Value ?? "", kv.Key, op == "increase" ? 1 : -1))));
@@ -201,7 +185,7 @@ api.MapPost("/virtual/reality/user/{uid}/status/update", async (string uid, Http
     var f = await Form(r);
     long now = Now();
     string? album = f["album"], state = f["state"];
-    online[uid] = new OnlineState(uid, f["platform"].ToString(), f["pid"].ToString(), album, f["media"], state ?? "Unknow", now);
+    online[uid] = new OnlineState(uid, f["platform"].ToString(), f["pid"].ToString(), album, state ?? "Unknow", now);
     foreach (var o in online.Values.Where(o => now - o.lastUpdateAt > conf.room.virtualRoomMemberTimeoutMinutes * 60).ToList()) online.Remove(o.userId);
     foreach (var rm in rooms)
         for (int i = 0; i < rm.seats.Length; i++)
@@ -211,39 +195,25 @@ api.MapPost("/virtual/reality/user/{uid}/status/update", async (string uid, Http
     if (room == null && state == "Watching_Album" && album != null && conf.room.virtualRoomEnabledObjectIds.Contains(album))
     {
         room = rooms.FirstOrDefault(rm => rm.groupId == album && rm.seats.Contains(""));
-        if (room == null) rooms.Add(room = new Room($"{album}-room{++seq}", album, now, Enumerable.Repeat("", conf.room.virtualRoomMaxMembers).ToArray()));
+        if (room == null) rooms.Add(room = new Room($"{album}-room{++seq}", album, Enumerable.Repeat("", conf.room.virtualRoomMaxMembers).ToArray()));
         room.seats[Array.IndexOf(room.seats, "")] = uid;
     }
     var inRoom = room?.seats.Where(s => s != "").ToList() ?? [];
     var roomsJson = new Dictionary<string, object>();
-    if (room != null) roomsJson[room.id] = new { room.id, room.groupId, onlineUsers = inRoom, occupied = inRoom.Count, room.createdAt,
-        seats = room.seats.Select((s, i) => (s, i)).ToDictionary(x => x.i.ToString(), x => x.s) };
+    if (room != null) roomsJson[room.id] = new { room.id, onlineUsers = inRoom, seats = room.seats.Select((s, i) => (s, i)).ToDictionary(x => x.i.ToString(), x => x.s) };
     return Results.Json(new { rooms = roomsJson, users = (room == null ? [uid] : inRoom).ToDictionary(u => u, u => online[u]) });
 });
 // Purchases: receipts are recorded but never validated, so every answer is unpaid.
-api.MapPost("/purchase/receipt/oculus/{sku}/{receipt}", (string sku, string receipt, HttpRequest r) =>
-    Caller(r) is { Length: > 0 } uid ? Results.Json(Unpaid(uid, "oculus", sku, receipt)) : Results.Unauthorized());
-api.MapPost("/purchase/receipt/create", async (HttpRequest r) =>
-{
-    if (Caller(r) is not { Length: > 0 } uid) return Results.Unauthorized();
-    var f = await Form(r);
-    return Results.Json(Unpaid(uid, f["store"].ToString(), f["sku"], f["receiptId"]));
-});
-api.MapGet("/purchase/receipt/oculus", (HttpRequest r) => Caller(r) is { Length: > 0 } uid
-    ? Results.Json(receipts.GetValueOrDefault(uid)?.LastOrDefault(p => p.itemStore == "oculus") ?? new Receipt("", Now(), "NotPurchased", "oculus", null, null, uid)) : Results.Unauthorized());
-api.MapGet("/purchase/status/self", (HttpRequest r) =>
-{
-    if (Caller(r) is not { Length: > 0 } uid) return Results.Unauthorized();
-    var l = receipts.GetValueOrDefault(uid) ?? [];
-    var good = l.Where(p => p.purchaseStatus is "Good" or "NewPurchase").ToList();
-    return Results.Json(new { userAccount = uid, purchaseRecords = l, premium = good.Count > 0, startFrom = good.Count > 0 ? good.Min(p => p.addedAt) : 0, endTo = 0 });
-});
+signed.MapPost("/purchase/receipt/oculus/{sku}/{receipt}", (string sku, string receipt, HttpRequest r) => Unpaid(r, sku, receipt));
+signed.MapPost("/purchase/receipt/create", async (HttpRequest r) => { var f = await Form(r); return Unpaid(r, f["sku"], f["receiptId"]); });
+signed.MapGet("/purchase/receipt/oculus", () => Results.Json(new { purchaseStatus = "NotPurchased" }));
+signed.MapGet("/purchase/status/self", (HttpRequest r) =>
+    Results.Json(new { userAccount = Caller(r), purchaseRecords = receipts.GetValueOrDefault(Caller(r)!) ?? [], premium = false }));
 api.MapGet("/taglink/list/album/{id}", (string id) => Links([id]));
 api.MapPost("/taglink/query/albums", async (HttpRequest r) => Links((await Form(r))["albumIds"].ToString().Split(',')));
 api.MapPost("/taglink/query/medias", async (HttpRequest r) => Links((await Form(r))["mediaIds"].ToString().Split(',')));
-api.MapPost("/media/taglink/{id}", async (string id, HttpRequest r) =>
+signed.MapPost("/media/taglink/{id}", async (string id, HttpRequest r) =>
 {
-    if (Caller(r) is not { Length: > 0 }) return Results.Unauthorized();
     var l = links.FirstOrDefault(x => x.id == id);
     if (l == null) return Results.NotFound();
     try { l.meta = JsonNode.Parse((await Body(r)).GetValueOrDefault("meta") ?? ""); } catch (JsonException) { return Results.BadRequest(); }
@@ -255,97 +225,74 @@ app.MapGet("/blob/object/{id}", (string id) =>
 {
     var p = id.Split('.');
     if (p is [var lid, "bin"] && links.Any(l => l.id == lid && l.bin)) return Results.Bytes(Mp3(76), "audio/mpeg");
-    if (p is not [var mid, var comp, var res] || !albumOfMedia.TryGetValue(mid, out var a) || a.medias.First(m => m.id == mid) is var m && (m.lost || !Comps(m).Contains((comp, res)))) return Results.NotFound();
+    if (p is not [var mid, var comp, var res] || !albumOfMedia.ContainsKey(mid) || MediaOf(mid) is var m && (m.lost || !Comps(m).Contains((comp, res)))) return Results.NotFound();
     var (w, h) = Dims(comp, res);
     return Results.Bytes(Cached(id, () => Jpeg(w / 16, h / 16, comp, Seed(mid))), "image/jpeg");
 });
 
 // ---- Video-feed service (vTube Api BASE_URL https://media-box.example) ----
-(string key, string name, int w, int h)[] thumbs = [("default", "default", 120, 90), ("medium", "mqdefault", 320, 180), ("high", "hqdefault", 480, 360), ("standard", "sddefault", 640, 480), ("maxres", "maxresdefault", 1280, 720)];
 string Ago(string date) { var d = (int)(DateTime.UtcNow - DateTime.Parse(date)).TotalDays; return d < 31 ? $"{d} days ago" : d < 365 ? $"{d / 30} months ago" : $"{d / 365} years ago"; }
-object MetaData(Vid v, HttpRequest r) => new { v.title, link = "/watch?v=" + v.id, count = 0, thumbnail = $"{Self(r)}/vi/{v.id}/hqdefault.jpg", meta = new { linkType = "video", v.id },
-    videoInfoExtra = new { v.desc, duration = $"{v.secs / 60}:{v.secs % 60:00}", uploadTime = Ago(v.uploaded), viewCount = v.views.ToString(), userLink = "/channel/" + v.channel, userName = v.channelTitle } };
-app.MapGet("/box/job/{job}/{type}/data", (string job, string type, HttpRequest r) =>
+string Duration(Vid v) => $"{v.secs / 60}:{v.secs % 60:00}";
+object MetaData(Vid v) => new { v.title, meta = new { v.id },
+    videoInfoExtra = new { v.desc, duration = Duration(v), uploadTime = Ago(v.uploaded), viewCount = v.views.ToString(), userLink = "/channel/" + v.channel, userName = v.channelTitle } };
+app.MapGet("/box/job/{job}/{type}/data", (string job, string type) =>
 {
-    var p = job.Split(':');
-    IEnumerable<Vid>? sel = (type, p) switch
+    IEnumerable<Vid>? sel = (type, job.Split(':')) switch
     {
         ("FEED", ["trending"]) => vids.videos.OrderByDescending(v => v.views),
         ("PLAYLIST", [var pl]) when vids.playlists.ContainsKey(pl) => vids.videos.Where(v => v.playlists.Contains(pl)),
         ("CHANNEL_VIDEOS", [var ch, "videos"]) => vids.videos.Where(v => v.channel == ch).OrderByDescending(v => v.uploaded),
-        ("CHANNEL_FEATURED", [var ch, "featured"]) => vids.videos.Where(v => v.channel == ch).OrderByDescending(v => v.views).Take(3),
-        _ => null // CHANNEL_PLAYLISTS / CHANNEL_SUB_CHANNELS: the app never asks for them
+        _ => null // the other channel sections: the app never asks for them
     };
     if (sel == null) return Results.NotFound();
-    var list = sel.Select(v => MetaData(v, r)).ToList();
-    return p.Length == 1 ? Results.Json(new { id = job, title = type == "FEED" ? "Trending" : vids.playlists[job], videos = list })
-        : Results.Json(new { segment = p[1], pages = (list.Count + 29) / 30, data = list });
+    var list = sel.Select(MetaData).ToList();
+    return type == "CHANNEL_VIDEOS" ? Results.Json(new { data = list }) : Results.Json(new { videos = list });
 });
-app.MapGet("/box/video/{id}", (string id, HttpRequest r) => vids.videos.FirstOrDefault(v => v.id == id) is { } v ? Results.Json(new
-{
-    kind = "youtube#video", id, etag = Seed(id + v.views).ToString("x"),
-    snippet = new { channelId = v.channel, v.channelTitle, description = v.desc, publishedAt = v.uploaded + "T00:00:00Z", v.title, liveBroadcastContent = "none",
-        thumbnails = thumbs.ToDictionary(t => t.key, t => new { url = $"{Self(r)}/vi/{id}/{t.name}.jpg", width = t.w, height = t.h }) },
-    contentDetails = new { duration = $"PT{v.secs / 60}M{v.secs % 60}S", definition = "hd", dimension = "2d", projection = "rectangular" },
-    statistics = new { viewCount = v.views.ToString() }
-}) : Results.NotFound());
-// Video thumbnails (https://img.youtube.com/vi/<id>/<size>.jpg and the URLs handed out above).
-app.MapGet("/vi/{id}/{name}", (string id, string name) =>
-    vids.videos.Any(v => v.id == id) && thumbs.FirstOrDefault(t => t.name + ".jpg" == name) is { name: not null } t
-        ? Results.Bytes(Cached(id + name, () => Jpeg(t.w, t.h, "VR_JPG", Seed(id))), "image/jpeg") : Results.NotFound());
+// Video thumbnails (https://img.youtube.com/vi/<id>/hqdefault.jpg, the size the app asks for).
+app.MapGet("/vi/{id}/hqdefault.jpg", (string id) =>
+    vids.videos.Any(v => v.id == id) ? Results.Bytes(Cached("vi/" + id, () => Jpeg(480, 360, "VR_JPG", Seed(id))), "image/jpeg") : Results.NotFound());
 // The video site's search (/results) and watch (/watch) pages that the Lua scripts (src/Resources) read.
 string H(string s) => System.Net.WebUtility.HtmlEncode(s);
 string Lockup(string kind, string href, string title, string extra, string desc, string byHref, string by, params string[] meta) =>
     $"<li><div class=\"yt-lockup yt-lockup-{kind}\"><a class=\"yt-uix-tile-link\" href=\"{H(href)}\">{H(title)}</a>{extra}" +
     $"<div class=\"yt-lockup-byline\"><a href=\"{H(byHref)}\">{H(by)}</a></div><ul class=\"yt-lockup-meta-info\">{string.Concat(meta.Select(m => $"<li>{H(m)}</li>"))}</ul>" +
     $"<div class=\"yt-lockup-description\">{H(desc)}</div></div></li>";
-// Words of search_query all in a video's title, description or channel; filter=video|channel|playlist; upload_date; 20 per page.
+// Words of search_query all in a video's title, description or channel; filter=video|channel|playlist; one page.
 app.MapGet("/results", (HttpRequest r) =>
 {
     var words = r.Query["search_query"].ToString().ToLowerInvariant().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-    int days = r.Query["upload_date"].ToString() switch { "today" => 1, "week" => 7, "month" => 31, "year" => 366, _ => int.MaxValue };
-    var hit = vids.videos.Where(v => words.Length > 0 && words.All((v.title + " " + v.desc + " " + v.channelTitle).ToLowerInvariant().Contains)
-        && (DateTime.UtcNow - DateTime.Parse(v.uploaded)).TotalDays < days).ToList();
-    var items = (r.Query["filter"].ToString() switch
+    var hit = vids.videos.Where(v => words.Length > 0 && words.All((v.title + " " + v.desc + " " + v.channelTitle).ToLowerInvariant().Contains)).ToList();
+    var items = r.Query["filter"].ToString() switch
     {
         "channel" => hit.DistinctBy(v => v.channel).Select(v => Lockup("channel", "/channel/" + v.channel, v.channelTitle, "", "", "/channel/" + v.channel, v.channelTitle,
             $"{vids.videos.Count(x => x.channel == v.channel)} videos", $"{Seed(v.channel) % 90000:N0} subscribers")),
-        "playlist" => hit.SelectMany(v => v.playlists).Distinct().Select(p => Lockup("playlist", "/playlist?list=" + p, vids.playlists[p],
-            $"<span class=\"formatted-video-count-label\">{vids.videos.Count(v => v.playlists.Contains(p))} videos</span>", "", "/channel/" + vids.videos.First(v => v.playlists.Contains(p)).channel,
-            vids.videos.First(v => v.playlists.Contains(p)).channelTitle)),
-        _ => hit.Select(v => Lockup("video", "/watch?v=" + v.id, v.title, $"<span class=\"video-time\">{v.secs / 60}:{v.secs % 60:00}</span>", v.desc, "/channel/" + v.channel, v.channelTitle, Ago(v.uploaded), $"{v.views:N0} views"))
-    }).ToList();
-    int page = Math.Max(1, int.TryParse(r.Query["page"], out var pg) ? pg : 1), pages = (items.Count + 19) / 20;
-    var pager = Enumerable.Range(1, pages).Where(p => pages > 1 && p != page).Select(p => $"<a href=\"{H("/results" + QueryString.Create(r.Query.Where(k => k.Key != "page")
-        .Select(k => KeyValuePair.Create(k.Key, (string?)k.Value.ToString())).Append(KeyValuePair.Create("page", (string?)p.ToString()))))}\">{p}</a>");
-    return Results.Content($"<!DOCTYPE html><html><head><title>{H(r.Query["search_query"].ToString())} - YouTube</title></head><body><ol class=\"item-section\">" +
-        string.Concat(items.Skip((page - 1) * 20).Take(20)) + $"</ol><div class=\"search-pager\">{string.Concat(pager)}</div></body></html>", "text/html");
+        "playlist" => hit.SelectMany(v => v.playlists).Distinct().Select(p => (p, l: vids.videos.Where(v => v.playlists.Contains(p)).ToList())).Select(x => Lockup("playlist",
+            "/playlist?list=" + x.p, vids.playlists[x.p], $"<span class=\"formatted-video-count-label\">{x.l.Count} videos</span>", "", "/channel/" + x.l[0].channel, x.l[0].channelTitle)),
+        _ => hit.Select(v => Lockup("video", "/watch?v=" + v.id, v.title, $"<span class=\"video-time\">{Duration(v)}</span>", v.desc, "/channel/" + v.channel, v.channelTitle, Ago(v.uploaded), $"{v.views:N0} views"))
+    };
+    return Results.Content($"<!DOCTYPE html><html><body><ol class=\"item-section\">{string.Concat(items)}</ol></body></html>", "text/html");
 });
 // The watch page: ytInitialPlayerResponse (as YoutubeLight and the parser read it) lists the muxed formats; stream URLs carry duration=.
 (int tag, string mime, string label)[] formats = [(17, "video/3gpp", "144p"), (36, "video/3gpp", "240p"), (18, "video/mp4", "360p"), (22, "video/mp4", "720p")];
 app.MapGet("/watch", (HttpRequest r) =>
 {
     var v = vids.videos.FirstOrDefault(x => x.id == r.Query["v"]);
-    object pr = v == null ? new { playabilityStatus = new { status = "ERROR", reason = "Video unavailable" } } : new
+    object pr = v == null ? new { playabilityStatus = new { reason = "Video unavailable" } } : new
     {
-        playabilityStatus = new { status = "OK" },
-        videoDetails = new { videoId = v.id, v.title, lengthSeconds = v.secs.ToString(), channelId = v.channel, shortDescription = v.desc, viewCount = v.views.ToString(), author = v.channelTitle },
+        videoDetails = new { v.title, shortDescription = v.desc, author = v.channelTitle },
         streamingData = new { formats = formats.Select(f => new { itag = f.tag, url = $"{Self(r)}/videoplayback?id={v.id}&itag={f.tag}&duration={v.secs}", mimeType = f.mime, qualityLabel = f.label }) }
     };
-    return Results.Content($"<!DOCTYPE html><html><head><title>{H(v?.title ?? "YouTube")}</title></head><body><div id=\"player\"></div>" +
-        $"<script>var ytInitialPlayerResponse = {JsonSerializer.Serialize(pr, json)};</script></body></html>", "text/html");
+    return Results.Content($"<!DOCTYPE html><html><body><script>var ytInitialPlayerResponse = {JsonSerializer.Serialize(pr, json)};</script></body></html>", "text/html");
 });
 app.MapGet("/videoplayback", (HttpRequest r) => vids.videos.Any(v => v.id == r.Query["id"]) && formats.Any(f => f.tag.ToString() == r.Query["itag"])
     ? Results.Bytes(new byte[4096], "video/mp4") : Results.NotFound()); // placeholder bytes: the player stand-in decodes nothing
 
 // ---- Audio resolve service (https://api.soundcloud.com/resolve?url=..&client_id=..) ----
 string Key(string? u) => (u ?? "").Split("://")[^1].TrimEnd('/').ToLowerInvariant();
-object TrackJson(Track t, HttpRequest r) => t.tracks == null
-    ? new { kind = "track", t.id, t.title, permalink_url = t.url, t.streamable, stream_url = $"{Self(r)}/tracks/{t.id}/stream" }
-    : new { kind = "playlist", t.id, t.title, permalink_url = t.url, tracks = t.tracks.Select(i => TrackJson(tracks.First(x => x.id == i), r)) };
 app.MapGet("/resolve", (HttpRequest r) => string.IsNullOrEmpty(r.Query["client_id"]) ? Results.Unauthorized()
-    : tracks.FirstOrDefault(t => Key(t.url) == Key(r.Query["url"])) is { } t ? Results.Json(TrackJson(t, r)) : Results.NotFound());
-app.MapGet("/tracks/{id}/stream", (long id) => tracks.Any(t => t.id == id && t.streamable) ? Results.Bytes(Mp3(76), "audio/mpeg") : Results.NotFound());
+    : tracks.FirstOrDefault(t => Key(t.url) == Key(r.Query["url"])) is { } t
+        ? Results.Json(new { kind = "track", streamable = true, stream_url = $"{Self(r)}/tracks/{t.id}/stream" }) : Results.NotFound());
+app.MapGet("/tracks/{id}/stream", (long id) => tracks.Any(t => t.id == id) ? Results.Bytes(Mp3(76), "audio/mpeg") : Results.NotFound());
 
 // Started by the host or the tests with a piped stdin: their exit closes it, and the server goes too.
 if (Console.IsInputRedirected) _ = Task.Run(() => { Console.In.ReadToEnd(); Environment.Exit(0); });
@@ -353,17 +300,17 @@ app.Run();
 
 byte[] Cached(string key, Func<byte[]> make) => blobCache.TryGetValue(key, out var b) ? b : blobCache[key] = make();
 
-// A placeholder panorama: hue runs with longitude, brightness with latitude, a 30 degree grid. RIGHT_EYE and the
-// bottom half of VR_STACKED are shifted a little for parallax; CUBE_VSTRIP tints each square face.
+// A placeholder panorama: hue runs with longitude, brightness with latitude, a 30 degree grid. RIGHT_EYE is
+// shifted a little for parallax; CUBE_VSTRIP tints each square face.
 static byte[] Jpeg(int w, int h, string comp, int seed)
 {
     var px = new byte[w * h * 3];
-    bool cube = comp == "CUBE_VSTRIP", tb = comp == "VR_STACKED";
-    int ch = cube ? w : tb ? h / 2 : h;
+    bool cube = comp == "CUBE_VSTRIP";
+    int ch = cube ? w : h;
     for (int y = 0; y < h; y++)
         for (int x = 0; x < w; x++)
         {
-            int part = y / ch, yy = y % ch, xx = (x + (comp == "RIGHT_EYE" || tb && part == 1 ? w / 50 : 0)) % w;
+            int part = y / ch, yy = y % ch, xx = (x + (comp == "RIGHT_EYE" ? w / 50 : 0)) % w;
             bool grid = xx % Math.Max(w / 12, 1) == 0 || yy % Math.Max(ch / 6, 1) == 0;
             double hue = (seed % 360 + (cube ? part * 60 : 0) + xx * 360.0 / w) % 360, v = grid ? 1 : 0.3 + 0.6 * (ch - yy) / ch, c = v * 0.6, m = v - c;
             double k = c * (1 - Math.Abs(hue / 60 % 2 - 1));
@@ -383,18 +330,17 @@ static byte[] Mp3(int frames)
     return b;
 }
 
-enum Cat { Oculus_Gear, Oculus_Rift, HTC_Vive, Android_Cardboard, Android_Daydream, IOS_Cardboard } // ApiCentral.UnityClientCategory
 record Conf(string welcome, string wallpaper, RoomSettings room, Creator[] creators, FeedD[] feeds);
-record RoomSettings(string roomManagementStrategy, string[] virtualRoomEnabledObjectIds, int virtualRoomMaxMembers, int virtualRoomMemberTimeoutMinutes, int virtualRoomEmptyCheckThreshold);
-record Creator(string id, string name, string? bio);
+record RoomSettings(string roomManagementStrategy, string[] virtualRoomEnabledObjectIds, int virtualRoomMaxMembers, int virtualRoomMemberTimeoutMinutes);
+record Creator(string id, string name);
 record FeedD(string id, string title, string owner, string[] albums, string[]? categories);
-record AlbumD(string id, string title, string? desc, string owner, string? tags, string? credit, MediaD[] medias);
+record AlbumD(string id, string title, string owner, string? credit, MediaD[] medias);
 record MediaD(string id, string title, string? desc, string? type, int[]? res, int[]? cube, bool premium, int initYaw, bool lost);
 record Link(string id, string owner, string type, string? text, string? link, bool bin) { public JsonNode? meta { get; set; } }
 record VideoData(Dictionary<string, string> playlists, Vid[] videos);
 record Vid(string id, string title, string desc, int secs, string uploaded, long views, string channel, string channelTitle, string[] playlists);
-record Track(long id, string url, string title, bool streamable, long[]? tracks);
+record Track(long id, string url);
 record Fav(string id, long addedAt, string favedAccId, string targetAlbumId, int favOrder, string emojiChars);
-record OnlineState(string userId, string platform, string platformId, string? recentAlbum, string? recentMedia, string vrAppUserState, long lastUpdateAt);
-record Room(string id, string groupId, long createdAt, string[] seats);
-record Receipt(string id, long addedAt, string purchaseStatus, string itemStore, string? itemSku, string? receiptId, string buyerId);
+record OnlineState(string userId, string platform, string platformId, string? recentAlbum, string vrAppUserState, long lastUpdateAt);
+record Room(string id, string groupId, string[] seats);
+record Receipt(string id, string? itemSku, string? receiptId, string buyerId) { public string purchaseStatus => "NotPurchased"; }
