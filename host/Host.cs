@@ -59,6 +59,7 @@ public static class Host
 					foreach (var h in go.GetComponents<ITouchpadTapHandler>()) h.OnTap();
 				break;
 			case "button":
+				if (arg == "AppButton" || arg == "Recenter") { GvrController.Press(arg == "Recenter"); break; } // the Daydream controller
 				if (Enum.TryParse(arg, true, out KeyCode key)) { Input.SetKey(key, true); Input.SetKey(key, false); break; } // the phone's back key: Escape
 				var b = (OVRInput.Button)Enum.Parse(typeof(OVRInput.Button), arg, true);
 				OVRInput.SetDown(b); Frames(1); OVRInput.SetUp(b);

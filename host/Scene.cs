@@ -101,6 +101,11 @@ public static class Scene
 			Obj("SceneCanvas/MainContent/SettingsObj/ResetButton", typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(dp.ResetWithoutServer);
 			Add(info.gameObject, typeof(Image)).GetComponent<Image>().enabled = false;
 			info.DebugButton.GetComponent<Button>().onClick.AddListener(() => info.DebugButtonTap(info.DebugButton));
+			var ps = sphere.GetComponent<PhotoShpereBase>();
+			info.FavButton.GetComponent<Button>().onClick.AddListener(() => ps.LikeButtonTapped(info.FavButton.GetComponent<Button>()));
+			info.SlideButton.GetComponent<Button>().onClick.AddListener(() => ps.SlideButtonTapped(info.SlideButton));
+			info.BackButton.GetComponent<Button>().onClick.AddListener(ps.OnBackButtonTap);
+			info.PrevButton.GetComponent<Button>().onClick.AddListener(ps.OnPrevPanoButtonTap);
 			var rp = Obj("InfoCanvas/Buttons/Debug/Resolution", typeof(ResolutionDebugPanel)).GetComponent<ResolutionDebugPanel>();
 			foreach (var m in new[] { "showHideCubemap", "Load8kCubemap", "Load6kCubemap", "Load4kCubemap", "showHideSphere", "Load8kSphere", "Load6kSphere", "Load4kSphere" })
 			{
@@ -129,6 +134,8 @@ public static class Scene
 			main.DebugRoot = disc.transform.parent;
 			disc.mScroll.content = main.transform as RectTransform;
 			WireAll();
+			var mps = movie.GetComponent<MoviePlayerSample>(); // the video's play button toggles it
+			Add(mps.playButton.gameObject, typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(mps.PlayOrPause);
 			foreach (var p in new[] { "Portal", "Tour", "Res", "Other" }) GameObject.Find(d + p).SetActive(false);
 		});
 	}

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Turns a hand-held controller's touchpad swipes, which arrive as d-pad presses, into page and
 /// pano navigation events: swipe left is Next, right Prev, up Last and down First, as with the
-/// headset touchpad.
+/// headset touchpad. While the debug disc is visible the d-pad edits its cells and raises nothing.
 /// </summary>
 public class GalaInputHandler : MonoBehaviour
 {
@@ -20,6 +20,9 @@ public class GalaInputHandler : MonoBehaviour
 
 	void Update()
 	{
+		if (DebugDisc.AnyInstanceVisible) {
+			return;
+		}
 		if (OVRInput.GetUp (OVRInput.Button.DpadLeft, OVRInput.Controller.Active)) {
 			Raise (InputEvent.Next);
 		} else if (OVRInput.GetUp (OVRInput.Button.DpadRight, OVRInput.Controller.Active)) {

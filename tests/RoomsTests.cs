@@ -148,10 +148,15 @@ public class RoomsTests : SceneTest
 		Host.Command("tap SceneCanvas/MainContent/PageView/Cell2");
 		var walk = Sphere.GetComponent<WalkAround>();
 		Assert.True(Until(() => walk.portals.Count == 1 && walk.portals[0].hotspot.destPanoId == "m32"));
-		var portal = walk.portals[0];
 		const string arrow = "tap PhotoSphere/Portal(Clone)/Arrow";
+		// Disc closed: the tap jumps to the target media, turned to the target yaw.
+		Host.Command(arrow);
+		// Yaw 180 turns the sphere by 0, not by the 180 of a first view.
+		Assert.True(Until(() => Current == "m32" && Math.Abs(Sphere.transform.localRotation.eulerAngles.y - 180) > 179));
+		Assert.True(Until(() => walk.portals.Count == 1 && walk.portals[0].hotspot.destPanoId == "m33"));
+		var portal = walk.portals[0];
 
-		// Disc open: a tap selects the portal; the Portal panel's Depth cell (stick) and Yaw cell (dpad) move it.
+		// Disc open: a tap selects the portal; the Portal panel's Depth cell (stick) and Yaw cell (dpad, not the pano's Prev) move it.
 		Host.Command("button PrimaryThumbstick");
 		Host.Command(arrow);
 		Assert.Same(portal, PortalDebugPanel.EditingPortal);
@@ -164,13 +169,13 @@ public class RoomsTests : SceneTest
 		Host.Command("button DpadDown");
 		Host.Command("button DpadDown");
 		Host.Command("button DpadRight");
-		Assert.Equal(40.1f, portal.hotspot.srcYaw, 3);
-		Assert.Equal("m31", Current);
+		Host.Frames(30);
+		Assert.Equal(120.1f, portal.hotspot.srcYaw, 3);
+		Assert.Equal("m32", Current);
+		Assert.Same(portal, PortalDebugPanel.EditingPortal);
 
-		// Disc closed: the tap jumps to the target media, turned to the target yaw.
 		Host.Command("button PrimaryThumbstick");
 		Host.Command(arrow);
-		// Yaw 180 turns the sphere by 0, not by the 180 of a first view.
-		Assert.True(Until(() => Current == "m32" && Math.Abs(Sphere.transform.localRotation.eulerAngles.y - 180) > 179));
+		Assert.True(Until(() => Current == "m33"));
 	}
 }

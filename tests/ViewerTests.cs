@@ -15,9 +15,9 @@ public class ViewerTests : SceneTest
 	static InfoCanvas Info => UnityEngine.Object.FindObjectOfType<InfoCanvas>();
 	static void Page(string button) => Host.Command("tap SceneCanvas/MainContent/PageControl/" + button + "/Button");
 
-	void OpenAlbum(int cell)
+	void OpenAlbum(int cell, System.Action beforeBuild = null)
 	{
-		Start();
+		Start(beforeBuild);
 		Assert.True(RunUntil(() => CellTex(cell) != null, Long));
 		Host.Command("tap " + Grid + cell);
 		Assert.True(RunUntil(() => Shown("Sphere/Left") != null, Long));
@@ -70,6 +70,40 @@ public class ViewerTests : SceneTest
 		Host.Command("button DpadRight");
 		Assert.True(RunUntil(() => Shown("Sphere/Left") != null && Info.Title.text == "Pier", Long));
 		BackToMenu();
+	}
+
+	// Cardboard shows Back and Prev beside Fav and Slide; Night Market's video has its play button.
+	[Fact]
+	public void InfoCanvasButtonsAndTheVideosPlayButtonCallTheirHandlers()
+	{
+		OpenAlbum(0, () => StandIn.VRDeviceName = "cardboard");
+		try
+		{
+			Host.Command("button One");
+			Assert.False(PhotoSlide.IsStopped);
+			Host.Command("tap InfoCanvas/Buttons/Slide/SlideButton");
+			Assert.True(PhotoSlide.IsStopped);
+			Host.Command("tap InfoCanvas/Buttons/Slide/SlideButton");
+			Assert.False(PhotoSlide.IsStopped);
+			Host.Command("tap InfoCanvas/Buttons/Fav/FavButton");
+			Assert.True(Info.LikePanel.gameObject.activeSelf);
+			Host.Command("button DpadLeft");
+			Assert.True(RunUntil(() => Info.Title.text == "Lighthouse", Long));
+			Host.Command("tap InfoCanvas/Buttons/Prev/PrevButton");
+			Assert.True(RunUntil(() => Info.Title.text == "Pier", Long));
+			Host.Command("tap InfoCanvas/Buttons/Back/BackButton");
+			Assert.True(UnityEngine.Object.FindObjectOfType<SceneCanvas>().IsVisible());
+
+			Host.Command("tap " + Grid + 4);
+			var movie = Sphere.playback.androidMediaPlayer;
+			Assert.True(RunUntil(() => movie.isPlaying(), Long));
+			Host.Command("tap PhotoSphere/Movie/playButton");
+			Assert.False(movie.isPlaying());
+			Assert.True(movie.playButton.PlayIcon.activeSelf);
+			Host.Command("tap PhotoSphere/Movie/playButton");
+			Assert.True(movie.isPlaying());
+		}
+		finally { StandIn.VRDeviceName = "Oculus"; }
 	}
 
 	[Fact]

@@ -12,8 +12,14 @@ public static class GvrSettings
 	}
 }
 
-// No Daydream controller here: it never recentres nor presses the app button.
-public class GvrController : MonoBehaviour { public static bool Recentered => false; public static bool AppButtonUp => false; }
+// The Daydream controller: the host presses its app button or recentres it (Press), which holds for the next frame only.
+public class GvrController : MonoBehaviour
+{
+	static int recenteredFrame = -1, appButtonUpFrame = -1;
+	public static bool Recentered => Time.frameCount == recenteredFrame;
+	public static bool AppButtonUp => Time.frameCount == appButtonUpFrame;
+	public static void Press(bool recenter) { if (recenter) recenteredFrame = Time.frameCount + 1; else appButtonUpFrame = Time.frameCount + 1; }
+}
 
 public class GvrArmModel : MonoBehaviour { }
 
