@@ -145,10 +145,12 @@ public class PlaybackManager : PanoComponent
         }
         
         foreach (BasePlayer p in new BasePlayer[] { Player, musicPlayer })
-        if (p.WaitingStart && CanPlayerStart(p))
         {
-			TordelinPlugin.LogDebug("start play pending media");
-            p.Play();
+            if (p.WaitingStart && CanPlayerStart(p))
+            {
+                TordelinPlugin.LogDebug("start play pending media");
+                p.Play();
+            }
         }
     }
 
@@ -214,9 +216,10 @@ public class PlaybackManager : PanoComponent
 
     public void Pause()
     {
-        // The player object is deactivated before it is paused.
+        // The video player object is deactivated before it is paused; the music pauses with it.
         Player.gameObject.SetActive(false);
         Player.Pause();
+        musicPlayer.Pause();
     }
 
 	public bool isPlaying()
@@ -279,6 +282,7 @@ public class PlaybackManager : PanoComponent
             else
             {
                 Player.Stop();
+                musicPlayer.Stop();
             }
         }
     }

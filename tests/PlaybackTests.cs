@@ -37,6 +37,20 @@ public class PlaybackTests : SceneTest
 		Assert.True(RunUntil(() => pm.Media != null && pm.Media.id == "m12"));
 		Assert.Same(link, pm.CurrentData);
 		Assert.True(pm.musicPlayer.isPlaying());
+
+		// Leaving the album pauses its music, coming back resumes it, and an album without links stops it.
+		var state = uAudio_backend.PlayBackState.PLAY;
+		pm.musicPlayer.player.sendPlaybackState += s => state = s;
+		Host.Command("button Escape");
+		Host.Frames(30);
+		Assert.Equal(uAudio_backend.PlayBackState.PAUSE, state);
+		Host.Command("tap SceneCanvas/MainContent/PageView/Harbour at Dusk");
+		Assert.True(RunUntil(() => pm.musicPlayer.isPlaying(), 900));
+		Host.Command("button Escape");
+		Host.Command("tap SceneCanvas/MainContent/PageView/Old Town Tour");
+		Assert.True(RunUntil(() => pm.Media != null && pm.Media.id == "m31", 900));
+		Host.Frames(30);
+		Assert.Equal(uAudio_backend.PlayBackState.STOP, state);
 	}
 
 	[Fact]
