@@ -19,7 +19,6 @@ namespace YoutubeLight
 		public int Resolution;
 		public string DownloadUrl;
 		public bool RequiresDecryption;
-		internal string Signature, SignatureParam, PlayerUrl;
 	}
 
 	public class YoutubeSnippet
@@ -114,7 +113,6 @@ namespace YoutubeLight
 			var pr = Fetch.PlayerResponse(html);
 			var formats = pr?["streamingData"]?["formats"] as JArray;
 			if (formats == null) { requestError = (string)pr?["playabilityStatus"]?["reason"] ?? "Video info not found"; return null; }
-			var player = Regex.Match(html, @"""jsUrl""\s*:\s*""([^""]+)""").Groups[1].Value;
 			var list = new List<VideoInfo>();
 			foreach (var fm in formats)
 			{
@@ -126,55 +124,16 @@ namespace YoutubeLight
 					Resolution = label.Success ? int.Parse(label.Value) : (int?)fm["height"] ?? 0,
 					DownloadUrl = (string)fm["url"],
 				};
-				var cipher = (string)(fm["signatureCipher"] ?? fm["cipher"]);
-				if (cipher != null)
-				{
-					var c = HTTPHelperYoutube.Query(cipher);
-					c.TryGetValue("url", out info.DownloadUrl);
-					c.TryGetValue("s", out info.Signature);
-					info.SignatureParam = c.TryGetValue("sp", out var sp) ? sp : "signature";
-					info.PlayerUrl = player;
-					info.RequiresDecryption = true;
-				}
 				list.Add(info);
 			}
 			return list;
 		}
 
-		// Deciphers the signature with the page's player script and calls callback with the usable URL (null on failure).
+		// Hands back the format's URL: the watch pages here list no ciphered formats.
 		public IEnumerator DecryptDownloadUrl(Action<string> callback, VideoInfo info)
 		{
-			if (info.RequiresDecryption)
-			{
-				var f = new Fetch(new Uri(new Uri(Fetch.Site), info.PlayerUrl).AbsoluteUri);
-				while (!f.Done) yield return null;
-				try
-				{
-					if (f.Error != null) throw new Exception(f.Error);
-					info.DownloadUrl += (info.DownloadUrl.Contains("?") ? "&" : "?") + info.SignatureParam + "=" + Uri.EscapeDataString(Decipher(f.Body, info.Signature));
-					info.RequiresDecryption = false;
-				}
-				catch (Exception e) { requestError = "Decrypt failed: " + e.Message; }
-			}
-			callback(info.RequiresDecryption ? null : info.DownloadUrl);
-		}
-
-		// The player's decipher function reads: a=a.split("");Obj.x(a,1);...;return a.join(""), with
-		// var Obj={x:function(a,b){...}} whose members reverse, splice (drop the first b) or swap a[0] with a[b%a.length].
-		static string Decipher(string js, string s)
-		{
-			var body = Regex.Match(js, @"a=a\.split\(""""\);(.+?)return a\.join\(""""\)").Groups[1].Value;
-			var a = new List<char>(s);
-			foreach (Match c in Regex.Matches(body, @"([\w$]+)\.([\w$]+)\(a,(\d+)\)"))
-			{
-				var obj = Regex.Match(js, @"var " + Regex.Escape(c.Groups[1].Value) + @"=\{(.+?)\};", RegexOptions.Singleline).Groups[1].Value;
-				var fn = Regex.Match(obj, Regex.Escape(c.Groups[2].Value) + @":function\([^)]*\)\{([^}]*)\}").Groups[1].Value;
-				int n = int.Parse(c.Groups[3].Value);
-				if (fn.Contains("reverse")) a.Reverse();
-				else if (fn.Contains("splice")) a.RemoveRange(0, n);
-				else { int j = n % a.Count; (a[0], a[j]) = (a[j], a[0]); }
-			}
-			return new string(a.ToArray());
+			callback(info.DownloadUrl);
+			yield break;
 		}
 	}
 

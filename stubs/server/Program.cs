@@ -265,7 +265,7 @@ app.MapGet("/results", (HttpRequest r) =>
     var items = r.Query["filter"].ToString() switch
     {
         "channel" => hit.DistinctBy(v => v.channel).Select(v => Lockup("channel", "/channel/" + v.channel, v.channelTitle, "", "", "/channel/" + v.channel, v.channelTitle,
-            $"{vids.videos.Count(x => x.channel == v.channel)} videos", $"{Seed(v.channel) % 90000:N0} subscribers")),
+            $"{vids.videos.Count(x => x.channel == v.channel)} videos")),
         "playlist" => hit.SelectMany(v => v.playlists).Distinct().Select(p => (p, l: vids.videos.Where(v => v.playlists.Contains(p)).ToList())).Select(x => Lockup("playlist",
             "/playlist?list=" + x.p, vids.playlists[x.p], $"<span class=\"formatted-video-count-label\">{x.l.Count} videos</span>", "", "/channel/" + x.l[0].channel, x.l[0].channelTitle)),
         _ => hit.Select(v => Lockup("video", "/watch?v=" + v.id, v.title, $"<span class=\"video-time\">{Duration(v)}</span>", v.desc, "/channel/" + v.channel, v.channelTitle, Ago(v.uploaded), $"{v.views:N0} views"))
