@@ -75,10 +75,11 @@ public static class Scene
 			foreach (var b in new[] { "FavButton", "SlideButton", "BackButton", "PrevButton", "DebugButton" })
 				typeof(InfoCanvas).GetField(b).SetValue(info, Obj("InfoCanvas/Buttons/" + b.Replace("Button", "") + "/" + b, typeof(Image), typeof(Button), typeof(LabeledStateButton)).GetComponent<LabeledStateButton>());
 			Obj("InfoCanvas/BuyPanel", typeof(PremiumBuyPanel)); // shown for premium media; its button buys
-			Obj("InfoCanvas/BuyPanel/Buy", typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(sphere.GetComponent<PhotoShpereBase>().TapSixMonthsIAP);
+			var ps = sphere.GetComponent<PhotoShpereBase>();
+			Obj("InfoCanvas/BuyPanel/Buy", typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(ps.TapSixMonthsIAP);
 			Obj("InfoCanvas/LikePanel", typeof(CanvasGroup), typeof(EmojiLikePanel));
 			var like = Obj("InfoCanvas/LikePanel/Like", typeof(Image), typeof(Button), typeof(Animator), typeof(EmojiItem)).GetComponent<Button>(); // one sticker: likes the album
-			like.onClick.AddListener(() => sphere.GetComponent<PhotoShpereBase>().OnTapEmojiLikeButton(like));
+			like.onClick.AddListener(() => ps.OnTapEmojiLikeButton(like));
 			Obj("Recommend", typeof(AlbumRecommend));
 			for (int i = 0; i < 3; i++) Obj("Recommend/Cell" + i, typeof(CanvasGroup), typeof(PanoCell));
 			Obj("BlackScreen", typeof(BlackScreenTips)).GetComponent<BlackScreenTips>().ContentBgFader = Obj("BlackScreen/ContentBgFader", typeof(Canvas), typeof(Fader)).GetComponent<Fader>();
@@ -101,7 +102,6 @@ public static class Scene
 			Obj("SceneCanvas/MainContent/SettingsObj/ResetButton", typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddListener(dp.ResetWithoutServer);
 			Add(info.gameObject, typeof(Image)).GetComponent<Image>().enabled = false;
 			info.DebugButton.GetComponent<Button>().onClick.AddListener(() => info.DebugButtonTap(info.DebugButton));
-			var ps = sphere.GetComponent<PhotoShpereBase>();
 			info.FavButton.GetComponent<Button>().onClick.AddListener(() => ps.LikeButtonTapped(info.FavButton.GetComponent<Button>()));
 			info.SlideButton.GetComponent<Button>().onClick.AddListener(() => ps.SlideButtonTapped(info.SlideButton));
 			info.BackButton.GetComponent<Button>().onClick.AddListener(ps.OnBackButtonTap);

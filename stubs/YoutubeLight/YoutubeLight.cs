@@ -37,13 +37,8 @@ namespace YoutubeLight
 		public static Dictionary<string, string> ParseQueryString(string s)
 		{
 			int q = s.IndexOf('?');
-			return Query(q < 0 ? s : s.Substring(q + 1));
-		}
-
-		internal static Dictionary<string, string> Query(string s)
-		{
 			var d = new Dictionary<string, string>();
-			foreach (var kv in s.Split('&'))
+			foreach (var kv in (q < 0 ? s : s.Substring(q + 1)).Split('&'))
 			{
 				if (kv.Length == 0) continue;
 				int e = kv.IndexOf('=');
