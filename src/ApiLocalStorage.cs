@@ -94,8 +94,12 @@ public class ApiLocalStorage {
 
 
 	private class ApiLocalStorageLoadTask : AsyncTask  {
+		List<AlbumDataEntry> loaded;
 		public override void OnPreExecute(){}
 		public override void OnPostExecute(){
+			// Joined here on the main thread, after the favourites added while the file was read.
+			if(loaded!=null)
+				ApiLocalStorage.favedAlbums.InsertRange(0, loaded.FindAll(a => !IsAlbumInLocalFav(a.id)));
 			ApiLocalStorage.syncing = false;
 			TordelinPlugin.LogDebug("api local data store loaded.");
 		}
@@ -110,7 +114,7 @@ public class ApiLocalStorage {
 					ApiLocalData> (json);
 				// A file without FavedAlbums keeps the current list instead of setting it to null.
 				if(localData!=null && localData.FavedAlbums!=null)
-					ApiLocalStorage.favedAlbums = localData.FavedAlbums;
+					loaded = localData.FavedAlbums;
 			}catch (Exception e) {
 				TordelinPlugin.LogDebug ("failed to load api local data store."+e);
 			}
@@ -118,7 +122,9 @@ public class ApiLocalStorage {
 	}
 
 	private class ApiLocalStorageSyncTask : AsyncTask  {
-		public override void OnPreExecute(){}
+		List<AlbumDataEntry> albums;
+		// A copy taken on the main thread, so the worker never reads the list while it changes.
+		public override void OnPreExecute(){ albums = new List<AlbumDataEntry>(favedAlbums); }
 		public override void OnPostExecute(){
 			ApiLocalStorage.syncing = false;
 			TordelinPlugin.LogDebug("api local data store synced.");
@@ -127,7 +133,7 @@ public class ApiLocalStorage {
 			try{
 
 				ApiLocalData localData = new ApiLocalData (){
-					FavedAlbums = favedAlbums
+					FavedAlbums = albums
 				};
 				string json = JsonConvert.SerializeObject(localData, 
 					new JsonSerializerSettings (){ NullValueHandling = NullValueHandling.Ignore, ReferenceLoopHandling = ReferenceLoopHandling.Ignore });

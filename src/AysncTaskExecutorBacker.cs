@@ -202,7 +202,8 @@ public class AysncTaskExecutorBacker
                     TaskQueue.RemoveFirst ();
                 }
             }
-            if (t != null) {
+            // Tasks cancelled while queued are dropped: none of their stages run.
+            if (t != null && t.Status != AsyncTask.TaskStatus.Cancelled) {
                 TordelinPlugin.LogDebug (this + " is running with task: " + t);
                 // Cancelled tasks skip the OnPreExecute handoff.
                 if (t.Status != AsyncTask.TaskStatus.Cancelled) {
@@ -210,9 +211,12 @@ public class AysncTaskExecutorBacker
                         MainEventQueue.AddLast (t);
                     }
                     // The main thread sets Running only after OnPreExecute, so DoInBackground
-                    // never starts before it.
-                    while (t.Status != AsyncTask.TaskStatus.Running) {
+                    // never starts before it; a Quit meanwhile ends the wait and the thread.
+                    while (t.Status != AsyncTask.TaskStatus.Running && Alive) {
                         Thread.Sleep (1);
+                    }
+                    if (!Alive) {
+                        break;
                     }
                 }
                 t.Status = AsyncTask.TaskStatus.Running;
@@ -239,7 +243,7 @@ public class AysncTaskExecutorBacker
                             MainEventQueue.AddLast (t);
                         }
                         // wait till processed by main thread
-                        while (t.Status != AsyncTask.TaskStatus.PostExecution) {
+                        while (t.Status != AsyncTask.TaskStatus.PostExecution && Alive) {
                             Thread.Sleep (1);
                         }
                     }
@@ -268,7 +272,7 @@ public class AysncTaskExecutorBacker
                                 MainEventQueue.AddLast (t);
                             }
                             // wait till processed by main thread
-                            while (t.Status != AsyncTask.TaskStatus.PostExecution) {
+                            while (t.Status != AsyncTask.TaskStatus.PostExecution && Alive) {
                                 Thread.Sleep (1);
                             }
                         }

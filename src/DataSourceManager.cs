@@ -698,6 +698,7 @@ public class FileExplorer:IPanoImageItemDataSource
 		// scan always runs afterwards to pick up new files.
 		var dbload = new PanoDbLoadingTask (this.DbCacheFile, (List<PanoImageFile> panos) => {
 			if (panos != null && panos.Count > 0) {
+				ResultFiles.Clear ();
 				ResultFiles.AddRange (panos);
 				VirtualRoot = PopulateFolders (ResultFiles);
 				// ScanCompletionAction is invoked without a null check and must be assigned before

@@ -142,17 +142,21 @@ public class YoutubeSource : RemoteDataSource, IPanoImageItemDataSource
         BackgroundTask.ExecuteConcurrent((BackgroundTask obj) =>
             {
                 YtbSearchResult r = provider.SearchVideo(keyword, null, true, SearchTime.AllTime);
+                List<YoutubeItem> found = null;
                 if (r != null)
                 {
-                    Items = new List<YoutubeItem>();
+                    found = new List<YoutubeItem>();
                     foreach(YtbVideo info in r.videos)
                     {
-                        Items.Add(new YoutubeItem(info));
+                        found.Add(new YoutubeItem(info));
                     }
                 }
 
                 MainThreadTask.ExecuteConcurrent((t) =>
                     {
+                        // Published here, so the main thread never reads a list being filled.
+                        if (found != null)
+                            Items = found;
                         Loading = false;
                         CallDataChangedCallback();
                     });

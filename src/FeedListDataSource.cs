@@ -108,7 +108,7 @@ public class FeedListDataSource : IListDataSource {
         datas = new List<FeedData>(feedDatas);
 
         if (VRSDKManager.IsOculusPlatform)
-            datas.Insert(2, new FeedData(FeedData.eSourceType.Action, "Youtube", string.Empty));
+            datas.Insert(Math.Min(2, datas.Count), new FeedData(FeedData.eSourceType.Action, "Youtube", string.Empty));
 
         // The extras go last: "My Photos" except on Daydream, then "DEBUG" in debug mode.
         datas.AddRange(additioDatas);

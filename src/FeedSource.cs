@@ -271,10 +271,10 @@ public class FeedSource : RemoteDataSource, IPanoImageItemDataSource
 			return;
 
         // must have next.
-        if (string.IsNullOrEmpty(LastEntry().next))
+        if (Datas.Count == 0 || string.IsNullOrEmpty(LastEntry().next))
 			return;
-		// This point is reached only when at least one page is loaded, because LastEntry reads the
-		// last element of Datas. An empty next link marks the last page.
+		// At least one page is loaded here, so LastEntry has a last element of Datas to read. An
+		// empty next link marks the last page.
 		requesting = true;
         TordelinPlugin.LogDebug("[FeedSource] next page " + LastEntry().next);
         ApiCentral.SendGetRequest(LastEntry().next, (req, resp) =>
@@ -299,11 +299,11 @@ public class FeedSource : RemoteDataSource, IPanoImageItemDataSource
                     TordelinPlugin.LogDebug("[FeedSource] deserialize response json data.");
                     var data = JsonConvert.DeserializeObject<FeedDataEntry>(text);
                     BuildRelationship(data.albums);
-                    AddAlbums(data.albums);
-
-                    Datas.Add(data);
                     MainThreadTask.ExecuteConcurrent(mObj =>
                     {
+                        AddAlbums(data.albums);
+                        Datas.Add(data);
+
                         // The caller's action runs before listeners are told the data changed.
                         action();
 
@@ -325,7 +325,7 @@ public class FeedSource : RemoteDataSource, IPanoImageItemDataSource
 		{
 			// gather all albums
 			string[] albumIds = data.albums.Select(album => album.id).ToArray();
-			MediaDataEntry[] allMedia = data.albums.SelectMany(album => album.medias, (album, media) => media).ToArray();
+			MediaDataEntry[] allMedia = data.albums.SelectMany(album => album.medias ?? new List<MediaDataEntry>(), (album, media) => media).ToArray();
 			var idToMedia = allMedia.ToLookup(media => media.id);
 			// Lookup keys remove duplicate media ids from the query. Every media sharing an id
 			// still receives the tag links.

@@ -5,7 +5,7 @@ public static class GPanoMetaExtensions {
     /// Scales all six pixel fields in place, truncating toward zero, e.g. 8000 * 0.5 = 4000 and 333
     /// * 0.5 = 166.
     /// </summary>
-    public static void ScaleBy(this GPanoMeta meta, float scale) {
+    public static void ScaleBy(this ref GPanoMeta meta, float scale) {
         meta.GPano_CroppedAreaLeftPixels = (int)(meta.GPano_CroppedAreaLeftPixels * scale);
         meta.GPano_CroppedAreaTopPixels = (int)(meta.GPano_CroppedAreaTopPixels * scale);
         meta.GPano_CroppedAreaImageWidthPixels = (int)(meta.GPano_CroppedAreaImageWidthPixels * scale);

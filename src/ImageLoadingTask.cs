@@ -41,8 +41,10 @@ public class JpgTextureLoadingTask : AsyncTask
             return;
         }
         lock (TextureCache) {
-            // The url must not already be cached, because Dictionary.Add throws on a duplicate
-            // key.
+            // A url another task cached meanwhile keeps that texture; this one stays uncached.
+            if (TextureCache.ContainsKey(url)) {
+                return;
+            }
             TextureCache.Add(url, tex);
             CachedUrls.Add(url);
             if (CachedUrls.Count > MaxCacheCount) {

@@ -85,7 +85,9 @@ public class MainThreadTaskExecutorBacker: AysncTaskExecutorBacker
                 // finish; go to post execution state
                 t.Status = AsyncTask.TaskStatus.PostExecution;
 
-                TaskQueue.Remove (t);
+                lock (TaskQueue) {
+                    TaskQueue.Remove (t);
+                }
                 return;
             default:
                 TordelinPlugin.LogWarn(t + " has invalid internal state: " + t.Status);

@@ -75,14 +75,14 @@ public class DataSourceExplorer
     }
     /// <summary>
     /// With loop, stepping back from index 0 wraps to the last item, for example 5 items: 0 becomes
-    /// 4. On an empty list with loop set, idx would be -1.
+    /// 4. An empty list returns null.
     /// </summary>
     private IPanoImageItem PrevItem(bool changeIdx)
     {
         int idx = CurrentItemIdx - 1;
         if (idx < 0)
         {
-            if (loop)
+            if (loop && items.Count() > 0)
                 idx = items.Count() -1;
             else
                 return null;
@@ -113,15 +113,15 @@ public class DataSourceExplorer
     }
 
     /// <summary>
-    /// With loop, stepping past the end wraps to 0, for example 5 items: 4 becomes 0. Without loop,
-    /// an empty list returns null.
+    /// With loop, stepping past the end wraps to 0, for example 5 items: 4 becomes 0. An empty list
+    /// returns null.
     /// </summary>
     private IPanoImageItem NextItem(bool changeIdx)
     {
         int idx = CurrentItemIdx + 1;
         if (idx >= items.Count())
         {
-            if (loop)
+            if (loop && items.Count() > 0)
                 idx = 0;
             else
                 return null;

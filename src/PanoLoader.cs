@@ -118,6 +118,10 @@ public class PanoLoader {
 		bool TextureNeedRecreate = (td == null || !td.IsCubemap) || imageWidth != td.Size.Width || td.TexIds.Length!=p.EyeDatas.Length ;
 
 		if(TextureNeedRecreate){
+			if(td!=null){
+				// Old textures are destroyed before replacements are created, as for spheres.
+				td.DestoryTextures();
+			}
 			// The native create task also uploads, so its callback both stores the new textures
 			// and finishes the load.
 			if(VRSDKManager.SupportNativeCubemap){
@@ -169,6 +173,10 @@ public class PanoLoader {
 			// Width is passed as both width and height because cube faces are square.
 			PtrToColorTask pcy = new PtrToColorTask(p.EyeDatas,imageWidth,imageWidth,true,
 				delegate(PtrToColorTask t) {
+					// A newer file replaced this one meanwhile and owns the textures now.
+					if (content != p) {
+						return;
+					}
 					for(int i=0;i<td.cubemaps.Length;i++){
 						cubemaps[i].SetVStripImage(t.CubemapData[i],imageWidth);
 						cubemaps[i].Apply(true,false);
@@ -242,6 +250,10 @@ public class PanoLoader {
 		ImageSize eyeSize = p.EyeSize[0];
 		PtrToColorTask pcy = new PtrToColorTask(p.EyeDatas,eyeSize.Width,eyeSize.Height,false,
 			delegate(PtrToColorTask ptt) {
+				// A newer file replaced this one meanwhile and owns the textures now.
+				if (content != p) {
+					return;
+				}
 				// Reads the current load-side data at callback time instead of a captured
 				// reference.
 				PanoTextureData livePtd = TexData.GetLoadTextureData();

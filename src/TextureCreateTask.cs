@@ -148,9 +148,8 @@ public class EquiRectangularPanoJpegDecodingAndScalingTask : JpegDecodingTask
     override public void DoInBackground()
     {
         for (int idx = 0; idx < this.Paths.Length; idx++) {
-            // This loop checks Status rather than IsCancelled, so Cancel() alone, which sets only
-            // the flag, does not stop it.
-            if (Status == TaskStatus.Cancelled) {
+            // Cancellation is checked only between files, as in JpegDecodingTask.
+            if (IsCancelled()) {
                 return;
             }
             TordelinPlugin.LogDebug("decoding and scaling jpeg from path: " + this.Paths[idx]);

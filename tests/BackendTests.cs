@@ -73,6 +73,11 @@ public class BackendTests : SceneTest
 		var full = Call<FeedDataEntry>(cb => ApiCentral.SendGetFeedDataApiRequest("160727WtnH142936", 1, 2, false, first.cacheTs, cb)).result;
 		Assert.Equal(second.albums.Select(a => a.id), full.albums.Select(a => a.id));
 		Assert.NotEmpty(full.albums[0].medias[0].mediaFiles);
+		// A feed with no page yet has no next page to ask for; a lite page's albums get their tag links.
+		var none = DataSourceManager.Instance.FeedSource("nofeed");
+		none.NextPage(null);
+		none.QueryTagLinks(first);
+		Assert.True(RunUntil(() => first.albums.All(a => a.tagLinkChecked), 3000));
 	}
 
 	[Fact]
@@ -91,6 +96,18 @@ public class BackendTests : SceneTest
 
 		var missing = Call<AlbumDataEntry>(cb => ApiCentral.SendGetAlbumRequest("nope", cb));
 		Assert.Equal((404, null), (missing.resp.StatusCode, missing.result));
+
+		// A refresh whose answer no longer lists a media still calls back; no tag types, no video.
+		album.medias.Add(new MediaDataEntry { id = "gone" });
+		AlbumDataEntry refreshed = null;
+		album.Refresh(x => refreshed = x);
+		Assert.True(RunUntil(() => refreshed != null, 3000));
+		Assert.False(new AlbumDataEntry().HasVideo);
+		// Stepping back through a stereo media's files starts from the far end.
+		string Eye(int w) => "{componentType:'LEFT_EYE',resourceSubType:'w_" + w + "',file:{imageWidth:" + w + "}}";
+		var stereo = JsonConvert.DeserializeObject<MediaDataEntry>("{mediaType:'Stereo_TLBR_EquiRectangularPano',mediaFiles:[" + Eye(6144) + "," + Eye(8192) + "]}");
+		stereo.ChangeShpereMediaFile(true);
+		Assert.Equal(MediaResourceSubType.w_8192, stereo.MediaFileForShpere().ResourceSubType);
 	}
 
 	[Fact]

@@ -20,11 +20,12 @@ public class LoginTests : SceneTest
 
 	// As at a process start: the store's statics start afresh and load the data folder's file.
 	// (What its static constructor does; the runtime runs that once per process.)
-	static void FreshLocalStorage()
+	static void FreshLocalStorage(Action meanwhile = null)
 	{
 		var t = typeof(ApiLocalStorage);
 		t.GetField("favedAlbums", S).SetValue(null, new List<AlbumDataEntry>());
 		t.GetField("syncing", S).SetValue(null, true);
+		meanwhile?.Invoke();
 		AsyncTaskExecutor.ConcurrentExecutor().EnqueueTask((AsyncTask)Activator.CreateInstance(t.GetNestedType("ApiLocalStorageLoadTask", S), true));
 		WaitStorage();
 	}
@@ -47,11 +48,12 @@ public class LoginTests : SceneTest
 		WaitStorage();
 
 		Restart();
-		FreshLocalStorage();
-		Assert.True(ApiLocalStorage.IsAlbumInLocalFav("a4"));
+		// A favourite added before the file is read stays beside the stored ones.
+		FreshLocalStorage(() => ApiLocalStorage.AddLocalFavAlbum(Album("a2")));
+		Assert.True(ApiLocalStorage.IsAlbumInLocalFav("a2"));
 		Assert.False(ApiLocalStorage.IsAlbumInLocalFav("a1"));
-		var fav = Assert.Single(ApiLocalStorage.AllLocalFavAlbum());
-		Assert.Equal((a4.title, a4.medias.Count), (fav.title, fav.medias.Count));
+		var fav = ApiLocalStorage.AllLocalFavAlbum()[0];
+		Assert.Equal(("a4", a4.title, a4.medias.Count, 2), (fav.id, fav.title, fav.medias.Count, ApiLocalStorage.AllLocalFavAlbum().Count));
 	}
 
 	[Fact]

@@ -72,6 +72,11 @@ public class PhotosTests : SceneTest
 		Assert.True(RunUntil(() => Cells.Length > 0));
 		Assert.True(Explorer.Loading);
 		Assert.Equal(new[] { "Trip", "cc", "gpano", "mono", "stereo" }, Titles);
+		// A reload reads the cache again in place of the list, not beside it.
+		Assert.True(RunUntil(() => !Explorer.Loading));
+		Explorer.LoadAndRecheckDb();
+		Assert.True(RunUntil(() => !Explorer.Loading));
+		Assert.Equal(5, Explorer.ResultFiles.Count);
 	}
 
 	[Theory]

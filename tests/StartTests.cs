@@ -12,6 +12,9 @@ public class StartTests : SceneTest
 		Start();
 		Assert.Empty(StandIn.Exceptions);
 		Assert.Equal(new[] { "New Stories", "Cities", "Youtube", "My Photos" }, Menu().Select(b => b.text.text));
+		// A cached list of one feed still gets the added entries after it.
+		Restart(() => File.WriteAllText(Cached("feedlist.json"), "{\"systemFeeds\":[{\"id\":\"160727WtnH142936\",\"title\":\"New Stories\"}]}"));
+		Assert.Equal(new[] { "New Stories", "Youtube", "My Photos" }, Menu().Select(b => b.text.text));
 	}
 
 	class ProbeTask : AsyncTask

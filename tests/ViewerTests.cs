@@ -169,6 +169,9 @@ public class ViewerTests : SceneTest
 		Assert.Null(GameObject.Find(Grid + 0));
 		Assert.Equal((false, false), (View.hasPrevPage(), View.hasNextPage()));
 		Assert.Equal("Welcome to Tordelin VR, the stand-in edition.", UnityEngine.Object.FindObjectOfType<MainContent>().BottomText.text);
+		// The viewer's empty source has no next or previous item, looping or not.
+		Sphere.Explorer.loop = true;
+		Assert.Equal((null, null), (Sphere.Explorer.GetNextItem(), Sphere.Explorer.GetPrevItem()));
 		Assert.Empty(StandIn.Exceptions);
 	}
 

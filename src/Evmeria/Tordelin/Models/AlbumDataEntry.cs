@@ -55,7 +55,7 @@ namespace Evmeria.Tordelin.Models
         {
             get
             {
-                return availableTagTypes.Count > 0 && availableTagTypes.Contains("Link_YouTube_Video");
+                return availableTagTypes != null && availableTagTypes.Contains("Link_YouTube_Video");
             }
         }
 
@@ -63,7 +63,7 @@ namespace Evmeria.Tordelin.Models
         {
             get
             {
-                return availableTagTypes.Count > 0 && availableTagTypes.Contains("Pano_Hotspot");
+                return availableTagTypes != null && availableTagTypes.Contains("Pano_Hotspot");
             }
         }
 
@@ -71,7 +71,7 @@ namespace Evmeria.Tordelin.Models
         {
             get
             {
-                return availableTagTypes.Count > 0 && availableTagTypes.Contains("Binary_Audio_Hint_Narration");
+                return availableTagTypes != null && availableTagTypes.Contains("Binary_Audio_Hint_Narration");
             }
         }
 
@@ -79,7 +79,7 @@ namespace Evmeria.Tordelin.Models
         {
             get
             {
-                return availableTagTypes.Count > 0 && availableTagTypes.Contains("Binary_Audio_Hint_BGM");
+                return availableTagTypes != null && availableTagTypes.Contains("Binary_Audio_Hint_BGM");
             }
         }
 
@@ -389,8 +389,10 @@ namespace Evmeria.Tordelin.Models
             var otherMap = otherAlbum.medias.ToLookup(m => m.id);
             foreach (var m in medias)
             {
-                var src_m = otherMap[m.id].First();
-                m.UpdateMediaFiles(src_m);
+                // A media the server no longer lists keeps its files.
+                var src_m = otherMap[m.id].FirstOrDefault();
+                if (src_m != null)
+                    m.UpdateMediaFiles(src_m);
             }
         }
 

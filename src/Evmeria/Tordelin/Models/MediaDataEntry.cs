@@ -353,7 +353,7 @@ namespace Evmeria.Tordelin.Models
 		public void ChangeShpereMediaFile(bool reversed = false)
 		{
 			if(mediaType.isStereo()){
-				changeStreoMediaFile();
+				changeStreoMediaFile(reversed);
 				return;
 			}
 			var list = mediaFiles.Where(f => f.ComponentType == MediaComponentType.VR_JPG
