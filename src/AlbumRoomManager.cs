@@ -169,6 +169,10 @@ public class AlbumRoomManager : MonoBehaviour
             {
                 ConfirmSocialFeature = true;
             }
+            else
+            {
+                ConfirmSocialFeature = null;
+            }
         }
     }
 

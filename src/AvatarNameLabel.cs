@@ -22,7 +22,7 @@ public class AvatarNameLabel : MonoBehaviour
         var req = Users.Get(oid);
         req.OnComplete(delegate (Oculus.Platform.Message<Oculus.Platform.Models.User> u)
         {
-            if (oid != u.Data.ID) return;
+            if (u.IsError || OculusId != u.Data.ID) return;
             Label.text = u.Data.OculusID;
         });
     }

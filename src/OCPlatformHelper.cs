@@ -145,6 +145,7 @@ public class OCPlatformHelper
     /// </summary>
     public static void RequestGetUserProof()
     {
+        LoginProcessDone = false;
         Request<UserProof> req = Users.GetUserProof();
         req.OnComplete(OnUserProofGot);
     }

@@ -229,7 +229,7 @@ public class P2PManager
     public void Update()
     {
         Packet packet;
-        if ((packet = Net.ReadPacket()) != null)
+        while ((packet = Net.ReadPacket()) != null)
         {
             ReceivePacket(packet);
         }

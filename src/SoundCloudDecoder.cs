@@ -28,7 +28,7 @@ public class SoundCloudDecoder
 
     public void Decode (Action<SoundCloudDecoder> callback)
     {
-        string requestUrl = string.Format ("https://api.soundcloud.com/resolve?url={0}&client_id={1}", linkUrl, clientId);
+        string requestUrl = string.Format ("https://api.soundcloud.com/resolve?url={0}&client_id={1}", Uri.EscapeDataString (linkUrl), clientId);
         var request = new HTTPRequest (new Uri (requestUrl), 
                           (originalRequest, response) => {
             if (response != null && response.IsSuccess) {

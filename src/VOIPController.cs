@@ -42,7 +42,7 @@ public class VOIPController : MonoBehaviour {
 
     /// <summary>
     /// Returns the entry for this user, creating it and attaching a voice audio source on first
-    /// use.
+    /// use; an entry found marked disconnected is marked connected again.
     /// </summary>
     private ReusableAudioSource initAudioSource(long ocUserId) {
         ReusableAudioSource audioSrc = null;
@@ -72,8 +72,8 @@ public class VOIPController : MonoBehaviour {
             audioSrc.ocAudioSrc.audioSource.spatialize = true;
             activeAudios.Add(ocUserId, audioSrc);
         }
-        else if (!audioSrc.diconnected) {
-            audioSrc.diconnected = true;
+        else if (audioSrc.diconnected) {
+            audioSrc.diconnected = false;
         }
 
         return audioSrc;

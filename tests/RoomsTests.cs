@@ -79,6 +79,18 @@ public class RoomsTests : SceneTest
 		var driver = (OvrAvatarRemoteDriver)avatar.Driver;
 		Assert.True(Run(other, () => other.Got.Count > 3 && driver.CurrentSequence > 3));
 		Assert.Contains("VOIP: peer " + Me + " is in state Connected", log.ToString());
+		// Packets that queued meanwhile are all read in one update.
+		Host.Frames(10);
+		int before = other.Got.Count;
+		other.As(() => other.P2P.Update());
+		Assert.True(other.Got.Count - before > 1);
+
+		// An album without rooms posts no status of the app's own.
+		Sphere.ShowAlbumWithId("a3");
+		Assert.True(Until(() => Current == "m31"));
+		int at = log.ToString().Length;
+		Run(other, () => false, 400);
+		Assert.DoesNotContain("virtual room:", log.ToString().Substring(at));
 	}
 
 	// The other user has the lower id, so it connects to the app: the app accepts only users seated with it.

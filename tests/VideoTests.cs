@@ -73,6 +73,7 @@ public class VideoTests : SceneTest
 			YouTubeUrlDecipher.GetVideoUrlResources(all.Where(r => have.Contains(r.quality)).ToList(), target, dir).quality;
 		Assert.Equal(18, Pick(22, ResolutionAndResource.FallbackType.NEXT_LOWEST_RESOLUTION, 17, 18, 36));
 		Assert.Equal(22, Pick(18, ResolutionAndResource.FallbackType.NEXT_HIGHEST_RESOLUTION, 17, 22));
+		Assert.Empty(HapExt.elements_of(HapExt.from_html("<p></p>"), "div")); // a selector the page lacks
 	}
 
 	// A video the site does not know: the parser's reason reaches the player's label and nothing is opened.
@@ -86,6 +87,10 @@ public class VideoTests : SceneTest
 		Assert.True(RunUntil(() => label.text.StartsWith("Error"), 900));
 		Assert.Equal("Error\nreason=Video unavailable", label.text);
 		Assert.Null(Object.FindObjectOfType<MediaPlayer>().m_VideoPath);
+		// An answer of the video-feed service that is no model (a page, here) still calls back, with an error.
+		string err = null;
+		Evmeria.vTube.Api.SendApiRequest<Evmeria.vTube.Models.Feed>("/watch?v=tdlnVid0002", BestHTTP.HTTPMethods.Get, (f, e) => err = e);
+		Assert.True(RunUntil(() => err != null, 900));
 	}
 
 	// TestDemo's GUI driven as the host drives it: type a word, press Search Videos, then Parser Test.

@@ -80,12 +80,21 @@ namespace Evmeria.vTube
                 }
                 UnityEngine.Debug.Log("url:" + url);
                 UnityEngine.Debug.Log("response:\n" + response.DataAsText);
-                var videoResponse = JsonConvert.DeserializeObject<T>(response.DataAsText);
+                T videoResponse = default(T);
+                string error = null;
+                try
+                {
+                    videoResponse = JsonConvert.DeserializeObject<T>(response.DataAsText);
+                }
+                catch (JsonException e)
+                {
+                    error = "invalid response: " + e.Message;
+                }
                 if (callback != null)
                 {
                     MainThreadTask.ExecuteConcurrent((obj) =>
                     {
-                        callback(videoResponse, null);
+                        callback(videoResponse, error);
                     });
                 }
             });

@@ -30,6 +30,8 @@ namespace Evmeria.Youtube.Utils {
             // The descendant-or-self prefix lets the given node match as well as its descendants.
             var xpath = Converter.CSSToXPath (path, "descendant-or-self::");
             var coll = node.SelectNodes (xpath);
+            if (coll == null)
+                return new HtmlNode[0];
             return coll.ToArray ();
         }
 
