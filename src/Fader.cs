@@ -75,6 +75,8 @@ public class Fader : MonoBehaviour {
     public void ForceFinish() {
         FadeAlpha = (FadeState == eFadeState.FADE_IN) ? 1f : 0f;
         FadeState = eFadeState.FADE_NONE;
+        Group.alpha = FadeAlpha;
+        FadeFinished();
     }
 
     /// <summary>

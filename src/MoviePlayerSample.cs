@@ -218,6 +218,9 @@ public class MoviePlayerSample : BasePlayer
 			// prepareAsync.
 			if(mediaPlayer == null) {
 				mediaPlayer = this.StartVideoPlayerOnTextureId(textureWidth, textureHeight, mediaFullPath);
+				// The surface's texture, made by the plugin's Initialize event, wrapped once.
+				nativeTexId = OVR_Media_Surface_GetNativeTexture();
+				nativeTexture = Texture2D.CreateExternalTexture(textureWidth, textureHeight, TextureFormat.RGBA32, true, false, nativeTexId);
 				mediaRenderer.sharedMaterial.mainTexture = (Texture) this.nativeTexture;
 			} else {
 				try	{	
@@ -226,6 +229,7 @@ public class MoviePlayerSample : BasePlayer
 					mediaPlayer.Call("prepareAsync", new object[0]);
 				} catch(Exception e) {
 					Debug.Log("Failed to start mediaPlayer with message " + e.Message);
+					onError(mediaPlayer, MEDIA_ERROR_UNKNOWN, MEDIA_ERROR_IO);
 				}
 			}
 		}
@@ -541,6 +545,7 @@ public class MoviePlayerSample : BasePlayer
 			jo.Call("prepareAsync", new object[0]);
 		} catch(Exception e) {
 			Debug.Log("Failed to start mediaPlayer with message " + e.Message);
+			onError(jo, MEDIA_ERROR_UNKNOWN, MEDIA_ERROR_IO);
 		}
 		return jo;
 	}

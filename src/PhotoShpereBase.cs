@@ -562,7 +562,7 @@ public class PhotoShpereBase : MonoBehaviour
 	public void Reenter ()
 	{
 		var item = Explorer.CurrentItem ();
-		if (item != null) {
+		if (item != null && OnItemChanged != null) {
 			OnItemChanged.Invoke (item);
 		}
 		// Media events are raised again only for album sources.
@@ -572,7 +572,9 @@ public class PhotoShpereBase : MonoBehaviour
 		MediaDataEntry mda = item as MediaDataEntry;
 		if (mda != null) {
 			OnMediaChanged (mda);
-			OnMediaDisplayed (mda);
+			if (OnMediaDisplayed != null) {
+				OnMediaDisplayed (mda);
+			}
 		}
 	}
 
@@ -707,6 +709,10 @@ public class PhotoShpereBase : MonoBehaviour
 		}
 		if (InfoCanvasRef.FadeAlpha > 0.0001) {
 			InfoCanvasRef.HideAnimated ();
+		}
+		// Another item was asked for during the wait; its own load displays it.
+		if (this.pendingDisplayFile != content) {
+			yield break;
 		}
 		this.OnTextureUploadFinished (content);
 	}

@@ -211,9 +211,9 @@ public class TourPlayer : MonoBehaviour {
 		inStream = new FileStream(path, FileMode.Open);
 		inReader = new BinaryReader(inStream);
 
-		// Read the format version
-		byte formatVersion = inReader.ReadByte();
-		// A wrong version closes and clears both handles, so nothing is replayed.
+		// Read the format version (-1 for an empty file)
+		int formatVersion = inStream.ReadByte();
+		// A wrong or missing version closes and clears both handles, so nothing is replayed.
 		if (formatVersion != RECORD_PACKET_FORMAT) {
 			inStream.Close();
 			inReader.Close();

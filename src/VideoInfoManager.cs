@@ -47,8 +47,8 @@ public class VideoInfoManager : MonoBehaviour
 	void PhotoShpere_OnItemChanged (IPanoImageItem obj)
 	{
 		Item = obj;
+		CurrentVideo = obj as VideoItem;
 		if (obj is VideoItem) {
-			CurrentVideo = (obj as VideoItem);
 			UpdateInfoWithVideo (CurrentVideo);
 		}
 
@@ -72,6 +72,10 @@ public class VideoInfoManager : MonoBehaviour
 			ytbApi.GetVideoData (item.id, (YoutubeData data) => {
 				if (!dataCache.ContainsKey (item.id)) {
 					dataCache.Add (item.id, data);
+				}
+				// Drops responses that arrive after the user has moved to another item.
+				if (Item != item) {
+					return;
 				}
 				var snippet = data.snippet;
 				LeftText.text = string.Format ("Title:\n{0}\n\n channel:{1}", snippet.title, snippet.channelTitle);

@@ -180,6 +180,8 @@ public class VideoPlaybackManager : PanoComponent
 		}
 		YoutubeItem item = Item as YoutubeItem;
 		Loading = true;
+		// A clip's end point from an earlier album video does not apply here.
+		endPoint = 0;
 		playerController.ShowLoading ("Loading...");
 		PhotoSphere.InfoCanvasRef.CancelDelayHidden ();
 		YoutubeDecodeTask task = new YoutubeDecodeTask (item.webUrl, (YoutubeDecodeTask obj) => {

@@ -96,6 +96,7 @@ public class PlaybackTests : SceneTest
 		Assert.True(RunUntil(() => movie.isPlaying(), 900));
 		float started = Time.time;
 		Assert.Contains("/videoplayback?id=tdlnVid0002", movie.mediaFullPath);
+		Assert.Equal(640, movie.GetComponent<Renderer>().sharedMaterial.mainTexture.width); // the surface's texture
 		Assert.True(movie.playButton.PauseIcon.activeSelf);
 
 		movie.Pause();

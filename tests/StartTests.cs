@@ -12,6 +12,11 @@ public class StartTests : SceneTest
 		Start();
 		Assert.Empty(StandIn.Exceptions);
 		Assert.Equal(new[] { "New Stories", "Cities", "Youtube", "My Photos" }, Menu().Select(b => b.text.text));
+		// The menu's fade forced to its end shows that end and runs its finish.
+		var menu = Sphere.SceneCanvasRef;
+		menu.FadeOut();
+		menu.GetComponent<Fader>().ForceFinish();
+		Assert.Equal((0f, false), (menu.GetComponent<Fader>().Group.alpha, menu.GetComponent<Canvas>().enabled));
 		// A cached list of one feed still gets the added entries after it.
 		Restart(() => File.WriteAllText(Cached("feedlist.json"), "{\"systemFeeds\":[{\"id\":\"160727WtnH142936\",\"title\":\"New Stories\"}]}"));
 		Assert.Equal(new[] { "New Stories", "Youtube", "My Photos" }, Menu().Select(b => b.text.text));

@@ -21,19 +21,14 @@ namespace OVRTouchSample
 
         public bool Hidden { get; set; }
 
-        private void Awake()
-        {
-            DestroyImmediate(gameObject);
-        }
-
         private void Update()
         {
             bool controllerConnected = OVRInput.IsControllerConnected(m_controller);
-            // Also runs on the first frame through the cached flag. The model is hidden on every
-            // connection change.
+            // Also runs on the first frame through the cached flag. The model shows while the
+            // controller is connected.
             if (controllerConnected != m_prevControllerConnected || !m_prevControllerConnectedCached)
             {
-                m_model.SetActive(false);
+                m_model.SetActive(controllerConnected);
 
                 m_prevControllerConnected = controllerConnected;
                 m_prevControllerConnectedCached = true;
