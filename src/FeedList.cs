@@ -181,7 +181,7 @@ public class FeedList : MonoBehaviour
 	}
 
 	public void selectButtonWithId(string remoteId) {
-		ListButton[] lbs = GetComponents<ListButton>();
+		ListButton[] lbs = GetComponentsInChildren<ListButton>();
 		foreach (ListButton lb in lbs) {
 			lb.selected = lb.remoteId.Equals(remoteId);
 		}

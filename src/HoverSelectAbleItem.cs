@@ -83,6 +83,6 @@ public class HoverSelectAbleItem : MonoBehaviour, IPointerEnterHandler, IPointer
     private IEnumerator DoFlash() {
       HighlightBg.enabled = true;
       yield return new WaitForSeconds(0.2f);
-      HighlightBg.enabled = false;
+      HighlightBg.enabled = Selected || Hovered;
     }
 }

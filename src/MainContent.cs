@@ -311,7 +311,6 @@ public class MainContent : MonoBehaviour {
 
 	public void ButtonRefresh()
 	{
-		FlurryInUnity.LogEvent (FlurryInUnity.EVENT_RELOAD_FEED);
 		RefreshFeed ();
 	}
 }

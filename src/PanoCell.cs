@@ -157,6 +157,9 @@ public class PanoCell : HoverSelectAbleItem, ITouchpadTapHandler, IPointerClickH
 		} else {
 			if (fileEntry.isDownloaded ()) {
 				fileEntry.GenerateResizedImage (imgSize,() =>{
+					// The cell may have been given another item while the image was resized.
+					if (item != ra)
+						return;
 					loadRecommendAlbumCover (ra);
 				});
 			} else {
@@ -245,6 +248,8 @@ public class PanoCell : HoverSelectAbleItem, ITouchpadTapHandler, IPointerClickH
     void UpdateMediaIndicator() {
 		if (item.GetType () != typeof(AlbumDataEntry)) {
 			disableAllMark ();
+			// A folder keeps the background of its item count.
+			AdditionBg.enabled = item.GetType () == typeof(PanoFolder);
 		} else {
             AlbumDataEntry album = item as AlbumDataEntry;
             ThreeDMark.gameObject.SetActive (album.stereoContent);

@@ -122,6 +122,11 @@ public class PortalSliderAdjustCell : MonoBehaviour
                 speed = 0;
             }
         }
+        else
+        {
+            // A touch released while the cell was not selected must not count as held on.
+            touchDownTime = 0;
+        }
 
         // Runs even when the cell is not selected, so the slider always tracks the hotspot. It
         // shows 1 when no portal is being edited.

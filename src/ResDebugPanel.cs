@@ -32,6 +32,12 @@ public class ResDebugPanel : ListPanel
         UpdateShowHideCells();
     }
 
+    void OnDestroy ()
+    {
+        PhotoSphere.OnMediaChanged -= PhotoSphere_OnMediaChanged;
+        PhotoSphere.OnMediaDisplayed -= PhotoSphere_OnMediaDisplayed;
+    }
+
     void PhotoSphere_OnMediaChanged(MediaDataEntry media)
     {
         Media = media;

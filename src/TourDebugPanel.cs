@@ -48,6 +48,7 @@ public class TourDebugPanel : ListPanel
         }
         if (Media == null) {
             InfoText.text = "Media: none";
+            return;
         }
 
         // Recording takes priority over playing when both flags are true.

@@ -12,6 +12,8 @@ public class StartTests : SceneTest
 		Start();
 		Assert.Empty(StandIn.Exceptions);
 		Assert.Equal(new[] { "New Stories", "Cities", "Youtube", "My Photos" }, Menu().Select(b => b.text.text));
+		GameObject.Find("SceneCanvas/FeedList").GetComponent<FeedList>().selectButtonWithId("feedCities000001");
+		Assert.Equal(new[] { "Cities" }, Menu().Where(b => b.selected).Select(b => b.text.text));
 		// The menu's fade forced to its end shows that end and runs its finish.
 		var menu = Sphere.SceneCanvasRef;
 		menu.FadeOut();
