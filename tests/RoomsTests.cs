@@ -185,6 +185,17 @@ public class RoomsTests : SceneTest
 		Assert.Equal(120.1f, portal.hotspot.srcYaw, 3);
 		Assert.Equal("m32", Current);
 		Assert.Same(portal, PortalDebugPanel.EditingPortal);
+		// A touch let go while another cell was selected is not held on once the Yaw cell is back.
+		OVRInput.SetAxis(OVRInput.Axis2D.PrimaryTouchpad, new Vector2(0.5f, 0));
+		OVRInput.SetDown(OVRInput.Touch.PrimaryTouchpad);
+		Host.Frames(2);
+		Host.Command("button DpadDown");
+		OVRInput.SetUp(OVRInput.Touch.PrimaryTouchpad);
+		OVRInput.SetAxis(OVRInput.Axis2D.PrimaryTouchpad, Vector2.zero);
+		Host.Frames(2);
+		Host.Command("button DpadUp");
+		Host.Frames(30);
+		Assert.Equal(120.1f, portal.hotspot.srcYaw, 3);
 
 		Host.Command("button PrimaryThumbstick");
 		Host.Command(arrow);

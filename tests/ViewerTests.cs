@@ -115,6 +115,20 @@ public class ViewerTests : SceneTest
 		Assert.Equal((256, 128), (Shown("Sphere/Right").width, Shown("Sphere/Right").height));
 	}
 
+	// Roses is asked for while Pond's title holds Pond back: Pond is never shown after that.
+	[Fact]
+	public void StereoItemLeftDuringItsTitleWaitIsNotShown()
+	{
+		Start();
+		Assert.True(RunUntil(() => CellTex(3) != null, Long));
+		Host.Command("tap " + Grid + 3);
+		Assert.True(RunUntil(() => Sphere.TexData.GetLoadTextureData() != null, Long));
+		Host.Frames(10);
+		Host.Command("button DpadLeft");
+		Assert.True(RunUntil(() => Sphere.TexData.GetRenderTextureData()?.content != null, Long));
+		Assert.Contains("m42", Sphere.TexData.GetRenderTextureData().content.Path);
+	}
+
 	[Fact]
 	public void PremiumMediaShowsTheBuyPanelAndNextStaysBlocked()
 	{
