@@ -177,8 +177,7 @@ namespace Evmeria.Tordelin.Api
 
 			// The server is chosen last, after the HTTP layer is set up. Requests created earlier
 			// keep the Uri they were built with.
-			ApiServer s = DebugManager.UsedServer();
-            ChangeServer(s);
+            ChangeServer(DebugManager.UsedServer());
 		}
 
 		private static void proxySupportSetup()
@@ -218,8 +217,7 @@ namespace Evmeria.Tordelin.Api
 		public static HTTPRequest SendGetApiRequest(string apiPath, OnRequestFinishedDelegate d, bool disableCache = false)
 		{
 			string uri = API_BASE + apiPath;
-			HTTPRequest request = SendGetRequest (uri, d, disableCache);
-			return request;
+			return SendGetRequest (uri, d, disableCache);
 		}
 
         /// <summary>
@@ -1055,8 +1053,7 @@ namespace Evmeria.Tordelin.Api
             // Returns the unsent request from PostApiRequest, so the caller decides when to call
             // Send.
             string path = "/media/taglink/" + taglinkId;
-            var req = PostApiRequest(path, p, d);
-            return req;
+            return PostApiRequest(path, p, d);
         }
 	}
 }
