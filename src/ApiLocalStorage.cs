@@ -76,8 +76,7 @@ public class ApiLocalStorage {
 
 	static string DataStorageFilePath(){
 		string cachePath = TordelinPluginBase.AppDataPath;
-		string saveFilePath = System.IO.Path.Combine(cachePath, "api-storage.json");
-		return saveFilePath;
+		return System.IO.Path.Combine(cachePath, "api-storage.json");
 	}
 
 	/// <summary>
