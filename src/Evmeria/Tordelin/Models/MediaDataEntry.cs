@@ -124,8 +124,7 @@ namespace Evmeria.Tordelin.Models
 			return null;
 		}
 		public List<MediaFileEntry> MediaFilesWithComponentType(MediaComponentType type){
-			var fileList = this.mediaFiles.Where(file => file.ComponentType == type).ToList();
-			return fileList;
+			return this.mediaFiles.Where(file => file.ComponentType == type).ToList();
 		}
 
 		/// <summary>
@@ -320,9 +319,7 @@ namespace Evmeria.Tordelin.Models
 			else{
 				comp = cubemap ? MediaComponentType.CUBE_VSTRIP : MediaComponentType.VR_JPG;
 			}
-			var mediaFile = MediaFileWithCompAndResSubType(comp, type);
-
-			return mediaFile;
+			return MediaFileWithCompAndResSubType(comp, type);
 		}
 
 
@@ -369,8 +366,7 @@ namespace Evmeria.Tordelin.Models
 				_MediaFileForShpere = list[0];
 			}else{
 				try{
-					var m = list.SkipWhile(x => x != this._MediaFileForShpere).Skip(1).FirstOrDefault();
-					_MediaFileForShpere = m;
+					_MediaFileForShpere = list.SkipWhile(x => x != this._MediaFileForShpere).Skip(1).FirstOrDefault();
 				}catch(Exception ex){}
 			}
 
@@ -394,8 +390,7 @@ namespace Evmeria.Tordelin.Models
 			if(_MediaFileForShpere == null){
 				_MediaFileForShpere = list[0];
 			}else{
-				var m = list.SkipWhile(x => x != this._MediaFileForShpere).Skip(1).FirstOrDefault();
-				_MediaFileForShpere = m;
+				_MediaFileForShpere = list.SkipWhile(x => x != this._MediaFileForShpere).Skip(1).FirstOrDefault();
 			}
 			if(_MediaFileForShpere == null){
 				_MediaFileForShpere = list[0];

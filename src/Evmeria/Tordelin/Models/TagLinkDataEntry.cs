@@ -101,8 +101,7 @@ namespace Evmeria.Tordelin.Models
 					var album = this.Owner as AlbumDataEntry;
 					albumId = album.id;
 				}
-				var url = this.binContent.DownloadUrl (mediaId, albumId);
-				this.decodedLink = url;
+				this.decodedLink = this.binContent.DownloadUrl (mediaId, albumId);
 			}
 
 			if (this.decodedLink != null) {
