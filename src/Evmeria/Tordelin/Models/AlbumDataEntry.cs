@@ -304,10 +304,10 @@ namespace Evmeria.Tordelin.Models
                 return;
             }
 
-            string[] ids1 = mediaIdsOnly.ToArray();
+            string[] mediaIds = mediaIdsOnly.ToArray();
             var idToMedia = medias.ToLookup(media => media.id);
 
-            ApiCentral.SendQueryMediaTagLinkRequest(ids1, (req, resp, d) => {
+            ApiCentral.SendQueryMediaTagLinkRequest(mediaIds, (req, resp, d) => {
                 
                 processMediaTaglinkResponse(medias.ToArray(), idToMedia, d, ()=>{
                     mediaTagLinkChecked = true;
