@@ -388,8 +388,7 @@ public class YoutubeItem : IPanoImageItem, IPanoImageItemDataSource
         }
 
         this.isDownloading = true;
-        var thumb = this.thumb;
-        HTTPRequest request = new HTTPRequest(new Uri(thumb),
+        HTTPRequest request = new HTTPRequest(new Uri(this.thumb),
             (HTTPRequest originalRequest, HTTPResponse response) =>
             {
                 // Cleared before any callback runs, so a callback may start a new download.

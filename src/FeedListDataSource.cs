@@ -126,10 +126,9 @@ public class FeedListDataSource : IListDataSource {
     }
 
     List<FeedData> preDefinedFeedDatas() {
-        List<FeedData> result = new List<FeedData>(new FeedData[] {
+        return new List<FeedData>(new FeedData[] {
             new FeedData(FeedData.eSourceType.Remote, "New Stories", "160727WtnH142936"),
         });
-        return result;
     }
 
     /// <summary>
@@ -187,8 +186,7 @@ public class FeedListDataSource : IListDataSource {
     /// </summary>
     public void AddEvent(OculusEvent e) {
         events.Add(e);
-        FeedData data = new FeedData(FeedData.eSourceType.Events, "OculusEvents", string.Empty);
-        datas.Insert(0, data);
+        datas.Insert(0, new FeedData(FeedData.eSourceType.Events, "OculusEvents", string.Empty));
     }
 
 }

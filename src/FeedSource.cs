@@ -191,8 +191,7 @@ public class FeedSource : RemoteDataSource, IPanoImageItemDataSource
 		{
             TordelinPlugin.LogWarn("[FeedSource] network error");
             ApiCentral.DebugHTTPRequest(req, resp);
-            string e = ApiCentral.DescriptionForRequest(req, resp);
-			CallOnNetworkError(e);
+			CallOnNetworkError(ApiCentral.DescriptionForRequest(req, resp));
 			return;
 		}
 
