@@ -31,12 +31,12 @@ public class FeedSettings {
 			settings = JsonConvert.DeserializeObject<FeedSettings>(jsonText, 
 				new JsonSerializerSettings (){ NullValueHandling = NullValueHandling.Ignore });
 
-			var de = settings.strings["en"]["welcome_msg_1"];
-			settings.en_welcome_msg = de;
+			var welcomeMsg = settings.strings["en"]["welcome_msg_1"];
+			settings.en_welcome_msg = welcomeMsg;
 			// This static copy is overwritten by every parse that reaches it, so the last one
 			// wins.
-			FeedSettings.Welcome_msg_1 = de;
-			TordelinPlugin.LogDebug("msg:"+de);
+			FeedSettings.Welcome_msg_1 = welcomeMsg;
+			TordelinPlugin.LogDebug("msg:"+welcomeMsg);
 		}catch (Exception e){
 			TordelinPlugin.LogWarn ("Invalid feed settings json: " + e.Message);
 		}
@@ -102,7 +102,7 @@ public class WallpaperMedia: MediaDataEntry{
 		return mediaFiles.Count > 0;
 	}
 
-	static Action ob;
+	static Action noopCallback;
 	/// <summary>
 	/// Does nothing if the low-res file already exists or the high-res file is missing. Only
 	/// CUBE_VSTRIP files are resized, all sharing a single no-op callback.
@@ -117,11 +117,11 @@ public class WallpaperMedia: MediaDataEntry{
 			if (File.Exists (HighResFilePath)) {
 				MediaFileEntry mediaFileForSphere = MediaFileForShpere ();
 				if (mediaFileForSphere.ComponentType == MediaComponentType.CUBE_VSTRIP) {
-						if(ob==null)
-							ob = new Action(()=>{
+						if(noopCallback==null)
+							noopCallback = new Action(()=>{
 								return;
 							});
-					mediaFileForSphere.file.GenerateResizedImage(this.lowResImageSize, ob);
+					mediaFileForSphere.file.GenerateResizedImage(this.lowResImageSize, noopCallback);
 				}
 			} 
 			
