@@ -14,8 +14,8 @@ public class StereoTextureLoaderTracker {
     //post exe. ==> UpdateTexure
     public void LoadAll()
     {
-        var t0 = new JpgTextureLoadingTask(TexUrls[0], OneTexLoadedFromPath);
-        var t1 = new JpgTextureLoadingTask(TexUrls[1], OneTexLoadedFromPath);
+        var t0 = new JpgTextureLoadingTask(TexUrls[PhotoShpereBase.EYE_LEFT], OneTexLoadedFromPath);
+        var t1 = new JpgTextureLoadingTask(TexUrls[PhotoShpereBase.EYE_RIGHT], OneTexLoadedFromPath);
         // The sequential executor decodes the two eyes one after the other instead of in parallel.
         AsyncTaskExecutor.SequencialExecutor ().EnqueueTask (t0).EnqueueTask(t1);
         }
