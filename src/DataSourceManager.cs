@@ -514,8 +514,7 @@ public class PanoFolder:IPanoImageItemDataSource,IPanoImageItem
 			return current;
 		} else {
 			for (int i=0; i<split.Length; i++) {
-				var f = current.SubFolderForName (split [i]);
-				current = f;
+				current = current.SubFolderForName (split [i]);
 			}
 		}
 		return current;
@@ -800,8 +799,7 @@ public class FileExplorer:IPanoImageItemDataSource
 	}
 
 	TordelinPluginBase.PanoMediaType GetPanoType(string aPath){
-		var pt = TordelinPluginBase.DetectPanoType (aPath);
-		return pt;
+		return TordelinPluginBase.DetectPanoType (aPath);
 	}
 	public PanoImageFile NextPanoImageOfType(TordelinPluginBase.PanoMediaType t,bool loop){
 		var n = ResultFiles.Count;
