@@ -35,13 +35,13 @@ public class CcPreloadingTask : AsyncTask {
 	public override void OnPostExecute()
 	{
 		TordelinPlugin.LogDebug (this + " post execute, cache id: " + CacheIdAfterProcessing);
-		bool shouldCompress = false;
-		// Only a positive cache id requests compression; zero and negative ids do not.
+		bool success = false;
+		// Only a positive cache id counts as success; zero and negative ids do not.
 		if (CacheIdAfterProcessing > 0) {
-			shouldCompress = true;
+			success = true;
 		}
 		// Called with no null check, so a delegate must always be supplied.
-		Delegate (this, CacheIdAfterProcessing, Meta, avgInfo, shouldCompress);
+		Delegate (this, CacheIdAfterProcessing, Meta, avgInfo, success);
 	}
 
 	public override void DoInBackground()
