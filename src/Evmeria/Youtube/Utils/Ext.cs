@@ -37,8 +37,7 @@ namespace Evmeria.Youtube.Utils {
 
         public static HtmlNode first_of(HtmlNode node, string path) {
             var xpath = Converter.CSSToXPath (path, "descendant-or-self::");
-            var r = node.SelectSingleNode (xpath);
-            return r;
+            return node.SelectSingleNode (xpath);
         }
 
         /// <summary>
@@ -56,8 +55,7 @@ namespace Evmeria.Youtube.Utils {
         /// Returns null when the attribute is missing.
         /// </summary>
         public static string attr_of(HtmlNode node, string name) {
-            var r = node.GetAttributeValue (name, null);
-            return r;
+            return node.GetAttributeValue (name, null);
         }
 
         /// <summary>
@@ -108,13 +106,11 @@ namespace Evmeria.Youtube.Utils {
         public static JToken[] to_json_map_array(string s) {
             // Throws if the text is not a JSON array at the top level.
             var jAry = JArray.Parse (s);
-            var jToks = jAry.ToObject<List<JToken>>().ToArray();
-            return jToks;
+            return jAry.ToObject<List<JToken>>().ToArray();
         }
 
         public static JObject to_json_map(string s) {
-            var jsonObj = JObject.Parse (s);
-            return jsonObj;
+            return JObject.Parse (s);
         }
 
         /// <summary>
