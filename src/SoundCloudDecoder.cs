@@ -69,8 +69,7 @@ public class SoundCloudDecoder
         if (!obj ["streamable"].AsBool) {
             return NOT_STREAMABLE;
         }
-        var result = string.Format ("{0}?client_id={1}", obj ["stream_url"].Value, clientId);
-        return result;
+        return string.Format ("{0}?client_id={1}", obj ["stream_url"].Value, clientId);
     }
 
     System.Collections.Generic.List<string> getPlaylistUrls (JSONNode obj)
