@@ -12,17 +12,17 @@ public class PlatformChecker : MonoBehaviour {
 
 	void Awake ()
 	{
-		bool remove = false;
+		bool supported = false;
 
 		if (VRSDKManager.IsOculusPlatform) {
-			remove = SupportOculusGearVR;
+			supported = SupportOculusGearVR;
 		} else if (VRSDKManager.IsDaydreamDevice) {
-			remove = SupportDaydream;
+			supported = SupportDaydream;
 		} else if (VRSDKManager.IsCardboardDevice) {
-			remove = SupportCardboardAndroid;
+			supported = SupportCardboardAndroid;
 		}
 
-		if (!remove) {
+		if (!supported) {
 			DestroyImmediate(this.gameObject);
 		}
 	}		
