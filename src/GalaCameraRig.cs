@@ -56,9 +56,9 @@ public class GalaCameraRig : MonoBehaviour
 	private Camera CreateEye(VRNode eye)
 	{
         var nodeString = ConstantEnumUtil.EnumAsString<VRNode> (eye);
-        GameObject and = new GameObject(nodeString);
-        and.transform.SetParent(transform);
-		Camera c = and.AddComponent<Camera>();
+        GameObject eyeObject = new GameObject(nodeString);
+        eyeObject.transform.SetParent(transform);
+		Camera c = eyeObject.AddComponent<Camera>();
 		// Only the center camera starts enabled; EnsureGameObjectIntegrity switches modes later.
 		c.enabled = eye == VRNode.CenterEye;
         c.tag = "MainCamera";
