@@ -125,7 +125,7 @@ public class PanoLoader {
 			// The native create task also uploads, so its callback both stores the new textures
 			// and finishes the load.
 			if(VRSDKManager.SupportNativeCubemap){
-				CubemapTextureCreateTask tpt = new CubemapTextureCreateTask(
+				CubemapTextureCreateTask createTask = new CubemapTextureCreateTask(
 					p.EyeDatas,
 					imageWidth,
 					delegate(CubemapTextureCreateTask obj) {
@@ -135,7 +135,7 @@ public class PanoLoader {
 						OnLoadFinished(p);
 					}
 				);
-				AsyncTaskExecutor.TextureUploadExecutor().EnqueueTask(tpt);
+				AsyncTaskExecutor.TextureUploadExecutor().EnqueueTask(createTask);
 				// Returning here keeps the upload below from running against the old or null td.
 				return;
 			}else{
@@ -171,7 +171,7 @@ public class PanoLoader {
 			//主线程更新
 			Cubemap[] cubemaps = td.cubemaps;
 			// Width is passed as both width and height because cube faces are square.
-			PtrToColorTask pcy = new PtrToColorTask(p.EyeDatas,imageWidth,imageWidth,true,
+			PtrToColorTask colorTask = new PtrToColorTask(p.EyeDatas,imageWidth,imageWidth,true,
 				delegate(PtrToColorTask t) {
 					// A newer file replaced this one meanwhile and owns the textures now.
 					if (content != p) {
@@ -184,7 +184,7 @@ public class PanoLoader {
 					OnLoadFinished (p);
 				}
 			);
-			AsyncTaskExecutor.ConcurrentExecutor().EnqueueTask(pcy);
+			AsyncTaskExecutor.ConcurrentExecutor().EnqueueTask(colorTask);
 		}
 	}
 
@@ -205,7 +205,7 @@ public class PanoLoader {
 
 			if (VRSDKManager.UseThreadedTextureUpload) {
 				//多线程创建纹理
-				TextureCreateTask tpt = new TextureCreateTask(
+				TextureCreateTask createTask = new TextureCreateTask(
 					p.EyeDatas.Length,
 					p.EyeSize,
 					delegate(TextureCreateTask t) {
@@ -216,7 +216,7 @@ public class PanoLoader {
 						UpdateTextureThreaded(p);
 					}
 				);
-				AsyncTaskExecutor.TextureUploadExecutor().EnqueueTask(tpt);
+				AsyncTaskExecutor.TextureUploadExecutor().EnqueueTask(createTask);
 			} else {
 				//主线程创建纹理
 				Texture2D[] tex = new Texture2D[p.EyeDatas.Length];
@@ -248,7 +248,7 @@ public class PanoLoader {
 
 	protected void UpdateTextureMainThread(PanoImageFile p){
 		ImageSize eyeSize = p.EyeSize[0];
-		PtrToColorTask pcy = new PtrToColorTask(p.EyeDatas,eyeSize.Width,eyeSize.Height,false,
+		PtrToColorTask colorTask = new PtrToColorTask(p.EyeDatas,eyeSize.Width,eyeSize.Height,false,
 			delegate(PtrToColorTask ptt) {
 				// A newer file replaced this one meanwhile and owns the textures now.
 				if (content != p) {
@@ -266,17 +266,17 @@ public class PanoLoader {
 				OnLoadFinished (p);
 			}
 		);
-		AsyncTaskExecutor.ConcurrentExecutor().EnqueueTask(pcy);
+		AsyncTaskExecutor.ConcurrentExecutor().EnqueueTask(colorTask);
 	}
 
 	protected void UpdateTextureThreaded(PanoImageFile p){
 		PanoTextureData livePtd = TexData.GetLoadTextureData();
-		TextureUploadTask utpy = new TextureUploadTask(livePtd.TexIds,p.EyeUrls,p.EyeDatas,p.EyeSize,
+		TextureUploadTask uploadTask = new TextureUploadTask(livePtd.TexIds,p.EyeUrls,p.EyeDatas,p.EyeSize,
 			delegate(TextureUploadTask t) {
 				OnLoadFinished (p);
 			}
 		);
-		AsyncTaskExecutor.TextureUploadExecutor().EnqueueTask(utpy);
+		AsyncTaskExecutor.TextureUploadExecutor().EnqueueTask(uploadTask);
 	}
 	#endregion	
 
