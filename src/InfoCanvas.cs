@@ -321,11 +321,11 @@ public class InfoCanvas : Menu
 	public bool CanSeenByMainCamera() {
 
 		var f = gameObject.GetComponent<Fader>();
-		Vector3 v_am = Camera.main.WorldToViewportPoint( transform.position );
+		Vector3 viewportPoint = Camera.main.WorldToViewportPoint( transform.position );
 
 		// Not seen unless fully faded in and the canvas position falls inside the viewport; a z
 		// below 0 means it is behind the camera.
-		if ( f.FadeAlpha < 1.0f || v_am.z < 0f || v_am.x < 0f || v_am.x > 1f || v_am.y < 0f || v_am.y > 1f ) {
+		if ( f.FadeAlpha < 1.0f || viewportPoint.z < 0f || viewportPoint.x < 0f || viewportPoint.x > 1f || viewportPoint.y < 0f || viewportPoint.y > 1f ) {
 			return false;
 		}
 
