@@ -221,7 +221,7 @@ public class MoviePlayerSample : BasePlayer
 				// The surface's texture, made by the plugin's Initialize event, wrapped once.
 				nativeTexId = OVR_Media_Surface_GetNativeTexture();
 				nativeTexture = Texture2D.CreateExternalTexture(textureWidth, textureHeight, TextureFormat.RGBA32, true, false, nativeTexId);
-				mediaRenderer.sharedMaterial.mainTexture = (Texture) this.nativeTexture;
+				mediaRenderer.sharedMaterial.mainTexture = this.nativeTexture;
 			} else {
 				try	{	
 					mediaPlayer.Call("reset", new object[0]);
@@ -478,8 +478,7 @@ public class MoviePlayerSample : BasePlayer
 	{
 		if(mediaPlayer != null) {
 			try {	
-				bool isPlaying = mediaPlayer.Call<bool>("isPlaying", new object[0]);
-				return isPlaying;
+				return mediaPlayer.Call<bool>("isPlaying", new object[0]);
 			} catch(Exception e) {
 				Debug.Log("Failed to call isPlaying on mediaPlayer with message " + e.Message);
 			}
