@@ -48,10 +48,10 @@ public static class GlobeMeshCreator
             //  if point is at poles
             uv[i].x = 0.5f;
           } else {
-            uv[i].x = (float)backU * uScale;
+            uv[i].x = backU * uScale;
           }
 
-          uv[i].y = (float)(1-w) * vScale;
+          uv[i].y = (1-w) * vScale;
         }
       }
 
