@@ -447,7 +447,7 @@ public class PhotoShpereBase : MonoBehaviour
 		displayedSourceExplorer = Explorer;
 		LoadPanoFile(pano);
 
-		MediaDataEntry media = entry as MediaDataEntry;
+		MediaDataEntry media = entry;
 		// The local view count is raised only when the counter request succeeds.
 		ApiCentral.SendCounterBatchRequest (true, media.Album.id, media.id, (req, resp, success) => {
 			TordelinPlugin.LogDebug ("SendCounterBatchRequest done");
