@@ -230,12 +230,12 @@ public class InfoCanvas : Menu
 				FavButton.State1Normal = FavState1Normal;
 				FavButton.State1Sprites = FavState1Sprites;
 			}
-			FavButton.State = 1; //Like
+			FavButton.State = LabeledStateButton.ButtonState.Tapped; //Like
 
 			FavCount.text = "liked";
 		}
 		else {
-			FavButton.State = 0; //No Like
+			FavButton.State = LabeledStateButton.ButtonState.Normal; //No Like
 
 			FavCount.text = string.Empty;
 		}

@@ -1050,7 +1050,7 @@ public class PhotoShpereBase : MonoBehaviour
 
 		InfoCanvasRef.FavButton.State1Normal = button.image.sprite;
 		InfoCanvasRef.FavButton.State1Sprites = button.spriteState;
-		InfoCanvasRef.FavButton.State = 1;
+		InfoCanvasRef.FavButton.State = LabeledStateButton.ButtonState.Tapped;
 		InfoCanvasRef.FavButton.Label.text = "liked";
 		EmojiItem item = button.gameObject.GetComponent<EmojiItem> ();
 		SendLikeRequest (item.StickerName);
