@@ -336,7 +336,7 @@ public class PlaybackManager : PanoComponent
     private bool CanPlayerStart(BasePlayer p)
     {
         // Any nonzero count of visible scene canvases blocks playback.
-        if (this.SceneCanvasRef.CanvasVisible != 0)
+        if (this.SceneCanvasRef.CanvasVisible != SceneCanvas.Visibility.Hidden)
         {
             return false;
         }
