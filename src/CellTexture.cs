@@ -172,8 +172,7 @@ public class CellTexture
 	/// texture is created on the upload executor and cb runs in that task's completion.
 	/// </summary>
 	private void createTextureIfNeeds (System.Action cb) {
-		bool useT = VRSDKManager.UseThreadedTextureUpload;
-		if (!useT) {
+		if (!VRSDKManager.UseThreadedTextureUpload) {
 			Texture2D t = new Texture2D(_size.Width,_size.Height,TextureFormat.RGBA32,false);
 			t.Apply();
 			_texture = t;
