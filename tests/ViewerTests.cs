@@ -154,7 +154,7 @@ public class ViewerTests : SceneTest
 		for (int i = 0; i < 32 * 16; i++) px[i * 3] = 255; // top red, bottom black
 		using (var f = File.Create(path))
 			new StbImageWriteSharp.ImageWriter().WriteJpg(px, 32, 32, StbImageWriteSharp.ColorComponents.RedGreenBlue, f, 90);
-		foreach (var (type, redEye) in new[] { (TordelinPluginBase.PanoMediaType.Stereo_TopLeftBottomRight, 0), (TordelinPluginBase.PanoMediaType.Stereo_TopRightBottomLeft, 1) })
+		foreach (var (type, redEye) in new[] { (TordelinPluginBase.PanoMediaType.Stereo_TopLeftBottomRight, PhotoShpereBase.EYE_LEFT), (TordelinPluginBase.PanoMediaType.Stereo_TopRightBottomLeft, PhotoShpereBase.EYE_RIGHT) })
 		{
 			var pif = new PanoImageFile { Path = path, PanoType = type };
 			bool done = false;
