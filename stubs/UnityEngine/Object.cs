@@ -209,13 +209,13 @@ namespace UnityEngine
 		{
 			if (name.Contains('/'))
 			{
-				var parts = name.TrimStart('/');
-				int i = parts.IndexOf('/');
-				var rootName = i < 0 ? parts : parts.Substring(0, i);
+				var path = name.TrimStart('/');
+				int i = path.IndexOf('/');
+				var rootName = i < 0 ? path : path.Substring(0, i);
 				foreach (var r in Loop.objects.ToArray())
 				{
 					if (r.transform.parent != null || r.name != rootName || !r.activeInHierarchy) continue;
-					var t = i < 0 ? r.transform : r.transform.Find(parts.Substring(i + 1));
+					var t = i < 0 ? r.transform : r.transform.Find(path.Substring(i + 1));
 					if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
 				}
 				return null;
