@@ -335,7 +335,7 @@ public class PlaybackManager : PanoComponent
 
     private bool CanPlayerStart(BasePlayer p)
     {
-        // Any nonzero count of visible scene canvases blocks playback.
+        // A scene canvas that is not hidden blocks playback.
         if (this.SceneCanvasRef.CanvasVisible != SceneCanvas.Visibility.Hidden)
         {
             return false;
